@@ -289,7 +289,7 @@ public class LoadMenu : Panel {
 		}
 	}
 	
-	public static IEnumerator Load(string saveFile) {
+	public static IEnumerator Load(string saveFile = null) {
 		InputManager.SetInputBlocked(true);
 		
 		yield return new WaitForSeconds(0.5f);
@@ -361,7 +361,7 @@ public class LoadMenu : Panel {
 		if(Memory.GetInt("version") < SceneManager.Instance.versionValue || Memory.GetBool("changedLanguage")) {
 			Memory.SetBool("changedLanguage", false);
 			
-			IEnumerator updateVersion = SceneManager.Instance.LoadDefaultOptions(version: -1, inLoad: true);
+			IEnumerator updateVersion = SceneManager.Instance.LoadDefaultOptions(act: -1, update: true);
 			while(updateVersion.MoveNext()) {
 				yield return new WaitForEndOfFrame();
 			}
@@ -379,16 +379,14 @@ public class LoadMenu : Panel {
 		
 		SceneManager.Instance.LoadSet(
 			Memory.GetString("currentSet"),
-			silent: false,
-			fromMemory: false,
-			loadEpilogue: () => { },
-			endEpilogue: () => { InputManager.SetInputBlocked(false); },
-			overrideCameraX: currX,
-			overrideCameraY: currY,
-			overrideDialog: currDialog.Replace("Dialogs/", string.Empty),
-			overrideNode: currNode,
-			overrideMenu: "<playMusic name=\"" + currMusic + "\" volume=" + currMusicVolume + " force>" + currProfile + currMenu,
-			inLoad: true
+			blockMusic: false,
+			onTransition: () => { },
+			onComplete: () => { InputManager.SetInputBlocked(false); },
+			x: currX,
+			y: currY,
+			setupPath: currDialog.Replace("Dialogs/", string.Empty),
+			setupNode: currNode,
+			additionalSetup: "<playMusic name=\"" + currMusic + "\" volume=" + currMusicVolume + " force>" + currProfile + currMenu
 		);
 	}
 	

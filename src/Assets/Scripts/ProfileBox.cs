@@ -84,7 +84,7 @@ public class ProfileBox : MonoBehaviour {
             sprite.StopAnimation();
         }
     }
-    public void Show(string spritePath) {
+    public void Show(string spritePath = null) {
         if (target != string.Empty) {
             if (spritePath != null) {
                 target = null;

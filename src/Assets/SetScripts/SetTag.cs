@@ -156,7 +156,7 @@ public class SetTag : MonoBehaviour
 	{
 		if (Memory.GetString("currentSet") != null)
 		{
-			SceneManager.Instance.LoadSet(Memory.GetString("currentSet"), clearContinuously:true);
+			SceneManager.Instance.LoadSet(Memory.GetString("currentSet"), clearLocals:true);
 		}
 		else
 			SceneManager.Instance.NewGame();
@@ -283,7 +283,7 @@ public class SetTag : MonoBehaviour
 			if (fields.Evaluated.ContainsKey(("additionalSetup")))
 				additionalSetup = fields.Evaluated["additionalSetup"].Replace("[","<").Replace("]",">").Replace("|","=");
 			
-			SceneManager.Instance.LoadSet(fields.Evaluated["path"], continueDialog:false, clearContinuously:true, x:x, y:y, continuePath:continuePath, continueNode:continueNode, additionalSetup:additionalSetup, washAudio:false);
+			SceneManager.Instance.LoadSet(fields.Evaluated["path"], clearLocals:true, x:x, y:y, setupPath:continuePath, setupNode:continueNode, additionalSetup:additionalSetup, blockMusic:false);
 
 		}
 
@@ -376,7 +376,7 @@ public class SetTag : MonoBehaviour
 		{
 			SceneManager.Instance.profileBox.SetPattern("lines");
 			string name = fields.Evaluated["name"];
-			SceneManager.Instance.profileBox.Show(name:name);
+			SceneManager.Instance.profileBox.Show(spritePath:name);
 		}
 
 		//<profileBox:sprite>
@@ -654,13 +654,13 @@ public class SetTag : MonoBehaviour
 			AnimationManager.Instance.NewAnimation(target:target,
 			                                       name:name,
 			                                       duration:duration,
-			                                       play:play,
-			                                       minTime:min,
-			                                       maxTime:max,
+			                                       random:play,
+			                                       randomMin:min,
+			                                       randomMax:max,
 			                                       audioClip:audioClip,
-			                                       playMode:mode == null ? -1 : (int)mode.Value,
+			                                       mode:mode == null ? -1 : (int)mode.Value,
 			                                       sync:fields.Components.Contains("sync"),
-			                                       additive:fields.Components.Contains("add"));
+			                                       add:fields.Components.Contains("add"));
 		}
 
 	}

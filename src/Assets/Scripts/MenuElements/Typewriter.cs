@@ -2223,7 +2223,7 @@ public class Typewriter : InputHandler
 
     protected void UnlockGame(TagCheckResult result)
     {
-        IAPManager.instance.RequestUnlock();
+        IAPManager.Instance.RequestUnlock();
     }
 
     void MusicTuner(TagCheckResult result)

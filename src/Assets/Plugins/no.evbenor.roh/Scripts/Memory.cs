@@ -611,7 +611,7 @@ public static class Memory
 
   public static bool HasSave(string saveFileString)
   {
-    string path = Application.persistentDataPath + "/Saves\\" + saveFileString + ".rom";
+    string path = Application.persistentDataPath + "/Saves/" + saveFileString + ".rom";
     return File.Exists(path); 
   }
 
@@ -622,7 +622,7 @@ public static class Memory
     {
       Directory.CreateDirectory(Application.persistentDataPath + "/Saves");
     }
-    string filePath = Application.persistentDataPath + "/Saves\\" + saveFileString + ".rom";
+    string filePath = Application.persistentDataPath + "/Saves/" + saveFileString + ".rom";
     if(File.Exists(filePath))
     {
       File.Delete(filePath);
@@ -652,7 +652,7 @@ public static class Memory
     }
     else
     {
-      path = Application.persistentDataPath + "/Saves\\" + saveFileString + ".rom";
+      path = Application.persistentDataPath + "/Saves/" + saveFileString + ".rom";
       if(File.Exists(path))
       {
         memoryHashtable.Clear();

@@ -1,0 +1,115 @@
+using System;
+using System.Collections.Generic;
+using System.Text;
+using UnityEngine;
+
+// The start: builds what Unity's first scene holds, runs the frame loop, takes commands on standard input
+// (up down left right select back pause, type TEXT, click NAME, wait SECONDS, quit) and prints the screen
+// after each one when it changed.
+public static class Program
+{
+	static readonly Dictionary<string, string> buttons = new Dictionary<string, string> {
+		{ "up", "UP" }, { "down", "DOWN" }, { "left", "LEFT" }, { "right", "RIGHT" },
+		{ "select", "SELECT" }, { "back", "BACK" }, { "pause", "PAUSE" }
+	};
+
+	static bool quitting;
+	static string lastScreen = string.Empty;
+
+	public static void Main()
+	{
+		Application.quitting += () => quitting = true;
+		BuildFirstScene();
+		Run(1f);
+		string line;
+		while (!quitting && (line = Console.ReadLine()) != null) {
+			line = line.Trim();
+			if (line.Length == 0 || line.StartsWith("#")) continue;
+			string[] parts = line.Split(new[] { ' ' }, 2);
+			string command = parts[0].ToLowerInvariant();
+			string arg = parts.Length > 1 ? parts[1] : string.Empty;
+			float seconds = 1f;
+			if (buttons.ContainsKey(command)) Input.PressButton(buttons[command]);
+			else if (command == "type") Input.Type(arg);
+			else if (command == "click") { if (!Click(arg)) continue; }
+			else if (command == "wait") seconds = float.Parse(arg, System.Globalization.CultureInfo.InvariantCulture);
+			else if (command == "quit") { Application.Quit(); break; }
+			else { Console.WriteLine("? unknown command: " + line); continue; }
+			Run(seconds);
+		}
+		if (!quitting) Application.Quit();
+	}
+
+	// Unity's first scene: the camera with the scene root and the transition overlay, and Startup's inspector values.
+	static void BuildFirstScene()
+	{
+		GameObject camera = new GameObject("Main Camera", typeof(Camera), typeof(CameraResize));
+		camera.GetComponent<Camera>().orthographicSize = 80;
+		new GameObject("SceneRoot").transform.parent = camera.transform;
+		GameObject overlayRoot = new GameObject("OverlayRoot");
+		overlayRoot.transform.parent = camera.transform;
+		GameObject overlay = new GameObject("TransitionOverlay", typeof(RagePixelSprite));
+		overlay.transform.parent = overlayRoot.transform;
+
+		GameObject startupObject = new GameObject("Startup");
+		Startup startup = startupObject.AddComponent<Startup>();
+		startup.version = "v1.0";
+		startup.versionValue = 100;
+		startup.copyBakedSavesOnLaunch = true;
+	}
+
+	static bool Click(string name)
+	{
+		GameObject target = GameObject.Find(name);
+		BoxCollider2D box = target == null ? null : target.GetComponentInChildren<BoxCollider2D>();
+		if (box == null) {
+			Console.WriteLine("? nothing to click named " + name);
+			return false;
+		}
+		Input.MoveMouse(Camera.main.WorldToScreenPoint(box.bounds.center));
+		PlayerLoop.Step();
+		Input.SetMouseButton(0, true);
+		PlayerLoop.Step();
+		Input.SetMouseButton(0, false);
+		return true;
+	}
+
+	static void Run(float seconds)
+	{
+		PlayerLoop.Run(seconds);
+		string screen = Screenshot();
+		if (screen != lastScreen) {
+			Console.WriteLine(screen);
+			lastScreen = screen;
+		}
+	}
+
+	// Every visible text, the highlighted menu line marked with '>', then the active menu and its selection.
+	static string Screenshot()
+	{
+		StringBuilder sb = new StringBuilder("---- screen ----\n");
+		List<string> highlighted = new List<string>();
+		foreach (TextMenu menu in UnityEngine.Object.FindObjectsOfType<TextMenu>()) {
+			string text = menu.HighlightedText();
+			if (text != string.Empty) highlighted.Add(text.Trim());
+		}
+		foreach (RagePixelText text in UnityEngine.Object.FindObjectsOfType<RagePixelText>()) {
+			if (!text.gameObject.activeInHierarchy || text.PlainText.Trim().Length == 0) continue;
+			foreach (string row in text.PlainText.Split('\n')) {
+				if (row.Trim().Length == 0) continue;
+				sb.Append(highlighted.Contains(row.Trim()) ? "> " : "  ").Append(row.TrimEnd()).Append('\n');
+			}
+		}
+		Menu active = MenuManager.ActiveMenu();
+		if (active != null) {
+			sb.Append("[menu ").Append(active.gameObject.name);
+			SetMenu setMenu = active as SetMenu;
+			if (setMenu != null && setMenu.selected != null && setMenu.selected.item != null)
+				sb.Append(": ").Append(setMenu.selected.item.name);
+			else if (active is TextMenu && ((TextMenu)active).HighlightedText() != string.Empty)
+				sb.Append(": ").Append(((TextMenu)active).HighlightedText().Trim());
+			sb.Append("]\n");
+		}
+		return sb.ToString();
+	}
+}

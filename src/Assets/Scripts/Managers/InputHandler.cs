@@ -1,0 +1,53 @@
+using UnityEngine;
+
+/// <summary>
+/// Anything that takes input: registered with the InputManager from its Awake until it is destroyed,
+/// it is handed every input event that carries one of its input flags.
+/// </summary>
+public abstract class InputHandler : MonoBehaviour {
+	/// <summary>
+	/// Is this handler in the InputManager's list (kept by the InputManager)
+	/// </summary>
+	public bool registered;
+
+	/// <summary>
+	/// Set once the handler is being destroyed
+	/// </summary>
+	protected bool shouldDestroy;
+
+	private bool isEnabled;
+
+	/// <summary>
+	/// Is this handler the one in use (a disabled handler still hears input and decides what to do with it)
+	/// </summary>
+	public virtual bool Enabled {
+		get {
+			return isEnabled;
+		}
+		set {
+			isEnabled = value;
+		}
+	}
+
+	public virtual void Awake() {
+		InputManager.RegisterHandler(this);
+	}
+
+	protected virtual void OnDestroy() {
+		shouldDestroy = true;
+		if (registered)
+			InputManager.UnregisterHandler(this);
+	}
+
+	/// <summary>
+	/// The input flags this handler accepts
+	/// </summary>
+	protected abstract int InputFlags();
+
+	public virtual int GetInputFlags() {
+		return InputFlags();
+	}
+
+	public virtual void HandleInput(InputEvent inputEvent) {
+	}
+}

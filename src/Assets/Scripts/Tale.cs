@@ -1,0 +1,63 @@
+using System.Collections.Generic;
+using System.Text;
+
+/// <summary>
+/// A dialog file: Twee-like passages, each started by a line ":: Name" and running to the next such line.
+/// </summary>
+public class Tale {
+	private List<TalePassage> passages = new List<TalePassage>();
+	private Dictionary<string, TalePassage> passagesByName = new Dictionary<string, TalePassage>();
+
+	public static Tale parseTaleFile(string text) {
+		Tale tale = new Tale();
+		string[] lines = text.Replace("\r\n", "\n").Replace('\r', '\n').Split('\n');
+
+		string name = null;
+		StringBuilder body = new StringBuilder();
+		foreach(string line in lines) {
+			if(line.StartsWith("::")) {
+				if(name != null) {
+					tale.AddPassage(name, body.ToString());
+				}
+				name = PassageName(line.Substring(2));
+				body.Length = 0;
+			}
+			else if(name != null) {
+				body.Append(line).Append('\n');
+			}
+		}
+		if(name != null) {
+			tale.AddPassage(name, body.ToString());
+		}
+		return tale;
+	}
+
+	//the header may carry Twine tags "[...]" or metadata "{...}" after the name
+	private static string PassageName(string header) {
+		int cut = header.IndexOfAny(new char[] { '[', '{' });
+		if(cut != -1) {
+			header = header.Substring(0, cut);
+		}
+		return header.Trim();
+	}
+
+	private void AddPassage(string name, string text) {
+		TalePassage passage = new TalePassage(name, text.TrimStart('\n').TrimEnd());
+		passages.Add(passage);
+		passagesByName[name] = passage;
+	}
+
+	public bool HasPassage(string name) {
+		return name != null && passagesByName.ContainsKey(name);
+	}
+
+	/// <summary>
+	/// A pointer at the named passage; a null or empty name points at the first passage of the file.
+	/// </summary>
+	public TalePointer createPointer(string name) {
+		if(name == null || name == string.Empty) {
+			return new TalePointer(this, passages.Count > 0 ? passages[0] : null);
+		}
+		return new TalePointer(this, HasPassage(name) ? passagesByName[name] : null);
+	}
+}

@@ -1,0 +1,105 @@
+using UnityEngine;
+using System.Collections.Generic;
+
+/// <summary>
+/// Carves a perfect maze (every cell reachable, one way between any two cells) from cell 0,0 and writes it into Memory:
+/// "$name_x_y_DIRECTION" is "true" where the cell is open that way, "$name_x_y_FINISH" is "true" at the exit,
+/// the cell farthest from 0,0. NORTH is y + 1, EAST is x + 1.
+/// </summary>
+public class MazeGenerator {
+	public enum MazeDirections { NORTH = 1, SOUTH = 2, EAST = 4, WEST = 8 };
+
+	private static MazeDirections[] directions = { MazeDirections.NORTH, MazeDirections.SOUTH, MazeDirections.EAST, MazeDirections.WEST };
+
+	public int cellSize;
+
+	public void BuildMaze(int width, int height, string name) {
+		int[,] open = new int[width, height];
+		bool[,] visited = new bool[width, height];
+
+		Stack<int> path = new Stack<int>();
+		int exitX = 0;
+		int exitY = 0;
+		int deepest = 0;
+
+		visited[0, 0] = true;
+		path.Push(0);
+		while(path.Count > 0) {
+			int x = path.Peek() % width;
+			int y = path.Peek() / width;
+
+			List<MazeDirections> options = new List<MazeDirections>();
+			foreach(MazeDirections dir in directions) {
+				int nx = x + StepX(dir);
+				int ny = y + StepY(dir);
+				if(nx >= 0 && nx < width && ny >= 0 && ny < height && !visited[nx, ny]) {
+					options.Add(dir);
+				}
+			}
+
+			if(options.Count == 0) {
+				path.Pop();
+				continue;
+			}
+
+			MazeDirections go = options[Random.Range(0, options.Count)];
+			int cx = x + StepX(go);
+			int cy = y + StepY(go);
+			open[x, y] |= (int)go;
+			open[cx, cy] |= (int)Opposite(go);
+			visited[cx, cy] = true;
+			path.Push(cy * width + cx);
+
+			//the depth on the carving path is the distance from the start
+			if(path.Count > deepest) {
+				deepest = path.Count;
+				exitX = cx;
+				exitY = cy;
+			}
+		}
+
+		for(int w = 0; w < width; w++) {
+			for(int h = 0; h < height; h++) {
+				foreach(MazeDirections dir in directions) {
+					Memory.SetString("$" + name + "_" + w + "_" + h + "_" + dir, (open[w, h] & (int)dir) != 0 ? "true" : "false");
+				}
+				Memory.SetString("$" + name + "_" + w + "_" + h + "_FINISH", (w == exitX && h == exitY) ? "true" : "false");
+			}
+		}
+	}
+
+	private static int StepX(MazeDirections dir) {
+		switch(dir) {
+		case MazeDirections.EAST:
+			return 1;
+		case MazeDirections.WEST:
+			return -1;
+		default:
+			return 0;
+		}
+	}
+
+	private static int StepY(MazeDirections dir) {
+		switch(dir) {
+		case MazeDirections.NORTH:
+			return 1;
+		case MazeDirections.SOUTH:
+			return -1;
+		default:
+			return 0;
+		}
+	}
+
+	private static MazeDirections Opposite(MazeDirections dir) {
+		switch(dir) {
+		case MazeDirections.NORTH:
+			return MazeDirections.SOUTH;
+		case MazeDirections.SOUTH:
+			return MazeDirections.NORTH;
+		case MazeDirections.EAST:
+			return MazeDirections.WEST;
+		default:
+			return MazeDirections.EAST;
+		}
+	}
+}

@@ -1,0 +1,18 @@
+// Stand-in for RagePixelRow (a row of a RagePixel sprite sheet: one sprite and its named animations).
+public class RagePixelRow {
+	public string name;
+	public RagePixelAnimation[] animations;
+
+	public RagePixelRow(string name, RagePixelAnimation[] animations) {
+		this.name = name;
+		this.animations = animations;
+	}
+
+	// The animation of this row with that name, or null when the row has none.
+	public RagePixelAnimation GetAnimationByName(string animationName) {
+		foreach (RagePixelAnimation animation in animations) {
+			if (animation.name == animationName) return animation;
+		}
+		return null;
+	}
+}

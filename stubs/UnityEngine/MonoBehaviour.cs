@@ -1,0 +1,121 @@
+// Stand-in for the Unity engine: UnityEngine.MonoBehaviour — the game's scripts. The messages (Awake, OnEnable,
+// Start, Update, LateUpdate, OnDisable, OnDestroy, ...) are found by reflection, any visibility; coroutines and
+// Invoke are run by PlayerLoop.
+using System;
+using System.Collections;
+using System.Reflection;
+
+namespace UnityEngine
+{
+	public class MonoBehaviour : Behaviour
+	{
+		internal bool awoken;
+		internal bool enableCalled;
+		internal bool started;
+
+		// ---- lifecycle ----
+
+		internal override void EngineActivate()
+		{
+			if (!awoken)
+			{
+				awoken = true;
+				PlayerLoop.Register(this);
+				ScriptMethods.Call(this, "Awake");
+			}
+			if (enabled) EngineEnable();
+		}
+
+		internal override void EngineEnable()
+		{
+			if (!awoken || enableCalled || !isActiveAndEnabled) return;
+			enableCalled = true;
+			ScriptMethods.Call(this, "OnEnable");
+		}
+
+		internal override void EngineDisable()
+		{
+			if (!enableCalled) return;
+			enableCalled = false;
+			ScriptMethods.Call(this, "OnDisable");
+		}
+
+		internal override void EngineDeactivate()
+		{
+			EngineDisable();
+			PlayerLoop.StopCoroutines(this, null);
+		}
+
+		internal override void EngineDestroy()
+		{
+			if (awoken) ScriptMethods.Call(this, "OnDestroy");
+		}
+
+		// Leaves the frame loop: coroutines, invokes, updates.
+		internal void Forget()
+		{
+			PlayerLoop.StopCoroutines(this, null);
+			PlayerLoop.CancelInvokes(this, null);
+			PlayerLoop.Unregister(this);
+		}
+
+		// ---- coroutines ----
+
+		public Coroutine StartCoroutine(IEnumerator routine) => StartCoroutine(routine, null);
+
+		public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);
+
+		public Coroutine StartCoroutine(string methodName, object value)
+		{
+			MethodInfo m = ScriptMethods.FindMessage(GetType(), methodName, value);
+			if (m == null || !typeof(IEnumerator).IsAssignableFrom(m.ReturnType))
+			{
+				Debug.LogError("Coroutine '" + methodName + "' couldn't be started on " + name + ": no such method returning IEnumerator");
+				return null;
+			}
+			object[] args = m.GetParameters().Length == 0 ? null : new[] { value };
+			IEnumerator routine;
+			try { routine = (IEnumerator)m.Invoke(this, args); }
+			catch (TargetInvocationException e) { PlayerLoop.LogException(e.InnerException ?? e); return null; }
+			return StartCoroutine(routine, methodName);
+		}
+
+		internal Coroutine StartCoroutine(IEnumerator routine, string methodName)
+		{
+			if (routine == null) throw new NullReferenceException("routine is null");
+			if (destroyed || m_GameObject == null || !m_GameObject.activeInHierarchy)
+			{
+				Debug.LogError("Coroutine couldn't be started because the the game object '" + name + "' is inactive!");
+				return null;
+			}
+			var co = new Coroutine(this, routine, methodName);
+			PlayerLoop.coroutines.Add(co);
+			co.Advance();
+			return co;
+		}
+
+		// As in Unity, the string form only stops coroutines that were started by name.
+		public void StopCoroutine(string methodName) => PlayerLoop.StopCoroutines(this, co => co.methodName == methodName);
+
+		public void StopCoroutine(IEnumerator routine) => PlayerLoop.StopCoroutines(this, co => ReferenceEquals(co.routine, routine));
+
+		public void StopCoroutine(Coroutine routine)
+		{
+			if (routine != null) PlayerLoop.StopCoroutines(this, co => ReferenceEquals(co, routine));
+		}
+
+		public void StopAllCoroutines() => PlayerLoop.StopCoroutines(this, null);
+
+		// ---- Invoke ----
+
+		public void Invoke(string methodName, float time) => PlayerLoop.AddInvoke(this, methodName, time);
+
+		public void CancelInvoke() => PlayerLoop.CancelInvokes(this, null);
+
+		public void CancelInvoke(string methodName) => PlayerLoop.CancelInvokes(this, methodName);
+
+		public bool IsInvoking(string methodName) => PlayerLoop.IsInvoking(this, methodName);
+
+		public static void print(object message) => Debug.Log(message);
+	}
+}

@@ -1,0 +1,9 @@
+// Stand-in for the Unity engine: UnityEngine.Touch (there are never touches here; Input.touches is empty).
+namespace UnityEngine
+{
+	public struct Touch
+	{
+		public Vector2 position { get; set; }
+		public TouchPhase phase { get; set; }
+	}
+}

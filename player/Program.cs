@@ -30,7 +30,7 @@ public static class Program
 			string arg = parts.Length > 1 ? parts[1] : string.Empty;
 			float seconds = 1f;
 			if (buttons.ContainsKey(command)) Input.PressButton(buttons[command]);
-			else if (command == "type") Input.Type(arg);
+			else if (command == "type") Type(arg);
 			else if (command == "click") { if (!Click(arg)) continue; }
 			else if (command == "wait") seconds = float.Parse(arg, System.Globalization.CultureInfo.InvariantCulture);
 			else if (command == "quit") { Application.Quit(); break; }
@@ -41,7 +41,7 @@ public static class Program
 	}
 
 	// Unity's first scene: the camera with the scene root and the transition overlay, and Startup's inspector values.
-	static void BuildFirstScene()
+	public static void BuildFirstScene()
 	{
 		GameObject camera = new GameObject("Main Camera", typeof(Camera), typeof(CameraResize));
 		camera.GetComponent<Camera>().orthographicSize = 80;
@@ -51,11 +51,16 @@ public static class Program
 		GameObject overlay = new GameObject("TransitionOverlay", typeof(RagePixelSprite));
 		overlay.transform.parent = overlayRoot.transform;
 
-		GameObject startupObject = new GameObject("Startup");
-		Startup startup = startupObject.AddComponent<Startup>();
+		AddStartup();
+	}
+
+	public static Startup AddStartup()
+	{
+		Startup startup = new GameObject("Startup").AddComponent<Startup>();
 		startup.version = "v1.0";
 		startup.versionValue = 100;
 		startup.copyBakedSavesOnLaunch = true;
+		return startup;
 	}
 
 	static bool Click(string name)
@@ -74,6 +79,15 @@ public static class Program
 		return true;
 	}
 
+	// The on-screen keyboard takes one character a frame, as typed keys come.
+	static void Type(string text)
+	{
+		foreach (char c in text) {
+			Input.Type(c.ToString());
+			PlayerLoop.Step();
+		}
+	}
+
 	static void Run(float seconds)
 	{
 		PlayerLoop.Run(seconds);
@@ -85,19 +99,19 @@ public static class Program
 	}
 
 	// Every visible text, the highlighted menu line marked with '>', then the active menu and its selection.
-	static string Screenshot()
+	public static string Screenshot()
 	{
 		StringBuilder sb = new StringBuilder("---- screen ----\n");
 		List<string> highlighted = new List<string>();
 		foreach (TextMenu menu in UnityEngine.Object.FindObjectsOfType<TextMenu>()) {
-			string text = menu.HighlightedText();
+			string text = LanguageManager.Check(menu.HighlightedText());
 			if (text != string.Empty) highlighted.Add(text.Trim());
 		}
 		foreach (RagePixelText text in UnityEngine.Object.FindObjectsOfType<RagePixelText>()) {
-			if (!text.gameObject.activeInHierarchy || text.PlainText.Trim().Length == 0) continue;
+			if (!text.gameObject.activeInHierarchy || text.PlainText.Trim().Length == 0 || !InView(text)) continue;
 			foreach (string row in text.PlainText.Split('\n')) {
 				if (row.Trim().Length == 0) continue;
-				sb.Append(highlighted.Contains(row.Trim()) ? "> " : "  ").Append(row.TrimEnd()).Append('\n');
+				sb.Append(highlighted.Exists(h => row.Trim().StartsWith(h)) ? "> " : "  ").Append(row.TrimEnd()).Append('\n');
 			}
 		}
 		Menu active = MenuManager.ActiveMenu();
@@ -107,9 +121,20 @@ public static class Program
 			if (setMenu != null && setMenu.selected != null && setMenu.selected.item != null)
 				sb.Append(": ").Append(setMenu.selected.item.name);
 			else if (active is TextMenu && ((TextMenu)active).HighlightedText() != string.Empty)
-				sb.Append(": ").Append(((TextMenu)active).HighlightedText().Trim());
+				sb.Append(": ").Append(LanguageManager.Check(((TextMenu)active).HighlightedText()).Trim());
 			sb.Append("]\n");
 		}
 		return sb.ToString();
+	}
+
+	// Whether the text lies at least partly inside the camera's view.
+	static bool InView(RagePixelText text)
+	{
+		Camera camera = Camera.main;
+		Bounds bounds = text.GetComponent<Renderer>().bounds;
+		float halfHeight = camera.orthographicSize, halfWidth = halfHeight * Screen.width / Screen.height;
+		Vector3 centre = camera.transform.position;
+		return bounds.max.x > centre.x - halfWidth && bounds.min.x < centre.x + halfWidth
+			&& bounds.max.y > centre.y - halfHeight && bounds.min.y < centre.y + halfHeight;
 	}
 }

@@ -59,7 +59,6 @@ public class RagePixelText : MonoBehaviour {
 	}
 
 	void Awake() {
-		if (GetComponent<Renderer>() == null) gameObject.AddComponent<Renderer>();
 		refreshMesh(true);
 	}
 
@@ -169,6 +168,7 @@ public class RagePixelText : MonoBehaviour {
 		int lines = glyphs.Count == 0 ? 0 : row + 1;
 		float width = widest * advance;
 		float height = lines * textLeading;
+		if (GetComponent<Renderer>() == null) gameObject.AddComponent<Renderer>();
 		GetComponent<Renderer>().SetLocalBounds(new Vector3(width * 0.5f, -height * 0.5f, 0), new Vector3(width, height, 0));
 
 		// 4. the click objects

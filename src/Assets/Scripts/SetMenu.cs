@@ -215,6 +215,8 @@ public class SetMenu : Menu {
 			cursor.Colliders.Add(box);
 		}
 
+		//Clicked on release: the interaction menu opened by the click must not take the release as a tap outside it
+		cursor.triggerOnRelease = true;
 		if(inRegion){
 			cursor.activeRegion = activeRegion;
 		}

@@ -44,8 +44,11 @@ public abstract class InputHandler : MonoBehaviour {
 	/// </summary>
 	protected abstract int InputFlags();
 
+	/// <summary>
+	/// The input flags this handler hears now: none while its object is inactive
+	/// </summary>
 	public virtual int GetInputFlags() {
-		return InputFlags();
+		return gameObject.activeInHierarchy ? InputFlags() : 0;
 	}
 
 	public virtual void HandleInput(InputEvent inputEvent) {

@@ -31,10 +31,10 @@ public class ChaseWidget : Menu
     private int chaserX, chaserY;
     private bool finished;
 
-    public override void Awake()
+    void Start()
     {
         ResetPositions();
-        base.Awake();
+        UpdateMenu();
     }
 
     void ResetPositions()
@@ -193,6 +193,9 @@ public class ChaseWidget : Menu
 
     public override void UpdateMenu()
     {
+        if (height == 0)
+            return;
+
         string grid = string.Empty;
         for (int y = 0; y < height; y++)
         {

@@ -1,0 +1,54 @@
+using System;
+using System.IO;
+using UnityEngine;
+
+// The game as the player starts it, for the tests: one first scene per test run (the managers live on),
+// Memory in a temporary folder, and a launch that begins again from Startup with the scene root cleared.
+public static class GameHarness
+{
+	static bool built;
+
+	static GameHarness()
+	{
+		Environment.SetEnvironmentVariable("GAME_DATA_PATH", Directory.CreateTempSubdirectory("game-tests").FullName);
+	}
+
+	public static void Launch()
+	{
+		if (!built) {
+			built = true;
+			Program.BuildFirstScene();
+			return;
+		}
+		SceneManager.Instance.StopAllCoroutines();
+		foreach (Transform child in Camera.main.transform.GetChild(0))
+			UnityEngine.Object.Destroy(child.gameObject);
+		PlayerLoop.Step();
+		Program.AddStartup();
+	}
+
+	// Launches and goes on from the title screen to the main menu.
+	public static PanelMenu LaunchToMainMenu()
+	{
+		Launch();
+		Run(8);
+		Press("SELECT", 8);
+		return MenuManager.ActiveMenu() as PanelMenu;
+	}
+
+	public static void Run(float seconds)
+	{
+		PlayerLoop.Run(seconds);
+	}
+
+	public static void Press(string button, float seconds = 1)
+	{
+		Input.PressButton(button);
+		PlayerLoop.Run(seconds);
+	}
+
+	public static string Screen()
+	{
+		return Program.Screenshot();
+	}
+}

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Runtime.CompilerServices;
 using UnityEngine;
 
 // The game as the player starts it, for the tests: one first scene per test run (the managers live on),
@@ -8,7 +9,9 @@ public static class GameHarness
 {
 	static bool built;
 
-	static GameHarness()
+	// Before anything touches Memory.
+	[ModuleInitializer]
+	internal static void UseTemporaryDataFolder()
 	{
 		Environment.SetEnvironmentVariable("GAME_DATA_PATH", Directory.CreateTempSubdirectory("game-tests").FullName);
 	}

@@ -102,16 +102,18 @@ public static class Program
 	public static string Screenshot()
 	{
 		StringBuilder sb = new StringBuilder("---- screen ----\n");
-		List<string> highlighted = new List<string>();
+		Dictionary<RagePixelText, string> highlighted = new Dictionary<RagePixelText, string>();
 		foreach (TextMenu menu in UnityEngine.Object.FindObjectsOfType<TextMenu>()) {
-			string text = LanguageManager.Check(menu.HighlightedText());
-			if (text != string.Empty) highlighted.Add(text.Trim());
+			string line = LanguageManager.Check(menu.HighlightedText()).Trim();
+			if (line != string.Empty && menu.textObject != null) highlighted[menu.textObject] = line;
 		}
 		foreach (RagePixelText text in UnityEngine.Object.FindObjectsOfType<RagePixelText>()) {
 			if (!text.gameObject.activeInHierarchy || text.PlainText.Trim().Length == 0 || !InView(text)) continue;
+			string line;
+			highlighted.TryGetValue(text, out line);
 			foreach (string row in text.PlainText.Split('\n')) {
 				if (row.Trim().Length == 0) continue;
-				sb.Append(highlighted.Exists(h => row.Trim().StartsWith(h)) ? "> " : "  ").Append(row.TrimEnd()).Append('\n');
+				sb.Append(line != null && row.Trim().StartsWith(line) ? "> " : "  ").Append(row.TrimEnd()).Append('\n');
 			}
 		}
 		Menu active = MenuManager.ActiveMenu();

@@ -9,7 +9,11 @@ using System.Collections.Generic;
 public class MazeGenerator {
 	public enum MazeDirections { NORTH = 1, SOUTH = 2, EAST = 4, WEST = 8 };
 
+	//per direction: the step it takes and the direction back
 	private static MazeDirections[] directions = { MazeDirections.NORTH, MazeDirections.SOUTH, MazeDirections.EAST, MazeDirections.WEST };
+	private static int[] stepX = { 0, 0, 1, -1 };
+	private static int[] stepY = { 1, -1, 0, 0 };
+	private static MazeDirections[] opposite = { MazeDirections.SOUTH, MazeDirections.NORTH, MazeDirections.WEST, MazeDirections.EAST };
 
 	public int cellSize;
 
@@ -28,12 +32,12 @@ public class MazeGenerator {
 			int x = path.Peek() % width;
 			int y = path.Peek() / width;
 
-			List<MazeDirections> options = new List<MazeDirections>();
-			foreach(MazeDirections dir in directions) {
-				int nx = x + StepX(dir);
-				int ny = y + StepY(dir);
+			List<int> options = new List<int>();
+			for(int d = 0; d < directions.Length; d++) {
+				int nx = x + stepX[d];
+				int ny = y + stepY[d];
 				if(nx >= 0 && nx < width && ny >= 0 && ny < height && !visited[nx, ny]) {
-					options.Add(dir);
+					options.Add(d);
 				}
 			}
 
@@ -42,11 +46,11 @@ public class MazeGenerator {
 				continue;
 			}
 
-			MazeDirections go = options[Random.Range(0, options.Count)];
-			int cx = x + StepX(go);
-			int cy = y + StepY(go);
-			open[x, y] |= (int)go;
-			open[cx, cy] |= (int)Opposite(go);
+			int go = options[Random.Range(0, options.Count)];
+			int cx = x + stepX[go];
+			int cy = y + stepY[go];
+			open[x, y] |= (int)directions[go];
+			open[cx, cy] |= (int)opposite[go];
 			visited[cx, cy] = true;
 			path.Push(cy * width + cx);
 
@@ -65,41 +69,6 @@ public class MazeGenerator {
 				}
 				Memory.SetString("$" + name + "_" + w + "_" + h + "_FINISH", (w == exitX && h == exitY) ? "true" : "false");
 			}
-		}
-	}
-
-	private static int StepX(MazeDirections dir) {
-		switch(dir) {
-		case MazeDirections.EAST:
-			return 1;
-		case MazeDirections.WEST:
-			return -1;
-		default:
-			return 0;
-		}
-	}
-
-	private static int StepY(MazeDirections dir) {
-		switch(dir) {
-		case MazeDirections.NORTH:
-			return 1;
-		case MazeDirections.SOUTH:
-			return -1;
-		default:
-			return 0;
-		}
-	}
-
-	private static MazeDirections Opposite(MazeDirections dir) {
-		switch(dir) {
-		case MazeDirections.NORTH:
-			return MazeDirections.SOUTH;
-		case MazeDirections.SOUTH:
-			return MazeDirections.NORTH;
-		case MazeDirections.EAST:
-			return MazeDirections.WEST;
-		default:
-			return MazeDirections.EAST;
 		}
 	}
 }

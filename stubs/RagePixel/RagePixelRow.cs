@@ -1,10 +1,8 @@
 // Stand-in for RagePixelRow (a row of a RagePixel sprite sheet: one sprite and its named animations).
 public class RagePixelRow {
-	public string name;
 	public RagePixelAnimation[] animations;
 
-	public RagePixelRow(string name, RagePixelAnimation[] animations) {
-		this.name = name;
+	public RagePixelRow(RagePixelAnimation[] animations) {
 		this.animations = animations;
 	}
 

@@ -11,7 +11,7 @@ public class RagePixelSprite : MonoBehaviour {
 	// No member may be -1: AnimationManager takes -1 as "no mode".
 	public enum AnimationMode { PlayOnce, Loop, PingPong, LoopReverse, PlayOnceReverse }
 
-	public const float PLACEHOLDER_ANIMATION_TIME = 0.5f;
+	private const float PLACEHOLDER_ANIMATION_TIME = 0.5f;
 
 	public string spriteName = string.Empty;
 	public RagePixelAnimation[] animations = new RagePixelAnimation[0];
@@ -52,7 +52,7 @@ public class RagePixelSprite : MonoBehaviour {
 	}
 
 	public RagePixelRow GetCurrentRow() {
-		return new RagePixelRow(spriteName, animations);
+		return new RagePixelRow(animations);
 	}
 
 	public bool HasAnimation(string name) {

@@ -17,13 +17,12 @@ public class RagePixelText : MonoBehaviour {
 	public enum BlinkStyle { blink, cycle }
 
 	public class TextCollider {
-		public string id;
 		public CursorCollider cursorCollider;
 		// Pixels the span's glyphs hang below its box: none on the fixed grid.
 		public int hangValue;
 	}
 
-	public const int GLYPH_WIDTH = 5;
+	private const int GLYPH_WIDTH = 5;
 
 	public string text = string.Empty;
 	public int textKerning = 1;
@@ -203,7 +202,6 @@ public class RagePixelText : MonoBehaviour {
 			box.offset = new Vector2((left + right) * 0.5f, (top + bottom) * 0.5f);
 
 			TextCollider textCollider = new TextCollider();
-			textCollider.id = span.id;
 			textCollider.cursorCollider = span.gameObject.AddComponent<CursorCollider>();
 			textCollider.cursorCollider.Colliders.Add(box);
 			if (span.dict) {

@@ -9,8 +9,7 @@ namespace UnityEngine
 		// Raised once when Quit() is first called (Unity's event name); the player ends its loop on it.
 		public static event Action quitting;
 
-		// True once Quit() was called.
-		public static bool isQuitRequested { get; private set; }
+		static bool quitRequested;
 
 		public static bool runInBackground;
 
@@ -29,8 +28,8 @@ namespace UnityEngine
 
 		public static void Quit()
 		{
-			if (isQuitRequested) return;
-			isQuitRequested = true;
+			if (quitRequested) return;
+			quitRequested = true;
 			quitting?.Invoke();
 		}
 

@@ -8,11 +8,5 @@ namespace UnityEngine
 		internal AsyncOperation() { doneFrame = Time.frameCount + 1; }
 
 		public bool isDone => Time.frameCount >= doneFrame;
-
-		public float progress => isDone ? 1f : 0.9f;
-
-		public bool allowSceneActivation { get; set; } = true;
-
-		public int priority { get; set; }
 	}
 }

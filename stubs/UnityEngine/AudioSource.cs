@@ -6,7 +6,6 @@ namespace UnityEngine
 	{
 		[SerializeField] AudioClip m_Clip;
 		[SerializeField] float m_Volume = 1f;
-		[SerializeField] float m_Pitch = 1f;
 		[SerializeField] bool m_Loop;
 		[SerializeField] bool m_Mute;
 		[SerializeField] bool m_PlayOnAwake = true;
@@ -20,19 +19,11 @@ namespace UnityEngine
 
 		public AudioClip clip { get => m_Clip; set => m_Clip = value; }
 		public float volume { get => m_Volume; set => m_Volume = Mathf.Clamp01(value); }
-		public float pitch { get => m_Pitch; set => m_Pitch = value; }
 		public bool loop { get => m_Loop; set => m_Loop = value; }
 		public bool mute { get => m_Mute; set => m_Mute = value; }
 		public bool playOnAwake { get => m_PlayOnAwake; set => m_PlayOnAwake = value; }
 		public float spatialBlend { get => m_SpatialBlend; set => m_SpatialBlend = value; }
 		public float dopplerLevel { get => m_DopplerLevel; set => m_DopplerLevel = value; }
-
-		// Playback position in seconds.
-		public float time
-		{
-			get => (float)Position();
-			set => Seek(value);
-		}
 
 		public int timeSamples
 		{
@@ -72,23 +63,10 @@ namespace UnityEngine
 			paused = true;
 		}
 
-		public void UnPause()
-		{
-			if (!paused) return;
-			paused = false;
-			startTime = Time.timeAsDouble - pausedPosition;
-		}
-
-		public void PlayOneShot(AudioClip clip) { }
-		public void PlayOneShot(AudioClip clip, float volumeScale) { }
-
 		double Position()
 		{
-			if (!playing) return pausedPosition;
-			if (paused) return pausedPosition;
-			double pos = Time.timeAsDouble - startTime;
-			if (m_Clip != null && m_Loop && m_Clip.length > 0) pos %= m_Clip.length;
-			return pos;
+			if (!playing || paused) return pausedPosition;
+			return Time.timeAsDouble - startTime;
 		}
 
 		void Seek(double seconds)

@@ -10,7 +10,6 @@ namespace UnityEngine
 		static readonly List<Camera> all = new List<Camera>();
 
 		[SerializeField] float m_OrthographicSize = 5f;
-		[SerializeField] Color m_BackgroundColor = new Color(0f, 0f, 0f, 1f);
 
 		public Camera() { all.Add(this); }
 
@@ -27,11 +26,6 @@ namespace UnityEngine
 		}
 
 		public float orthographicSize { get => m_OrthographicSize; set => m_OrthographicSize = value; }
-		public bool orthographic { get => true; set { } }
-		public Color backgroundColor { get => m_BackgroundColor; set => m_BackgroundColor = value; }
-		public float aspect => Screen.height == 0 ? 1f : (float)Screen.width / Screen.height;
-		public int pixelWidth => Screen.width;
-		public int pixelHeight => Screen.height;
 
 		float UnitsPerPixel => Screen.height == 0 ? 1f : 2f * m_OrthographicSize / Screen.height;
 

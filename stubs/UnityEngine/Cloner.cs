@@ -28,7 +28,6 @@ namespace UnityEngine
 				return CloneTree(comp.gameObject, position, comp);
 			Object copy = original.ShallowClone();
 			copy.destroyed = false;
-			copy.destroyPending = false;
 			CopyFields(original, copy, o => o, 0);
 			copy.name = original.name + "(Clone)";
 			return copy;

@@ -39,7 +39,7 @@ namespace UnityEngine
 			{
 				case Wait.Frame: return Time.frameCount >= readyFrame;
 				case Wait.Seconds: return Time.frameCount >= readyFrame && Time.timeAsDouble + 1e-6 >= readyTime;
-				case Wait.Operation: return Time.frameCount >= readyFrame && (operation == null || operation.isDone);
+				case Wait.Operation: return Time.frameCount >= readyFrame && operation.isDone;
 				default: return false;
 			}
 		}

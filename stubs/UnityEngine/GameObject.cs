@@ -7,8 +7,6 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-	public enum SendMessageOptions { RequireReceiver = 0, DontRequireReceiver = 1 }
-
 	public sealed class GameObject : Object
 	{
 		// Roots of the scene, in creation order (templates are not here).
@@ -26,9 +24,8 @@ namespace UnityEngine
 
 		public GameObject(string name, params Type[] components) : this(name, false)
 		{
-			if (components != null)
-				foreach (Type t in components)
-					AddComponent(t);
+			foreach (Type t in components)
+				AddComponent(t);
 		}
 
 		internal GameObject(string name, bool asset)
@@ -134,10 +131,6 @@ namespace UnityEngine
 
 		public Component AddComponent(Type componentType)
 		{
-			if (componentType == null || !typeof(Component).IsAssignableFrom(componentType) || componentType.IsAbstract)
-				throw new ArgumentException("AddComponent: " + componentType + " is not a concrete Component type");
-			if (componentType == typeof(Transform))
-				return m_Transform;
 			var c = (Component)Activator.CreateInstance(componentType, true);
 			Attach(c);
 			if (activeInHierarchy) c.EngineActivate();
@@ -165,58 +158,24 @@ namespace UnityEngine
 			return list.ToArray();
 		}
 
-		public Component[] GetComponents(Type type)
+		public T GetComponentInChildren<T>()
 		{
-			var list = new List<Component>();
-			foreach (Component c in components)
-				if (!c.destroyed && type.IsInstanceOfType(c)) list.Add(c);
-			return list.ToArray();
-		}
-
-		public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
-
-		public T GetComponentInChildren<T>(bool includeInactive)
-		{
-			Component c = GetComponentInChildren(typeof(T), includeInactive);
+			Component c = GetComponentInChildren(typeof(T));
 			return c == null ? default(T) : (T)(object)c;
 		}
 
-		public Component GetComponentInChildren(Type type) => GetComponentInChildren(type, false);
-
-		public Component GetComponentInChildren(Type type, bool includeInactive)
+		// The first component of that type on this object or below it, active objects only.
+		Component GetComponentInChildren(Type type)
 		{
-			if (!includeInactive && !activeInHierarchy) return null;
+			if (!activeInHierarchy) return null;
 			Component found = GetComponent(type);
 			if (found != null) return found;
 			foreach (Transform child in m_Transform.m_Children)
 			{
-				found = child.gameObject.GetComponentInChildren(type, includeInactive);
+				found = child.gameObject.GetComponentInChildren(type);
 				if (found != null) return found;
 			}
 			return null;
-		}
-
-		public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
-
-		public T[] GetComponentsInChildren<T>(bool includeInactive)
-		{
-			var list = new List<T>();
-			foreach (GameObject go in Subtree())
-				if (includeInactive || go.activeInHierarchy)
-					foreach (Component c in go.components)
-						if (!c.destroyed && c is T t) list.Add(t);
-			return list.ToArray();
-		}
-
-		public T GetComponentInParent<T>()
-		{
-			for (Transform t = m_Transform; t != null; t = t.m_Parent)
-			{
-				if (!t.gameObject.activeInHierarchy) continue;
-				Component c = t.gameObject.GetComponent(typeof(T));
-				if (c != null) return (T)(object)c;
-			}
-			return default(T);
 		}
 
 		// ---- lookup ----
@@ -256,14 +215,11 @@ namespace UnityEngine
 
 		// ---- messages ----
 
-		public void SendMessage(string methodName) => SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
+		public void SendMessage(string methodName) => SendMessage(methodName, null);
 
-		public void SendMessage(string methodName, object value) => SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
-
-		public void SendMessage(string methodName, SendMessageOptions options) => SendMessage(methodName, null, options);
-
-		// Calls the method (any visibility, no parameter or one) on every MonoBehaviour of this object.
-		public void SendMessage(string methodName, object value, SendMessageOptions options)
+		// Calls the method (any visibility, no parameter or one) on every MonoBehaviour of this object; an error
+		// is logged when none has it.
+		public void SendMessage(string methodName, object value)
 		{
 			if (destroyed || !activeInHierarchy) return;
 			bool received = false;
@@ -276,7 +232,7 @@ namespace UnityEngine
 				object[] args = m.GetParameters().Length == 0 ? null : new[] { ConvertArg(value, m.GetParameters()[0].ParameterType) };
 				ScriptMethods.Invoke(mb, m, args);
 			}
-			if (!received && options == SendMessageOptions.RequireReceiver)
+			if (!received)
 				Debug.LogError("SendMessage " + methodName + " has no receiver! (" + name + ")");
 		}
 

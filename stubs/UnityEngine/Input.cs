@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine: UnityEngine.Input, fed by the player and the tests instead of devices.
 // Feed calls are queued and take effect at the next frame (PlayerLoop calls NextFrame at the start of
-// every frame). No touches, no axes, no joysticks.
+// every frame). No keys, no touches, no axes, no joysticks.
 using System.Collections.Generic;
 using System.Text;
 
@@ -10,43 +10,32 @@ namespace UnityEngine
 	{
 		// queued by the feed API for the next frame
 		static readonly HashSet<string> queuedButtons = new HashSet<string>();
-		static readonly HashSet<KeyCode> queuedKeys = new HashSet<KeyCode>();
 		static readonly StringBuilder queuedText = new StringBuilder();
 		static Vector3? queuedMouse;
 		static readonly List<KeyValuePair<int, bool>> queuedMouseButtons = new List<KeyValuePair<int, bool>>();
 
 		// this frame's state
-		static readonly HashSet<string> buttonsDown = new HashSet<string>(), buttonsUp = new HashSet<string>();
-		static readonly HashSet<KeyCode> keysDown = new HashSet<KeyCode>(), keysUp = new HashSet<KeyCode>();
-		static readonly HashSet<int> mouseHeld = new HashSet<int>(), mouseDown = new HashSet<int>(), mouseUp = new HashSet<int>();
+		static readonly HashSet<string> buttonsDown = new HashSet<string>();
+		static readonly HashSet<int> mouseHeld = new HashSet<int>(), mouseDown = new HashSet<int>();
 
 		public static string inputString { get; private set; } = "";
 		public static Vector3 mousePosition { get; private set; }
 		public static int touchCount => 0;
 		public static Touch[] touches => new Touch[0];
 
-		// A pressed button/key is down (GetButtonDown and GetButton) for one frame only.
+		// A pressed button is down (GetButtonDown and GetButton) for one frame only.
 		public static bool GetButtonDown(string buttonName) => buttonsDown.Contains(buttonName);
 		public static bool GetButton(string buttonName) => buttonsDown.Contains(buttonName);
-		public static bool GetButtonUp(string buttonName) => buttonsUp.Contains(buttonName);
-		public static bool GetKeyDown(KeyCode key) => keysDown.Contains(key);
-		public static bool GetKey(KeyCode key) => keysDown.Contains(key);
-		public static bool GetKeyUp(KeyCode key) => keysUp.Contains(key);
+		public static bool GetKeyDown(KeyCode key) => false;
 		public static float GetAxis(string axisName) => 0f;
-		public static float GetAxisRaw(string axisName) => 0f;
 		public static string[] GetJoystickNames() => new string[0];
 		public static bool GetMouseButton(int button) => mouseHeld.Contains(button);
 		public static bool GetMouseButtonDown(int button) => mouseDown.Contains(button);
-		public static bool GetMouseButtonUp(int button) => mouseUp.Contains(button);
 
 		// ---- feed API (player and tests) ----
 
-		// The button (UP, DOWN, LEFT, RIGHT, SELECT, BACK, BACK_NO_KB, PAUSE) is down during the next frame only;
-		// GetButtonUp is true the frame after (unless it is pressed again then).
+		// The button (UP, DOWN, LEFT, RIGHT, SELECT, BACK, BACK_NO_KB, PAUSE) is down during the next frame only.
 		public static void PressButton(string name) { queuedButtons.Add(name); }
-
-		// The key is down during the next frame only; GetKeyUp the frame after.
-		public static void PressKey(KeyCode key) { queuedKeys.Add(key); }
 
 		// inputString holds the text during the next frame ("\b" = backspace, "\n" = enter, as in Unity).
 		public static void Type(string text) { queuedText.Append(text); }
@@ -59,20 +48,12 @@ namespace UnityEngine
 		public static void SetMouseButton(int button, bool down) { queuedMouseButtons.Add(new KeyValuePair<int, bool>(button, down)); }
 
 		// Called by PlayerLoop at the start of every frame: the queued feed becomes this frame's state and the
-		// previous frame's down/up edges are cleared.
+		// previous frame's presses are cleared.
 		internal static void NextFrame()
 		{
-			buttonsUp.Clear();
-			foreach (string b in buttonsDown) if (!queuedButtons.Contains(b)) buttonsUp.Add(b);
 			buttonsDown.Clear();
 			buttonsDown.UnionWith(queuedButtons);
 			queuedButtons.Clear();
-
-			keysUp.Clear();
-			foreach (KeyCode k in keysDown) if (!queuedKeys.Contains(k)) keysUp.Add(k);
-			keysDown.Clear();
-			keysDown.UnionWith(queuedKeys);
-			queuedKeys.Clear();
 
 			inputString = queuedText.ToString();
 			queuedText.Clear();
@@ -80,7 +61,6 @@ namespace UnityEngine
 			if (queuedMouse.HasValue) { mousePosition = queuedMouse.Value; queuedMouse = null; }
 
 			mouseDown.Clear();
-			mouseUp.Clear();
 			var changed = new HashSet<int>();
 			for (int i = 0; i < queuedMouseButtons.Count; i++)
 			{
@@ -91,7 +71,7 @@ namespace UnityEngine
 				if (down == mouseHeld.Contains(button)) continue;  // no change
 				changed.Add(button);
 				if (down) { mouseHeld.Add(button); mouseDown.Add(button); }
-				else { mouseHeld.Remove(button); mouseUp.Add(button); }
+				else mouseHeld.Remove(button);
 			}
 		}
 	}

@@ -3,16 +3,6 @@ namespace UnityEngine
 {
 	public class Material : Object
 	{
-		public Material() { }
-
-		public Material(Material source)
-		{
-			if (source == null) return;
-			name = source.name;
-			mainTexture = source.mainTexture;
-			color = source.color;
-		}
-
 		public Texture mainTexture { get; set; }
 
 		public Color color { get; set; } = new Color(1f, 1f, 1f, 1f);

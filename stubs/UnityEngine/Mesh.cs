@@ -3,8 +3,5 @@ namespace UnityEngine
 {
 	public sealed class Mesh : Object
 	{
-		public Mesh() { }
-
-		public void Clear() { }
 	}
 }

@@ -10,15 +10,9 @@ namespace UnityEngine
 		{
 			get
 			{
-				if (m_Mesh == null) m_Mesh = new Mesh { name = gameObject != null ? gameObject.name : "" };
+				if (m_Mesh == null) m_Mesh = new Mesh { name = gameObject.name };
 				return m_Mesh;
 			}
-			set => m_Mesh = value;
-		}
-
-		public Mesh sharedMesh
-		{
-			get => m_Mesh;
 			set => m_Mesh = value;
 		}
 	}

@@ -55,7 +55,7 @@ namespace UnityEngine
 		internal void Forget()
 		{
 			PlayerLoop.StopCoroutines(this, null);
-			PlayerLoop.CancelInvokes(this, null);
+			PlayerLoop.CancelInvokes(this);
 			PlayerLoop.Unregister(this);
 		}
 
@@ -63,19 +63,16 @@ namespace UnityEngine
 
 		public Coroutine StartCoroutine(IEnumerator routine) => StartCoroutine(routine, null);
 
-		public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);
-
-		public Coroutine StartCoroutine(string methodName, object value)
+		public Coroutine StartCoroutine(string methodName)
 		{
-			MethodInfo m = ScriptMethods.FindMessage(GetType(), methodName, value);
+			MethodInfo m = ScriptMethods.Find(GetType(), methodName, 0);
 			if (m == null || !typeof(IEnumerator).IsAssignableFrom(m.ReturnType))
 			{
 				Debug.LogError("Coroutine '" + methodName + "' couldn't be started on " + name + ": no such method returning IEnumerator");
 				return null;
 			}
-			object[] args = m.GetParameters().Length == 0 ? null : new[] { value };
 			IEnumerator routine;
-			try { routine = (IEnumerator)m.Invoke(this, args); }
+			try { routine = (IEnumerator)m.Invoke(this, null); }
 			catch (TargetInvocationException e) { PlayerLoop.LogException(e.InnerException ?? e); return null; }
 			return StartCoroutine(routine, methodName);
 		}
@@ -97,25 +94,10 @@ namespace UnityEngine
 		// As in Unity, the string form only stops coroutines that were started by name.
 		public void StopCoroutine(string methodName) => PlayerLoop.StopCoroutines(this, co => co.methodName == methodName);
 
-		public void StopCoroutine(IEnumerator routine) => PlayerLoop.StopCoroutines(this, co => ReferenceEquals(co.routine, routine));
-
-		public void StopCoroutine(Coroutine routine)
-		{
-			if (routine != null) PlayerLoop.StopCoroutines(this, co => ReferenceEquals(co, routine));
-		}
-
 		public void StopAllCoroutines() => PlayerLoop.StopCoroutines(this, null);
 
 		// ---- Invoke ----
 
 		public void Invoke(string methodName, float time) => PlayerLoop.AddInvoke(this, methodName, time);
-
-		public void CancelInvoke() => PlayerLoop.CancelInvokes(this, null);
-
-		public void CancelInvoke(string methodName) => PlayerLoop.CancelInvokes(this, methodName);
-
-		public bool IsInvoking(string methodName) => PlayerLoop.IsInvoking(this, methodName);
-
-		public static void print(object message) => Debug.Log(message);
 	}
 }

@@ -1,22 +1,17 @@
 // Stand-in for the Unity engine: UnityEngine.Object — the base of every engine object. A destroyed object
 // compares equal to null; Destroy takes effect at the end of the frame; Instantiate deep-copies (Cloner).
-using System;
-
 namespace UnityEngine
 {
 	public class Object
 	{
 		string m_Name = "";
 		internal bool destroyed;
-		internal bool destroyPending;
 
 		public virtual string name
 		{
 			get => m_Name;
 			set => m_Name = value ?? "";
 		}
-
-		internal bool IsAlive => !destroyed;
 
 		public static bool operator ==(Object x, Object y)
 		{
@@ -42,13 +37,9 @@ namespace UnityEngine
 
 		// ---- destruction ----
 
-		public static void Destroy(Object obj) => PlayerLoop.ScheduleDestroy(obj, 0f);
-
-		public static void Destroy(Object obj, float t) => PlayerLoop.ScheduleDestroy(obj, t);
+		public static void Destroy(Object obj) => PlayerLoop.ScheduleDestroy(obj);
 
 		public static void DestroyObject(Object obj) => Destroy(obj);
-
-		public static void DestroyObject(Object obj, float t) => Destroy(obj, t);
 
 		public static void DestroyImmediate(Object obj) => PlayerLoop.DestroyNow(obj);
 
@@ -59,9 +50,6 @@ namespace UnityEngine
 
 		public static Object Instantiate(Object original) => Cloner.Instantiate(original, null);
 
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) =>
-			Cloner.Instantiate(original, position);
-
 		public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Instantiate(original, null);
 
 		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
@@ -69,33 +57,21 @@ namespace UnityEngine
 
 		// ---- lookup ----
 
-		// Components (or GameObjects) of that type on the active objects of the scene, in hierarchy order.
-		public static Object[] FindObjectsOfType(Type type)
+		// The components of that type on the active objects of the scene, in hierarchy order.
+		public static T[] FindObjectsOfType<T>() where T : Object
 		{
-			var list = new System.Collections.Generic.List<Object>();
+			var list = new System.Collections.Generic.List<T>();
 			foreach (GameObject root in GameObject.sceneRoots.ToArray())
 				foreach (GameObject go in root.Subtree())
 				{
 					if (!go.activeInHierarchy) continue;
-					if (type.IsInstanceOfType(go)) list.Add(go);
 					foreach (Component c in go.components)
-						if (!c.destroyed && type.IsInstanceOfType(c)) list.Add(c);
+						if (!c.destroyed && c is T t) list.Add(t);
 				}
 			return list.ToArray();
 		}
 
-		public static T[] FindObjectsOfType<T>() where T : Object =>
-			System.Array.ConvertAll(FindObjectsOfType(typeof(T)), o => (T)o);
-
-		public static Object FindObjectOfType(Type type)
-		{
-			Object[] all = FindObjectsOfType(type);
-			return all.Length == 0 ? null : all[0];
-		}
-
-		public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));
-
-		// Non-GameObject assets (Mesh, Material, ...) are copied member by member (Cloner.CloneAsset).
+		// Non-GameObject assets (Mesh) are copied member by member (Cloner.Instantiate).
 		internal Object ShallowClone() => (Object)MemberwiseClone();
 	}
 }

@@ -12,7 +12,7 @@ namespace UnityEngine
 		static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
 		internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
 		static readonly List<InvokeEntry> invokes = new List<InvokeEntry>();
-		static readonly List<KeyValuePair<Object, double>> pendingDestroy = new List<KeyValuePair<Object, double>>();
+		static readonly List<Object> pendingDestroy = new List<Object>();
 		static bool inFrame;
 		static bool endOfFramePhase;
 		static bool quitSubscribed;
@@ -90,35 +90,11 @@ namespace UnityEngine
 				Step();
 		}
 
-		/// <summary>For tests: destroys every scene object at once (OnDisable/OnDestroy run) and drops all
-		/// pending coroutines, invokes and destroys.</summary>
-		public static void Reset()
-		{
-			foreach (GameObject root in GameObject.sceneRoots.ToArray())
-				DestroyNow(root);
-			foreach (Coroutine co in coroutines) co.Stop();
-			coroutines.Clear();
-			invokes.Clear();
-			pendingDestroy.Clear();
-		}
-
-		/// <summary>Sends OnApplicationQuit to every awake script (also done when Application.Quit is called).</summary>
-		public static void ApplicationQuit() => Broadcast("OnApplicationQuit", null, false);
-
-		/// <summary>Sends OnApplicationFocus(focus) to every awake script.</summary>
-		public static void ApplicationFocus(bool focus) => Broadcast("OnApplicationFocus", focus, true);
-
-		/// <summary>Sends OnApplicationPause(paused) to every awake script.</summary>
-		public static void ApplicationPause(bool paused) => Broadcast("OnApplicationPause", paused, true);
-
-		static void Broadcast(string message, object arg, bool withArg)
+		// Sends OnApplicationQuit to every awake script when Application.Quit is called.
+		static void ApplicationQuit()
 		{
 			foreach (MonoBehaviour b in behaviours.ToArray())
-			{
-				if (b.destroyed) continue;
-				if (withArg) ScriptMethods.Call(b, message, arg);
-				else ScriptMethods.Call(b, message);
-			}
+				if (!b.destroyed) ScriptMethods.Call(b, "OnApplicationQuit");
 		}
 
 		static void SubscribeQuit()
@@ -162,14 +138,9 @@ namespace UnityEngine
 			invokes.Add(new InvokeEntry { target = target, method = method, due = Time.timeAsDouble + Math.Max(0f, delay) });
 		}
 
-		internal static void CancelInvokes(MonoBehaviour target, string method)
+		internal static void CancelInvokes(MonoBehaviour target)
 		{
-			invokes.RemoveAll(e => ReferenceEquals(e.target, target) && (method == null || e.method == method));
-		}
-
-		internal static bool IsInvoking(MonoBehaviour target, string method)
-		{
-			return invokes.Exists(e => ReferenceEquals(e.target, target) && (method == null || e.method == method));
+			invokes.RemoveAll(e => ReferenceEquals(e.target, target));
 		}
 
 		static void RunInvokes()
@@ -188,7 +159,7 @@ namespace UnityEngine
 
 		// ---- Destroy ----
 
-		internal static void ScheduleDestroy(Object obj, float delay)
+		internal static void ScheduleDestroy(Object obj)
 		{
 			if (ReferenceEquals(obj, null) || obj.destroyed) return;
 			if (obj is GameObject go && !go.inScene || obj is Component c && c.gameObject != null && !c.gameObject.inScene)
@@ -196,19 +167,18 @@ namespace UnityEngine
 				Debug.LogError("Destroying assets is not permitted to avoid data loss (" + obj.name + ")");
 				return;
 			}
-			pendingDestroy.Add(new KeyValuePair<Object, double>(obj, Time.timeAsDouble + Math.Max(0f, delay)));
+			pendingDestroy.Add(obj);
 		}
 
 		static void RunDestroys()
 		{
 			// Destroys requested while destroying (OnDestroy) are done in the same pass.
-			for (int guard = 0; guard < 100; guard++)
+			for (int guard = 0; guard < 100 && pendingDestroy.Count > 0; guard++)
 			{
-				var due = pendingDestroy.FindAll(p => p.Value <= Time.timeAsDouble + 1e-6);
-				if (due.Count == 0) return;
-				pendingDestroy.RemoveAll(p => p.Value <= Time.timeAsDouble + 1e-6);
-				foreach (var p in due)
-					DestroyNow(p.Key);
+				Object[] due = pendingDestroy.ToArray();
+				pendingDestroy.Clear();
+				foreach (Object obj in due)
+					DestroyNow(obj);
 			}
 		}
 

@@ -12,8 +12,6 @@ namespace UnityEngine
 
 		public bool enabled { get => m_Enabled; set => m_Enabled = value; }
 
-		public bool isVisible => m_Enabled && gameObject != null && gameObject.activeInHierarchy;
-
 		// A renderer always has a material to read (a blank one is made when none was set).
 		public Material material
 		{
@@ -22,12 +20,6 @@ namespace UnityEngine
 				if (m_Material == null) m_Material = new Material { name = "Default-Material (Instance)" };
 				return m_Material;
 			}
-			set => m_Material = value;
-		}
-
-		public Material sharedMaterial
-		{
-			get => m_Material;
 			set => m_Material = value;
 		}
 

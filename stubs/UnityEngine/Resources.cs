@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine: UnityEngine.Resources — assets from the folder `Resources/` beside the
-// program: `X.txt` (and Unity's other text extensions) is the TextAsset X, `X.prefab` a GameObject template
-// (PrefabLoader), `X.wav/.ogg/.mp3` an AudioClip, `X.mat` a Material. Paths are case-sensitive, '/'-separated,
-// without extension; a path with no file gives null. Assets are cached per file.
+// program: `X.txt` is the TextAsset X, `X.prefab` a GameObject template (PrefabLoader); there is no art or
+// sound. Paths are case-sensitive, '/'-separated, without extension; a path with no file gives null. Assets
+// are cached per file.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -10,29 +10,10 @@ namespace UnityEngine
 {
 	public static class Resources
 	{
-		static string s_Root;
+		static readonly string RootFolder = Path.Combine(AppContext.BaseDirectory, "Resources");
 		static readonly Dictionary<string, Object> cache = new Dictionary<string, Object>();
 
-		static readonly HashSet<string> textExtensions = new HashSet<string>
-			{ ".txt", ".bytes", ".json", ".xml", ".csv", ".tsv", ".html", ".htm", ".yaml", ".yml", ".fnt", ".md" };
-		static readonly HashSet<string> audioExtensions = new HashSet<string> { ".wav", ".ogg", ".mp3", ".aif", ".aiff" };
-		static readonly HashSet<string> textureExtensions = new HashSet<string> { ".png", ".jpg", ".jpeg" };
-
-		/// <summary>The folder assets are read from (hook, not Unity API): `Resources` beside the program
-		/// unless set; setting it drops the cache.</summary>
-		public static string RootFolder
-		{
-			get => s_Root ?? (s_Root = Path.Combine(AppContext.BaseDirectory, "Resources"));
-			set
-			{
-				s_Root = value;
-				cache.Clear();
-			}
-		}
-
 		public static Object Load(string path) => Load(path, typeof(Object));
-
-		public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
 
 		public static Object Load(string path, Type systemTypeInstance)
 		{
@@ -54,13 +35,7 @@ namespace UnityEngine
 			return null;
 		}
 
-		public static ResourceRequest LoadAsync(string path) => new ResourceRequest(Load(path));
-
 		public static ResourceRequest LoadAsync<T>(string path) where T : Object => new ResourceRequest(Load(path, typeof(T)));
-
-		public static ResourceRequest LoadAsync(string path, Type type) => new ResourceRequest(Load(path, type));
-
-		public static Object[] LoadAll(string path) => LoadAll(path, typeof(Object));
 
 		public static T[] LoadAll<T>(string path) where T : Object
 		{
@@ -70,7 +45,7 @@ namespace UnityEngine
 		}
 
 		// Every asset of that type in the folder and its subfolders.
-		public static Object[] LoadAll(string path, Type systemTypeInstance)
+		static Object[] LoadAll(string path, Type systemTypeInstance)
 		{
 			var list = new List<Object>();
 			string folder = (path ?? "").Trim('/');
@@ -89,32 +64,21 @@ namespace UnityEngine
 			return list.ToArray();
 		}
 
-		public static AsyncOperation UnloadUnusedAssets() => new AsyncOperation();
-
-		public static void UnloadAsset(Object assetToUnload) { }
-
 		// ---- files ----
 
 		static Type AssetType(string file)
 		{
 			string ext = Path.GetExtension(file);
 			if (ext == ".prefab") return typeof(GameObject);
-			if (textExtensions.Contains(ext)) return typeof(TextAsset);
-			if (audioExtensions.Contains(ext)) return typeof(AudioClip);
-			if (ext == ".mat") return typeof(Material);
-			if (textureExtensions.Contains(ext)) return typeof(Texture);
+			if (ext == ".txt") return typeof(TextAsset);
 			return null;
 		}
 
-		// The asset of `file` if it is (or, for a prefab, carries on its root) the wanted type.
+		// The asset of `file` if it is of the wanted type.
 		static Object AssetFor(string resourcePath, string file, Type wanted)
 		{
 			Type kind = AssetType(file);
-			bool component = typeof(Component).IsAssignableFrom(wanted);
-			if (!wanted.IsAssignableFrom(kind) && !(component && kind == typeof(GameObject))) return null;
-			Object asset = Cached(resourcePath, file, kind);
-			if (asset is GameObject go && component) return go.GetComponent(wanted);
-			return asset;
+			return wanted.IsAssignableFrom(kind) ? Cached(resourcePath, file, kind) : null;
 		}
 
 		static Object Cached(string resourcePath, string file, Type kind)
@@ -123,37 +87,10 @@ namespace UnityEngine
 			string name = Path.GetFileNameWithoutExtension(file);
 			if (kind == typeof(GameObject))
 				asset = PrefabLoader.Load(resourcePath, file, t => cache[file] = t);
-			else if (kind == typeof(TextAsset))
-				asset = new TextAsset(name, File.ReadAllBytes(file));
-			else if (kind == typeof(AudioClip))
-				asset = AudioClip.OfLength(name, WavLength(file));
-			else if (kind == typeof(Material))
-				asset = new Material { name = name };
 			else
-				asset = new Texture { name = name };
+				asset = new TextAsset(name, File.ReadAllText(file));
 			cache[file] = asset;
 			return asset;
-		}
-
-		// Length in seconds of a PCM .wav file (1 s for other sound files).
-		static float WavLength(string file)
-		{
-			try
-			{
-				if (!file.EndsWith(".wav")) return 1f;
-				byte[] b = File.ReadAllBytes(file);
-				int byteRate = BitConverter.ToInt32(b, 28);
-				int pos = 12;
-				while (pos + 8 <= b.Length)
-				{
-					string id = System.Text.Encoding.ASCII.GetString(b, pos, 4);
-					int size = BitConverter.ToInt32(b, pos + 4);
-					if (id == "data") return byteRate > 0 ? (float)size / byteRate : 1f;
-					pos += 8 + size + (size & 1);
-				}
-			}
-			catch (Exception) { }
-			return 1f;
 		}
 	}
 }

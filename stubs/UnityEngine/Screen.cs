@@ -11,9 +11,6 @@ namespace UnityEngine
 		public static Resolution[] resolutions =>
 			new[] { new Resolution { width = 426, height = 240, refreshRate = 60 } };
 
-		public static Resolution currentResolution =>
-			new Resolution { width = width, height = height, refreshRate = 60 };
-
 		public static void SetResolution(int width, int height, bool fullscreen)
 		{
 			Screen.width = width;

@@ -51,12 +51,6 @@ namespace UnityEngine
 			if (m != null) Invoke(mb, m, null);
 		}
 
-		internal static void Call(MonoBehaviour mb, string name, object arg)
-		{
-			MethodInfo m = Find(mb.GetType(), name, 1);
-			if (m != null) Invoke(mb, m, new[] { arg });
-		}
-
 		// A returned IEnumerator (e.g. `IEnumerator Start()`, a SendMessage target) runs as a coroutine.
 		internal static object Invoke(MonoBehaviour mb, MethodInfo m, object[] args)
 		{

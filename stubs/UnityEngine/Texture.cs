@@ -1,9 +1,7 @@
-// Stand-in for the Unity engine: UnityEngine.Texture — an image reference with a size; no pixels.
+// Stand-in for the Unity engine: UnityEngine.Texture — an image reference; no pixels.
 namespace UnityEngine
 {
 	public class Texture : Object
 	{
-		public int width { get; set; }
-		public int height { get; set; }
 	}
 }

@@ -1,5 +1,5 @@
-// Stand-in for the Unity engine: UnityEngine.TouchPhase.
+// Stand-in for the Unity engine: UnityEngine.TouchPhase (the phase the scripts check).
 namespace UnityEngine
 {
-	public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+	public enum TouchPhase { Began }
 }

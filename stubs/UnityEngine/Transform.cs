@@ -10,7 +10,6 @@ namespace UnityEngine
 		internal Transform m_Parent;
 		internal readonly List<Transform> m_Children = new List<Transform>();
 		[SerializeField] Vector3 m_LocalPosition;
-		[SerializeField] Vector3 m_LocalScale = new Vector3(1f, 1f, 1f);
 
 		internal Transform() { }
 
@@ -26,22 +25,13 @@ namespace UnityEngine
 			set => m_LocalPosition = m_Parent == null ? value : value - m_Parent.position;
 		}
 
-		public Quaternion rotation { get => Quaternion.identity; set { } }
-		public Quaternion localRotation { get => Quaternion.identity; set { } }
-
-		public Vector3 localScale
-		{
-			get => m_LocalScale;
-			set => m_LocalScale = value;
-		}
+		public Quaternion rotation => Quaternion.identity;
 
 		public Transform parent
 		{
 			get => m_Parent;
 			set => SetParent(value, true);
 		}
-
-		public void SetParent(Transform p) => SetParent(p, true);
 
 		public void SetParent(Transform p, bool worldPositionStays)
 		{
@@ -65,28 +55,9 @@ namespace UnityEngine
 			if (worldPositionStays) position = world;
 		}
 
-		public Transform root
-		{
-			get
-			{
-				Transform t = this;
-				while (t.m_Parent != null) t = t.m_Parent;
-				return t;
-			}
-		}
-
 		public int childCount => m_Children.Count;
 
 		public Transform GetChild(int index) => m_Children[index];
-
-		public int GetSiblingIndex() => m_Parent == null ? GameObject.sceneRoots.IndexOf(gameObject) : m_Parent.m_Children.IndexOf(this);
-
-		public bool IsChildOf(Transform p)
-		{
-			for (Transform t = this; t != null; t = t.m_Parent)
-				if (ReferenceEquals(t, p)) return true;
-			return false;
-		}
 
 		// A child by name, or a descendant by "a/b" path of direct-child names (inactive ones included).
 		public Transform Find(string n)

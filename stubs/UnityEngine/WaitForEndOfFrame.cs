@@ -4,6 +4,5 @@ namespace UnityEngine
 {
 	public sealed class WaitForEndOfFrame : YieldInstruction
 	{
-		public WaitForEndOfFrame() { }
 	}
 }

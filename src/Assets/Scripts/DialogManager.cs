@@ -9,13 +9,13 @@ using UnityEngine;
 /// </summary>
 public class DialogManager : MonoBehaviour {
 	private static DialogManager instance;
-	//stands in while no GUI is loaded (menus, title screen), so callers always get a manager
-	private static DialogManager fallback;
+
+	//the dialog files read so far, one cache for every GUI's manager: a new set clears it (SceneManager calls
+	//ClearAssetCache while the old GUI's manager, destroyed or not, is still the instance)
+	private static Dictionary<string, TextAsset> assetCache = new Dictionary<string, TextAsset>();
 
 	public Typewriter dialogTypewriter;
 	public TextMenu dialogMenu;
-
-	private Dictionary<string, TextAsset> assetCache = new Dictionary<string, TextAsset>();
 
 	private Tale currentTale;
 	private bool updateMemory;
@@ -26,12 +26,6 @@ public class DialogManager : MonoBehaviour {
 	private List<string> choiceNodes = new List<string>();
 
 	public static DialogManager getInstance() {
-		if(instance == null) {
-			if(fallback == null) {
-				fallback = new GameObject("DialogManager").AddComponent<DialogManager>();
-			}
-			instance = fallback;
-		}
 		return instance;
 	}
 

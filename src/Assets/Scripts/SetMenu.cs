@@ -349,42 +349,10 @@ public class SetMenu : Menu {
 
 		SetTag setTag = menuItem.item.GetComponent<SetTag>();
 
-		foreach(SetTag link in setTag.manualMenu.up) {
-			if(MenuItemFromTag(link) != null || setTag.manualMenu.noLinkIfBlank) {
-				SetMenuItem linkItem = MenuItemFromTag(link);
-				if(linkItem != null || setTag.manualMenu.noLinkIfBlank) {
-					menuItem.up = linkItem;
-					if(linkItem != null) break;
-				}
-			}
-		}
-		foreach(SetTag link in setTag.manualMenu.down) {
-			if(MenuItemFromTag(link) != null || setTag.manualMenu.noLinkIfBlank) {
-				SetMenuItem linkItem = MenuItemFromTag(link);
-				if(linkItem != null || setTag.manualMenu.noLinkIfBlank) {
-					menuItem.down = linkItem;
-					if(linkItem != null) break;
-				}
-			}
-		}
-		foreach(SetTag link in setTag.manualMenu.left) {
-			if(MenuItemFromTag(link) != null || setTag.manualMenu.noLinkIfBlank) {
-				SetMenuItem linkItem = MenuItemFromTag(link);
-				if(linkItem != null || setTag.manualMenu.noLinkIfBlank) {
-					menuItem.left = linkItem;
-					if(linkItem != null) break;
-				}
-			}
-		}
-		foreach(SetTag link in setTag.manualMenu.right) {
-			if(MenuItemFromTag(link) != null || setTag.manualMenu.noLinkIfBlank) {
-				SetMenuItem linkItem = MenuItemFromTag(link);
-				if(linkItem != null || setTag.manualMenu.noLinkIfBlank) {
-					menuItem.right = linkItem;
-					if(linkItem != null) break;
-				}
-			}
-		}
+		menuItem.up = ManualLink(setTag.manualMenu.up, setTag.manualMenu.noLinkIfBlank, menuItem.up);
+		menuItem.down = ManualLink(setTag.manualMenu.down, setTag.manualMenu.noLinkIfBlank, menuItem.down);
+		menuItem.left = ManualLink(setTag.manualMenu.left, setTag.manualMenu.noLinkIfBlank, menuItem.left);
+		menuItem.right = ManualLink(setTag.manualMenu.right, setTag.manualMenu.noLinkIfBlank, menuItem.right);
 
 		if(setTag.manualMenu.linkNavigationIfBlank) {
 			if(menuItem.right == null && setTag.manualMenu.right.Length > 0)
@@ -396,8 +364,22 @@ public class SetMenu : Menu {
 			if(menuItem.down == null && setTag.manualMenu.down.Length > 0)
 				menuItem.down = MenuItemFromTag(SceneManager.Instance.guiObjects.navigation.down);
 		}
+	}
 
-		menuItem.neighbors = "U: " + (menuItem.up == null ? " " : menuItem.up.item.name) + ", D: " + (menuItem.down == null ? " " : menuItem.down.item.name) + ", L: " + (menuItem.left == null ? " " : menuItem.left.item.name) + ", R: " + (menuItem.right == null ? " " : menuItem.right.item.name) + ", ";
+	/// <summary>
+	/// The first of a hotspot's own links that is in the menu; else no item when noLinkIfBlank and there are links, else the nearest item
+	/// </summary>
+	private SetMenuItem ManualLink(SetTag[] links, bool noLinkIfBlank, SetMenuItem nearest) {
+		foreach(SetTag link in links) {
+			SetMenuItem linkItem = MenuItemFromTag(link);
+			if(linkItem != null){
+				return linkItem;
+			}
+			if(noLinkIfBlank){
+				nearest = null;
+			}
+		}
+		return nearest;
 	}
 
 	/// <summary>

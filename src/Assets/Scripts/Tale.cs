@@ -5,8 +5,8 @@ using System.Text;
 /// A dialog file: Twee-like passages, each started by a line ":: Name" and running to the next such line.
 /// </summary>
 public class Tale {
-	private List<TalePassage> passages = new List<TalePassage>();
-	private Dictionary<string, TalePassage> passagesByName = new Dictionary<string, TalePassage>();
+	private TalePassage firstPassage;
+	private Dictionary<string, TalePassage> passages = new Dictionary<string, TalePassage>();
 
 	public static Tale parseTaleFile(string text) {
 		Tale tale = new Tale();
@@ -43,21 +43,23 @@ public class Tale {
 
 	private void AddPassage(string name, string text) {
 		TalePassage passage = new TalePassage(name, text.TrimStart('\n').TrimEnd());
-		passages.Add(passage);
-		passagesByName[name] = passage;
+		if(firstPassage == null) {
+			firstPassage = passage;
+		}
+		passages[name] = passage;
 	}
 
 	public bool HasPassage(string name) {
-		return name != null && passagesByName.ContainsKey(name);
+		return name != null && passages.ContainsKey(name);
 	}
 
 	/// <summary>
 	/// A pointer at the named passage; a null or empty name points at the first passage of the file.
 	/// </summary>
 	public TalePointer createPointer(string name) {
-		if(name == null || name == string.Empty) {
-			return new TalePointer(this, passages.Count > 0 ? passages[0] : null);
+		if(string.IsNullOrEmpty(name)) {
+			return new TalePointer(this, firstPassage);
 		}
-		return new TalePointer(this, HasPassage(name) ? passagesByName[name] : null);
+		return new TalePointer(this, HasPassage(name) ? passages[name] : null);
 	}
 }

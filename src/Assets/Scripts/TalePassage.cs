@@ -9,6 +9,8 @@ using System.Text.RegularExpressions;
 public class TalePassage {
 	private static Regex macroLine = new Regex(@"^\s*(<<.*?>>\s*)+$");
 	private static Regex condition = new Regex(@"^\s*(\S+?)\s*(==|!=|<=|>=|<|>)\s*(.*?)\s*$");
+	//in the order of SetOnConditional.ConditionalItem.Evaluator
+	private static string[] operators = { "==", "!=", "<", "<=", ">", ">=" };
 
 	public string name;
 	public string text;
@@ -153,34 +155,8 @@ public class TalePassage {
 		Match match = condition.Match(expression);
 		SetOnConditional.ConditionalItem item = new SetOnConditional.ConditionalItem();
 		item.variable = match.Groups[1].Value;
-		item.value = StripQuotes(match.Groups[3].Value);
-		switch(match.Groups[2].Value) {
-		case "==":
-			item.eval = SetOnConditional.ConditionalItem.Evaluator.EQ;
-			break;
-		case "!=":
-			item.eval = SetOnConditional.ConditionalItem.Evaluator.NEQ;
-			break;
-		case "<":
-			item.eval = SetOnConditional.ConditionalItem.Evaluator.LT;
-			break;
-		case "<=":
-			item.eval = SetOnConditional.ConditionalItem.Evaluator.LTE;
-			break;
-		case ">":
-			item.eval = SetOnConditional.ConditionalItem.Evaluator.GT;
-			break;
-		case ">=":
-			item.eval = SetOnConditional.ConditionalItem.Evaluator.GTE;
-			break;
-		}
+		item.value = Utils.StripQuotes(match.Groups[3].Value);
+		item.eval = (SetOnConditional.ConditionalItem.Evaluator)System.Array.IndexOf(operators, match.Groups[2].Value);
 		return item.EvaluatesTo();
-	}
-
-	private static string StripQuotes(string value) {
-		if(value.Length >= 2 && ((value[0] == '"' && value[value.Length - 1] == '"') || (value[0] == '\'' && value[value.Length - 1] == '\''))) {
-			return value.Substring(1, value.Length - 2);
-		}
-		return value;
 	}
 }

@@ -1,7 +1,7 @@
 using UnityEngine;
 
 public class IAPManager : Manager {
-	public const string FULL_GAME_PRODUCT = "full_game";
+	private const string FULL_GAME_PRODUCT = "full_game";
 
 	private static IAPManager instance;
 

@@ -15,19 +15,10 @@ public abstract class InputHandler : MonoBehaviour {
 	/// </summary>
 	protected bool shouldDestroy;
 
-	private bool isEnabled;
-
 	/// <summary>
 	/// Is this handler the one in use (a disabled handler still hears input and decides what to do with it)
 	/// </summary>
-	public virtual bool Enabled {
-		get {
-			return isEnabled;
-		}
-		set {
-			isEnabled = value;
-		}
-	}
+	public virtual bool Enabled { get; set; }
 
 	public virtual void Awake() {
 		InputManager.RegisterHandler(this);

@@ -39,6 +39,17 @@ public static class GameHarness
 		return MenuManager.ActiveMenu() as PanelMenu;
 	}
 
+	// A new game from the main menu (no game started before), the opening skipped twice, on through the title card
+	// to SunsetApartment, whose first dialog waits on its first line.
+	public static void NewGameToSet()
+	{
+		Memory.SetString("started_game", "false");
+		LaunchToMainMenu();
+		Press("SELECT", 4);
+		Press("SELECT", 0.5f);
+		Press("SELECT", 25);
+	}
+
 	public static void Run(float seconds)
 	{
 		PlayerLoop.Run(seconds);

@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine: UnityEngine.Resources — assets from the folder `Resources/` beside the
-// program: `X.txt` is the TextAsset X, `X.prefab` a GameObject template (PrefabLoader); there is no art or
-// sound. Paths are case-sensitive, '/'-separated, without extension; a path with no file gives null. Assets
+// program: `X.txt` is the TextAsset X, `X.prefab` a GameObject template (PrefabLoader), `X.wav` the AudioClip X
+// (its name and length, from the header; the sound itself is never played); there is no art. Paths are case-sensitive, '/'-separated, without extension; a path with no file gives null. Assets
 // are cached per file.
 using System;
 using System.Collections.Generic;
@@ -71,6 +71,7 @@ namespace UnityEngine
 			string ext = Path.GetExtension(file);
 			if (ext == ".prefab") return typeof(GameObject);
 			if (ext == ".txt") return typeof(TextAsset);
+			if (ext == ".wav") return typeof(AudioClip);
 			return null;
 		}
 
@@ -87,10 +88,22 @@ namespace UnityEngine
 			string name = Path.GetFileNameWithoutExtension(file);
 			if (kind == typeof(GameObject))
 				asset = PrefabLoader.Load(resourcePath, file, t => cache[file] = t);
+			else if (kind == typeof(AudioClip))
+				asset = AudioClip.Create(name, WavSeconds(File.ReadAllBytes(file)));
 			else
 				asset = new TextAsset(name, File.ReadAllText(file));
 			cache[file] = asset;
 			return asset;
+		}
+
+		// A PCM .wav: the bytes of its data chunk over its bytes per second (the header's field at 28).
+		static float WavSeconds(byte[] wav)
+		{
+			int byteRate = BitConverter.ToInt32(wav, 28);
+			for (int at = 12; at + 8 <= wav.Length; at += 8 + BitConverter.ToInt32(wav, at + 4))
+				if (wav[at] == 'd' && wav[at + 1] == 'a' && wav[at + 2] == 't' && wav[at + 3] == 'a')
+					return byteRate == 0 ? 0f : (float)BitConverter.ToInt32(wav, at + 4) / byteRate;
+			return 0f;
 		}
 	}
 }

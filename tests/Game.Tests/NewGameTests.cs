@@ -1,9 +1,14 @@
 using UnityEngine;
 using Xunit;
 
-// Jobs 5 and 7: a new game through the opening and the title card to the first set, and its dialog.
+// Jobs 5 and 7: a new game through the opening and the title card to the first set, and its dialogs.
 public class NewGameTests
 {
+	static Tale Room()
+	{
+		return Tale.parseTaleFile(((TextAsset)Resources.Load("Dialogs/en/SunsetApartment/room")).text);
+	}
+
 	[Fact]
 	public void NewGameSkipsTheOpeningAndReachesTheSetWhoseDialogEndsInTheSetMenu()
 	{
@@ -22,5 +27,85 @@ public class NewGameTests
 		Assert.Contains("There is still time.", GameHarness.Screen());
 		Assert.IsType<SetMenu>(MenuManager.ActiveMenu());
 		Assert.Equal("true", Memory.GetString("started_game"));
+	}
+
+	[Fact]
+	public void OneSkipPressOnlyWarnsASecondEndsTheOpening()
+	{
+		Memory.SetString("started_game", "false");
+		GameHarness.LaunchToMainMenu();
+		GameHarness.Press("SELECT", 5);
+		Assert.Contains("The city hums", GameHarness.Screen());
+		Assert.DoesNotContain("Press again to skip", GameHarness.Screen());
+
+		GameHarness.Press("SELECT", 0.5f);
+		Assert.Contains("Press again to skip", GameHarness.Screen());
+		GameHarness.Press("SELECT", 7);
+		Assert.Contains("Prologue", GameHarness.Screen());
+	}
+
+	[Fact]
+	public void StartingOverAStartedGameAsksFirst()
+	{
+		Memory.SetString("started_game", "true");
+		Memory.SetString("$completed_demo", "false");
+		GameHarness.LaunchToMainMenu();
+		GameHarness.Press("DOWN");
+		Assert.Contains("Start anyway?", GameHarness.Screen());
+		GameHarness.Press("SELECT");
+		GameHarness.Press("DOWN");
+		GameHarness.Press("SELECT", 2);
+		Assert.IsType<PanelMenu>(MenuManager.ActiveMenu());
+		Assert.DoesNotContain("The city hums", GameHarness.Screen());
+	}
+
+	[Fact]
+	public void PassagesResolveTheirConditionsAgainstMemoryAndKeepTheirChoices()
+	{
+		Tale room = Room();
+		Memory.SetString("$answered_call", "false");
+		Memory.SetString("$rings", "12");
+		Assert.Equal("An old rotary phone. It rang itself out.", room.createPointer("Phone").getCurrentPassage().runLogic());
+		Memory.SetString("$rings", "2");
+		Assert.Equal("An old rotary phone. It is ringing.", room.createPointer("Phone").getCurrentPassage().runLogic());
+		Memory.SetString("$answered_call", "true");
+		Assert.Equal("An old rotary phone. It is quiet now.", room.createPointer("Phone").getCurrentPassage().runLogic());
+
+		Memory.SetString("$slept_in", "true");
+		Assert.Equal("Still warm. No more of that today.", room.createPointer("Bed").getCurrentPassage().runLogic());
+
+		TalePassage call = room.createPointer("Call").getCurrentPassage();
+		Assert.DoesNotContain("[[", call.runLogic());
+		Assert.Equal(new[] { "Yes, who is this?", "Wrong number." }, call.links.ConvertAll(l => l.text).ToArray());
+		Assert.Equal(new[] { "Who", "Hang" }, call.links.ConvertAll(l => l.passage).ToArray());
+
+		Assert.Equal("Bed", room.createPointer(null).getCurrentPassage().name);
+		Assert.Null(room.createPointer("Nowhere").getCurrentPassage());
+		Assert.True(room.createPointer("Bed").containsNode("Leave"));
+	}
+
+	[Fact]
+	public void TypewriterTagsSetPrintChangeCaseHoldAndSkip()
+	{
+		GameHarness.NewGameToSet();
+		GameHarness.Press("SELECT", 2);
+		GameHarness.Press("SELECT", 4);
+		GameHarness.Press("SELECT", 3);
+		Typewriter typewriter = DialogManager.getInstance().dialogTypewriter;
+
+		Memory.SetString("$LIST_fruit", "pear, plum");
+		typewriter.SetText("<set $who=Nina><$who> saw <upper>two</upper> <lower>MEN</lower>, <cap>one <$LIST_fruit>.");
+		GameHarness.Run(4);
+		Assert.Equal("Nina", Memory.GetString("$who"));
+		Assert.Matches("^Nina saw TWO men, One (pear|plum)\\.$", typewriter.textObject.PlainText);
+
+		DialogManager.getInstance().LoadDialog("SunsetApartment/room", "Call");
+		GameHarness.Run(2);
+		Assert.Equal("Hello?", typewriter.textObject.PlainText.Trim());
+		GameHarness.Press("SELECT", 0.6f);
+		Assert.StartsWith("A voice:", typewriter.textObject.PlainText);
+		Assert.DoesNotContain("MISSING MEN", typewriter.textObject.PlainText);
+		GameHarness.Press("SELECT", 0.1f);
+		Assert.Contains("You asked about the MISSING MEN.", typewriter.textObject.PlainText);
 	}
 }

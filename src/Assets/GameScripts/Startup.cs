@@ -58,8 +58,6 @@ public class Startup : MonoBehaviour
 
 		SuperInputMapper.LogJoysticks();
 
-		Memory.SetString("language", "en");
-
 		DateTime today = DateTime.Today;
 		Memory.SetString("$currMonth", today.Month.ToString());
 		Memory.SetString("$currDay", today.Day.ToString());

@@ -12,6 +12,8 @@ public class IAPManager : Manager {
 
 	// Asks the store for the receipts of the full game; unlocks it only when the store says it is owned.
 	public void RequestReceipts() {
+		Memory.SetString ("iap_fail", "false");
+		Memory.SetString ("iap_cancel", "false");
 		if (Store.IsOwned (FULL_GAME_PRODUCT)) {
 			Unlock ();
 		}
@@ -19,6 +21,8 @@ public class IAPManager : Manager {
 
 	// Asks the store to buy the full game. TextMenu's UnlockRoutine waits on $UNLOCK / iap_fail / iap_cancel.
 	public void RequestUnlock() {
+		Memory.SetString ("iap_fail", "false");
+		Memory.SetString ("iap_cancel", "false");
 		if (Store.Purchase (FULL_GAME_PRODUCT)) {
 			Unlock ();
 		} else {

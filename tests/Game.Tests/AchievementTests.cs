@@ -1,0 +1,119 @@
+using UnityEngine;
+using Xunit;
+
+// Jobs 20, 21 and 22: achievements set in content and kept across a new game, the refused purchase of the full
+// game under the demo limit, and the EX mode started from the main menu's EX button.
+public class AchievementTests
+{
+	// From a new game (a demo build when asked) to the set menu of SunsetApartment, its dialog answered.
+	static void ToSetMenu(bool demo = false)
+	{
+		Memory.SetString("started_game", "false");
+		GameHarness.Launch();
+		foreach (Startup startup in Object.FindObjectsOfType<Startup>()) startup.demo = demo;
+		GameHarness.Run(8);
+		foreach (float wait in new float[] { 8, 4, 0.5f, 25, 2, 4, 3 }) GameHarness.Press("SELECT", wait);
+	}
+
+	// Looks at the hotspot reached by these presses from the first one.
+	static void LookAt(params string[] presses)
+	{
+		foreach (string press in presses) GameHarness.Press(press);
+		GameHarness.Press("SELECT");
+		GameHarness.Press("SELECT", 4);
+	}
+
+	[Fact]
+	public void AnAchievementEarnedInContentAndTheAchPersistValuesOutliveANewGame()
+	{
+		Memory.SetString("$ach_leadOn_achieved", "false");
+		Memory.SetString("$ach_leadOn", "false");
+		ToSetMenu();
+		LookAt("RIGHT", "RIGHT");
+		Assert.Equal("true", Memory.GetString("$ach_leadOn_achieved"));
+		Assert.False(AchievmentManager.Instance.ForceUpdate);
+		SceneManager.Instance.ParseString("<set $drink_name=Martini><drinkDrink>");
+		Assert.Equal("true", Memory.GetString("$ach_sophisticatedTaste_achieved"));
+		Assert.Equal("1", Memory.GetString("$ach_tooSophisticated_stats"));
+
+		GameHarness.NewGameToSet();
+		Assert.Equal(string.Empty, Memory.GetString("$answered_call"));
+		Assert.Equal("true", Memory.GetString("$ach_leadOn"));
+		Assert.Equal("true", Memory.GetString("$ach_leadOn_achieved"));
+		Assert.Equal("true", Memory.GetString("$achPersist_Martini"));
+		Assert.Equal("1", Memory.GetString("$ach_tooSophisticated_stats"));
+		Memory.SetString("$ach_leadOn", "false");
+	}
+
+	[Fact]
+	public void ThePurchaseIsRefusedItsFailureScriptRunsAndTheDemoLimitStays()
+	{
+		Memory.SetString("$FULL_GAME_UNLOCK", "false");
+		ToSetMenu(true);
+		Memory.SetString("$on_iap_failure", "<set $iap_failure_shown=true>");
+		LookAt("RIGHT", "RIGHT", "RIGHT", "LEFT");
+		GameHarness.Press("SELECT", 2);
+		GameHarness.Press("SELECT", 3);
+		GameHarness.Press("SELECT", 3);
+		Assert.Contains("The store refused the purchase.", GameHarness.Screen());
+		Assert.Equal("true", Memory.GetString("iap_fail"));
+		Assert.Equal("true", Memory.GetString("$iap_failure_shown"));
+		Assert.NotEqual("true", Memory.GetString("$FULL_GAME_UNLOCK"));
+
+		Memory.SetString("$chapter", "2");
+		SceneManager.Instance.FadeToMainMenu();
+		GameHarness.Run(8);
+		Assert.True(SceneManager.Instance.isDemo);
+		Assert.Equal("true", Memory.GetString("HIDE_CONTINUE"));
+		Assert.DoesNotContain("Continue", GameHarness.Screen());
+	}
+
+	[Fact]
+	public void APurchaseAfterARefusedOneIsNotReadAsFailedWhenTheStoreSellsIt()
+	{
+		ToSetMenu();
+		Memory.SetString("$on_iap_failure", "<set $iap_failure_shown=true>");
+		Memory.SetString("iap_fail", "true");
+		Memory.SetString("$iap_failure_shown", "false");
+		Store.AnswerBought = true;
+		try {
+			LookAt("RIGHT", "RIGHT", "RIGHT", "LEFT");
+			GameHarness.Press("SELECT", 2);
+			GameHarness.Press("SELECT", 3);
+			GameHarness.Press("SELECT", 3);
+		} finally {
+			Store.AnswerBought = false;
+		}
+		Assert.Contains("The full game is yours.", GameHarness.Screen());
+		Assert.Equal("true", Memory.GetString("$FULL_GAME_UNLOCK"));
+		Assert.Equal("false", Memory.GetString("$iap_failure_shown"));
+		Memory.SetString("$FULL_GAME_UNLOCK", "false");
+		Memory.SetString("$UNLOCK", "false");
+	}
+
+	[Fact]
+	public void TheEXButtonShowsOnlyWithLeadOnAndStartsEXThroughTheEndlessCard()
+	{
+		Memory.SetString("$ach_leadOn", "false");
+		GameHarness.LaunchToMainMenu();
+		Assert.Null(GameObject.Find("EXButton"));
+
+		Memory.SetString("$ach_leadOn", "true");
+		Memory.SetString("started_game", "false");
+		Memory.Delete("EX_Memory");
+		GameHarness.LaunchToMainMenu();
+		GameHarness.Press("UP", 3);
+		Assert.Equal("EXButton", MenuManager.ActiveMenu().gameObject.name);
+		GameHarness.Press("SELECT", 6);
+		Assert.Contains("Endless", GameHarness.Screen());
+		GameHarness.Run(25);
+		Assert.Equal("6", Memory.GetString("$chapter"));
+		Assert.Equal("SunsetApartment", Memory.GetString("currentSet"));
+		Assert.Contains("The phone will not stop ringing.", GameHarness.Screen());
+
+		Memory.SetString("$exSaveOnFlush", "false");
+		Memory.SetString("$ach_leadOn", "false");
+		GameHarness.Run(1);
+		Memory.Delete("EX_Memory");
+	}
+}

@@ -4,8 +4,9 @@ using System.Text;
 using UnityEngine;
 
 // The start: builds what Unity's first scene holds, runs the frame loop, takes commands on standard input
-// (up down left right select back pause, type TEXT, click NAME, wait SECONDS, quit) and prints the screen
-// after each one when it changed.
+// (up down left right select back pause, type TEXT, click NAME, key NAME, hold BUTTON SECONDS, axis NAME VALUE,
+// gamepad [NAME], testinput, wait SECONDS, quit) and prints the screen after each one when it changed.
+// The game starts at the first other command, so that a gamepad named first is connected at launch.
 public static class Program
 {
 	static readonly Dictionary<string, string> buttons = new Dictionary<string, string> {
@@ -13,14 +14,12 @@ public static class Program
 		{ "select", "SELECT" }, { "back", "BACK" }, { "pause", "PAUSE" }
 	};
 
-	static bool quitting;
+	static bool quitting, started;
 	static string lastScreen = string.Empty;
 
 	public static void Main()
 	{
 		Application.quitting += () => quitting = true;
-		BuildFirstScene();
-		Run(1f);
 		string line;
 		while (!quitting && (line = Console.ReadLine()) != null) {
 			line = line.Trim();
@@ -28,16 +27,31 @@ public static class Program
 			string[] parts = line.Split(new[] { ' ' }, 2);
 			string command = parts[0].ToLowerInvariant();
 			string arg = parts.Length > 1 ? parts[1] : string.Empty;
+			if (command == "gamepad") { Input.ConnectJoysticks(arg.Length > 0 ? arg : "Gamepad"); continue; }
+			Start();
 			float seconds = 1f;
 			if (buttons.ContainsKey(command)) Input.PressButton(buttons[command]);
 			else if (command == "type") Type(arg);
 			else if (command == "click") { if (!Click(arg)) continue; }
+			else if (command == "key") { if (!Key(arg)) continue; }
+			else if (command == "hold") Hold(arg);
+			else if (command == "axis") Input.SetAxis(arg.Split(' ')[0], float.Parse(arg.Split(' ')[1], System.Globalization.CultureInfo.InvariantCulture));
+			else if (command == "testinput") new GameObject("TestInput").AddComponent<TestInput>();
 			else if (command == "wait") seconds = float.Parse(arg, System.Globalization.CultureInfo.InvariantCulture);
 			else if (command == "quit") { Application.Quit(); break; }
 			else { Console.WriteLine("? unknown command: " + line); continue; }
 			Run(seconds);
 		}
+		Start();
 		if (!quitting) Application.Quit();
+	}
+
+	static void Start()
+	{
+		if (started) return;
+		started = true;
+		BuildFirstScene();
+		Run(1f);
 	}
 
 	// Unity's first scene: the camera with the scene root and the transition overlay, and Startup's inspector values.
@@ -77,6 +91,31 @@ public static class Program
 		PlayerLoop.Step();
 		Input.SetMouseButton(0, false);
 		return true;
+	}
+
+	// A key (KeyCode name) down for one frame.
+	static bool Key(string name)
+	{
+		KeyCode key;
+		if (Enum.TryParse(name, true, out key)) {
+			Input.PressKey(key);
+			return true;
+		}
+		Console.WriteLine("? unknown key " + name);
+		return false;
+	}
+
+	// A button (a command's button or a virtual button such as JOY_B; `mouse` = the mouse button) held for SECONDS.
+	static void Hold(string arg)
+	{
+		string[] parts = arg.Split(' ');
+		string name = buttons.ContainsKey(parts[0].ToLowerInvariant()) ? buttons[parts[0].ToLowerInvariant()] : parts[0];
+		float seconds = parts.Length > 1 ? float.Parse(parts[1], System.Globalization.CultureInfo.InvariantCulture) : 0;
+		if (name == "mouse") Input.SetMouseButton(0, true);
+		else Input.SetButton(name, true);
+		PlayerLoop.Run(Mathf.Max(seconds, 1 / 60f));
+		if (name == "mouse") Input.SetMouseButton(0, false);
+		else Input.SetButton(name, false);
 	}
 
 	// The on-screen keyboard takes one character a frame, as typed keys come.

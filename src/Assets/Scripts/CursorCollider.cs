@@ -56,7 +56,9 @@ public class CursorCollider : MonoBehaviour {
 			Evaluate();
 		}
 
-		bool buttonDown = Input.GetMouseButton(0);
+		// The virtual cursor (moved by the stick) clicks with the select button, which then stands for a tap.
+		bool buttonDown = Input.GetMouseButton(0) || (InputManager.Instance.replaceSelectWithTap
+			&& (Input.GetButton("SELECT") || SuperInputMapper.GetButton(SuperInputMapper.KeyEnum.BUTTON_B)));
 		bool pressed = buttonDown && !buttonWasDown;
 		bool released = !buttonDown && buttonWasDown;
 		buttonWasDown = buttonDown;

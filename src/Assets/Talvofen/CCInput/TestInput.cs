@@ -4,7 +4,7 @@ public class TestInput : InputHandler
 {
 	public override void HandleInput (InputEvent inputEvent)
 	{
-		for (int i = 0; i < 14; i++)
+		for (int i = 0; i < 24; i++)
 		{
 		    if (inputEvent.HasFlag((InputFlag) (1 << i)))
 		        Debug.Log("Input Type: " + (InputFlag)(1 << i));

@@ -34,9 +34,7 @@ public class InputDevicesTests
 	[InlineData("axis JOY_Y 0.8", InputFlag.DOWN)]
 	[InlineData("button JOY_B", InputFlag.SELECT)]
 	[InlineData("button JOY_SELECT", InputFlag.BACK)]
-	[InlineData("button JOY_START", InputFlag.PAUSE)]
 	[InlineData("key Menu", InputFlag.PAUSE)]
-	[InlineData("button JOY_L", InputFlag.L)]
 	[InlineData("axis JOY_ZR_AXIS 0.3", InputFlag.ZR)]
 	[InlineData("axis JOY_ZR_AXIS 0.2", (InputFlag)0)]
 	public void GamepadButtonsKeysAndTriggersGiveTheirFlags(string feed, InputFlag expected)

@@ -79,9 +79,10 @@ public static class Program
 		return true;
 	}
 
-	// The on-screen keyboard takes one character a frame, as typed keys come.
+	// The on-screen keyboard takes one character a frame, as typed keys come; \n is enter, \b backspace.
 	static void Type(string text)
 	{
+		text = text.Replace("\\n", "\n").Replace("\\b", "\b");
 		foreach (char c in text) {
 			Input.Type(c.ToString());
 			PlayerLoop.Step();

@@ -379,14 +379,16 @@ public class LoadMenu : Panel {
 		
 		SceneManager.Instance.LoadSet(
 			Memory.GetString("currentSet"),
-			blockMusic: false,
+			fromTitleCard: false,
+			clearLocals: false,
 			onTransition: () => { },
 			onComplete: () => { InputManager.SetInputBlocked(false); },
 			x: currX,
 			y: currY,
 			setupPath: currDialog.Replace("Dialogs/", string.Empty),
 			setupNode: currNode,
-			additionalSetup: "<playMusic name=\"" + currMusic + "\" volume=" + currMusicVolume + " force>" + currProfile + currMenu
+			additionalSetup: "<playMusic name=\"" + currMusic + "\" volume=" + currMusicVolume + " force>" + currProfile + currMenu,
+			blockMusic: true
 		);
 	}
 	

@@ -87,7 +87,7 @@ public class StartMenu : Menu
 		if (playSound != null)
 			AudioManager.Instance.PlaySound(playSound.name,1);
 
-		AudioManager.Instance.playMusic("TitleScreen", 0.8f);
+		AudioManager.Instance.playMusic("TitleScreen", 0.8f, 1f, false, false, true);
 
 		int blinkFor = 8;
 		

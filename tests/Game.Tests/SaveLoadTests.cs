@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using UnityEngine;
 using Xunit;
 
@@ -30,13 +31,25 @@ public class SaveLoadTests : IDisposable
 		GameHarness.Run(1);
 	}
 
-	// A new game to the set menu, then the Phone used: its call waits on "Hello?".
-	static void CallOnThePhone()
+	static void Save(string slot)
+	{
+		var save = Memory.Save(slot);
+		while (save.MoveNext()) { }
+	}
+
+	// A new game to the set menu, its first dialog answered.
+	static void ToSetMenu()
 	{
 		GameHarness.NewGameToSet();
 		GameHarness.Press("SELECT", 2);
 		GameHarness.Press("SELECT", 4);
 		GameHarness.Press("SELECT", 3);
+	}
+
+	// The set menu, then the Phone used: its call waits on "Hello?".
+	static void CallOnThePhone()
+	{
+		ToSetMenu();
 		GameHarness.Press("RIGHT");
 		GameHarness.Press("SELECT");
 		GameHarness.Press("RIGHT");
@@ -90,5 +103,112 @@ public class SaveLoadTests : IDisposable
 		Assert.Equal("Apartment", Memory.GetString("currMusic"));
 		Assert.Equal("true", Memory.GetString("%phone_seen"));
 		Assert.Contains("Hello?", GameHarness.Screen());
+	}
+
+	[Fact]
+	public void OverwriteWithATakenNameAppendsBangAndDeleteRemovesTheSlot()
+	{
+		Memory.SetString("started_game", "true");
+		Save("Morning");
+		Memory.SetString("$chapter", "0");
+		Save("Evening");
+		OpenLoadPanel();
+		Assert.Contains("Evening", GameHarness.Screen());
+
+		GameHarness.Press("DOWN");
+		GameHarness.Press("DOWN");
+		GameHarness.Press("SELECT");
+		Assert.Contains("Overwrite this save?", GameHarness.Screen());
+		GameHarness.Press("SELECT");
+		Type("\b\b\b\b\b\b\bMorning\n");
+		Assert.Equal(new[] { "Morning!", "Morning" }, Memory.SaveFiles());
+
+		GameHarness.Press("RIGHT");
+		Assert.Contains("Morning\n", GameHarness.Screen());
+		GameHarness.Press("DOWN");
+		GameHarness.Press("DOWN");
+		GameHarness.Press("DOWN");
+		GameHarness.Press("SELECT");
+		Assert.Contains("Delete this save?", GameHarness.Screen());
+		GameHarness.Press("SELECT");
+		Assert.Equal(new[] { "Morning!" }, Memory.SaveFiles());
+	}
+
+	[Fact]
+	public void SaveFilesListNamedSlotsWithTheirMetaAndLegacySlotsWithout()
+	{
+		GameHarness.Launch();
+		Memory.SetString("currentSet", "SunsetApartment");
+		Memory.SetString("$chapter", "2");
+		Save("Dusk");
+		string saves = Application.persistentDataPath + "/Saves/";
+		File.Copy(saves + "Dusk.rom", saves + "Old.rom");
+		File.WriteAllText(saves + "EX_Memory.rom", "");
+
+		string[] slots = Memory.SaveFiles();
+		Array.Sort(slots);
+		Assert.Equal(new[] { "Dusk", "Old" }, slots);
+		Assert.Equal(2, Memory.GetInt("numSaveGames"));
+		Assert.Equal("SunsetApartment", Memory.saveInfo["Dusk"].set);
+		Assert.Equal("2", Memory.saveInfo["Dusk"].chapter);
+		Assert.False(Memory.saveInfo.ContainsKey("Old"));
+
+		Memory.Delete("Dusk");
+		Assert.False(Memory.HasSave("Dusk"));
+		Assert.False(File.Exists(saves + "Dusk.meta"));
+		Assert.Equal(new[] { "Old" }, Memory.SaveFiles());
+	}
+
+	[Fact]
+	public void FlushInAnExGameSavesTheExSlotInstead()
+	{
+		GameHarness.Launch();
+		Memory.SetString("$exSaveOnFlush", "true");
+		Memory.Flush(true);
+		GameHarness.Run(1);
+		Assert.True(Memory.HasSave("EX_Memory"));
+		Assert.Empty(Memory.SaveFiles());
+	}
+
+	[Fact]
+	public void ADemoSavePastItsChapterShowsTheLoadErrorInsteadOfLoading()
+	{
+		Memory.SetString("started_game", "true");
+		Memory.SetString("$chapter", "2");
+		Save("Late");
+		OpenLoadPanel();
+		SceneManager.Instance.isDemo = true;
+		try {
+			GameHarness.Press("DOWN");
+			GameHarness.Press("SELECT", 2);
+			Assert.Contains("past the end of the demo", GameHarness.Screen());
+			Assert.IsType<Popup>(MenuManager.ActiveMenu());
+			Assert.Equal("true", Memory.GetString("$completed_demo"));
+			Assert.True(SceneManager.Instance.guiObjects == null);
+		}
+		finally {
+			SceneManager.Instance.isDemo = false;
+		}
+	}
+
+	[Fact]
+	public void ADialogKeyboardTakesTypedTextIntoItsVariableAndTheDialogGoesOn()
+	{
+		ToSetMenu();
+		GameHarness.Press("RIGHT");
+		GameHarness.Press("RIGHT");
+		GameHarness.Press("UP");
+		GameHarness.Press("SELECT");
+		GameHarness.Press("RIGHT");
+		GameHarness.Press("RIGHT");
+		GameHarness.Press("SELECT", 3);
+		Assert.Contains("Sign the pad:", GameHarness.Screen());
+		Assert.Contains("0/12", GameHarness.Screen());
+
+		Type("Nina7\n");
+		GameHarness.Run(2);
+		Assert.Equal("Nina7", Memory.GetString("$signature"));
+		Assert.Equal("5", Memory.GetString("$signature_length"));
+		Assert.Contains("Nina signs the pad: Nina7.", GameHarness.Screen());
 	}
 }

@@ -211,4 +211,44 @@ public class SaveLoadTests : IDisposable
 		Assert.Equal("5", Memory.GetString("$signature_length"));
 		Assert.Contains("Nina signs the pad: Nina7.", GameHarness.Screen());
 	}
+
+	[Fact]
+	public void TheDialogKeyboardByDpadTypesLettersShiftSpaceDeleteAndDone()
+	{
+		ToSetMenu();
+		foreach (string b in new[] { "RIGHT", "RIGHT", "UP", "SELECT", "RIGHT", "RIGHT" })
+			GameHarness.Press(b);
+		GameHarness.Press("JOY_B", 3);
+		Assert.Contains("DELETE", GameHarness.Screen());
+
+		// A, b, delete, space, shift (to caps), v (as V), done
+		foreach (string b in "D B R B D D B R B R B U B D R B".Split(' '))
+			GameHarness.Press(b == "B" ? "JOY_B" : "JOY_DPAD_" + new[] { "UP", "DOWN", "RIGHT" }["UDR".IndexOf(b)]);
+		GameHarness.Run(2);
+		Assert.Equal("A V", Memory.GetString("$signature"));
+		Assert.Equal("3", Memory.GetString("$signature_length"));
+		Assert.Contains("Nina signs the pad: A V.", GameHarness.Screen());
+	}
+
+	// The typed characters the keyboard takes: letters, space, digits only with numbers, up to maxLength, in its style.
+	[Theory]
+	[InlineData(KeyboardMenu.shiftStyle.all, false, 4, "ab1_c-de", "abcd", "4/4")]
+	[InlineData(KeyboardMenu.shiftStyle.upper, true, 3, "a1!b2", "A1B", "3/3")]
+	[InlineData(KeyboardMenu.shiftStyle.lower, false, -1, "Ab C9D", "ab cd", null)]
+	public void TheKeyboardTakesAllowedCharactersUpToItsLengthInItsStyle(KeyboardMenu.shiftStyle style, bool numbers, int maxLength, string typed, string expected, string counter)
+	{
+		ToSetMenu();
+		KeyboardMenu keyboard = SceneManager.Instance.keyboard;
+		string result = null;
+		keyboard.style = style;
+		keyboard.showNumbers = numbers;
+		keyboard.maxLength = maxLength;
+		keyboard.onComplete = entry => result = entry;
+		keyboard.Create();
+		GameHarness.Run(1);
+		Type(typed);
+		if (counter != null) Assert.Contains(counter, GameHarness.Screen());
+		Type("\n");
+		Assert.Equal(expected, result);
+	}
 }

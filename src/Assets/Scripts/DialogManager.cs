@@ -124,8 +124,9 @@ public class DialogManager : MonoBehaviour {
 		LoadNode(choiceNodes[index], false);
 	}
 
-	public void showMenu(string menu, Action<string> onSelect, bool ignoreTags) {
-		dialogMenu.SetMenuText(menu, onSelect, ignoreTags);
+	//the tags of the chosen line are left to onSelect (the inventory runs an item's menu tags itself) unless runTags
+	public void showMenu(string menu, Action<string> onSelect, bool runTags) {
+		dialogMenu.SetMenuText(menu, onSelect, !runTags);
 		MenuManager.PushMenu(dialogMenu);
 	}
 

@@ -1,0 +1,121 @@
+using UnityEngine;
+using Xunit;
+
+// Job 8: items given and taken by dialogs with the popup, the items menu (@ITEMS@) and using an item on a hotspot.
+public class InventoryTests
+{
+	// SunsetApartment's set menu, its first dialog answered.
+	static void ToSetMenu()
+	{
+		GameHarness.NewGameToSet();
+		GameHarness.Press("SELECT", 2);
+		GameHarness.Press("SELECT", 4);
+		GameHarness.Press("SELECT", 3);
+	}
+
+	[Fact]
+	public void AnItemIsFoundReadReplacedUsedOnAHotspotAndLost()
+	{
+		ToSetMenu();
+		GameHarness.Press("RIGHT");
+		GameHarness.Press("SELECT");
+		GameHarness.Press("SELECT", 3);
+		Assert.Contains("Envelope added to items", GameHarness.Screen());
+		Assert.Same(SceneManager.Instance.inventoryPopup, MenuManager.ActiveMenu());
+		GameHarness.Press("SELECT", 2);
+
+		GameHarness.Press("BACK");
+		GameHarness.Press("BACK");
+		GameHarness.Press("SELECT", 3);
+		Assert.Same(SceneManager.Instance.inventoryMenu, MenuManager.ActiveMenu());
+		Assert.Contains("Something small rattles inside.", GameHarness.Screen());
+		GameHarness.Press("SELECT");
+		Assert.Contains("> Open", GameHarness.Screen());
+		GameHarness.Press("SELECT", 3);
+		Assert.Contains("Envelope has become Brass key", GameHarness.Screen());
+		GameHarness.Press("SELECT", 3);
+		Assert.Same(SceneManager.Instance.inventoryMenu, MenuManager.ActiveMenu());
+		GameHarness.Press("BACK");
+
+		foreach (string button in new[] { "RIGHT", "RIGHT", "RIGHT", "UP", "SELECT", "LEFT" })
+			GameHarness.Press(button);
+		Assert.Contains("Use an item on Cabinet", GameHarness.Screen());
+		GameHarness.Press("SELECT", 2);
+		Assert.Contains("Too small for a door.", GameHarness.Screen());
+		GameHarness.Press("SELECT", 3);
+		Assert.Contains("Brass key removed from items", GameHarness.Screen());
+		GameHarness.Press("SELECT", 3);
+		Assert.Contains("photos of the missing men", GameHarness.Screen());
+		Assert.False(InventoryMenu.HasInventoryForAction("key"));
+	}
+
+	[Theory]
+	[InlineData("en", "Brass key")]
+	[InlineData("es", "Llave de latón")]
+	public void TheItemListIsReadFromTheLanguagesDataAndAnItemWithoutActionTakesItsSprite(string language, string keyName)
+	{
+		Memory.SetString("language", language);
+		try {
+			InventoryMenu.BuildInventoryList();
+			InventoryMenu.InventoryItem key = InventoryMenu.GetInventoryItemByID("$inv_key");
+			Assert.Equal(keyName, key.itemName);
+			Assert.Equal("key", key.action);
+			Assert.Equal("envelope", InventoryMenu.GetInventoryItemByID("$inv_envelope").action);
+			Assert.Null(InventoryMenu.GetInventoryItemByID("$inv_none"));
+		}
+		finally {
+			Memory.SetString("language", "en");
+			InventoryMenu.BuildInventoryList();
+		}
+	}
+
+	[Theory]
+	[InlineData("true", "key", true)]
+	[InlineData("false", "key", false)]
+	[InlineData("true", "envelope", false)]
+	[InlineData("true", "look", false)]
+	public void AnActionHasInventoryOnlyWhenAnItemWithItIsOwned(string keyOwned, string action, bool expected)
+	{
+		InventoryMenu.BuildInventoryList();
+		Memory.SetString("$inv_envelope", "false");
+		Memory.SetString("$inv_key", keyOwned);
+		Assert.Equal(expected, InventoryMenu.HasInventoryForAction(action));
+	}
+
+	[Theory]
+	[InlineData(false, "$inv_key", false, "")]
+	[InlineData(true, "$inv_key", false, "")]
+	[InlineData(false, "$inv_envelope", false, "key")]
+	[InlineData(false, "$inv_key", true, "key")]
+	public void LosingTheItemOfTheSetMenuModeReturnsTheSetMenuToAllHotspots(bool replace, string id, bool silent, string mode)
+	{
+		ToSetMenu();
+		Memory.SetString("$inv_envelope", "true");
+		Memory.SetString("$inv_key", "true");
+		Assert.True(SceneManager.Instance.SetMenuMode("key", true));
+		if (replace)
+			SceneManager.Instance.inventoryPopup.ReplaceItem(id, "$inv_envelope", null, null, silent);
+		else
+			SceneManager.Instance.inventoryPopup.RemoveItem(id, null, null, silent);
+		Assert.Equal("false", Memory.GetString(id));
+		Assert.Equal(mode, SceneManager.Instance.setMenu.currentTag);
+		Assert.Equal(!silent, SceneManager.Instance.Paused);
+		if (!silent) {
+			GameHarness.Run(1.5f);
+			GameHarness.Press("SELECT");
+			Assert.False(SceneManager.Instance.Paused);
+		}
+	}
+
+	[Fact]
+	public void TheItemsOfAHotspotAreTheOwnedItemsWhoseActionItTakes()
+	{
+		ToSetMenu();
+		Memory.SetString("$inv_envelope", "true");
+		Memory.SetString("$inv_key", "true");
+		SceneManager.Instance.LoadInventoryWithSetTag(GameObject.Find("Cabinet").GetComponent<SetTag>());
+		Assert.Single(SceneManager.Instance.inventoryMenu.menuItems);
+		SceneManager.Instance.LoadInventory();
+		Assert.Equal(2, SceneManager.Instance.inventoryMenu.menuItems.Count);
+	}
+}

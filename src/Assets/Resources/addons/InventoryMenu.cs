@@ -112,7 +112,7 @@ public class InventoryMenu : SetMenu
 		tags.Add(new Tag("loadDialog", "LoadDialog", null, "CheckTagStringWithParameters"));
 		tags.Add(new Tag("loadSet", "LoadSet", null, "CheckTagStringWithParameters"));
 		tags.Add(new Tag("playSound", "PlaySound", null, "CheckTagStringWithParameters"));
-		tags.Add(new Tag("addToInventory", "AddToInventory", null, "CheckTagStringWithParameters"));
+		tags.Add(new Tag("addToInventory", "AddInventory", null, "CheckTagStringWithParameters"));
 		tags.Add(new Tag("saveGame", "SaveGame", null, "CheckTagStringWithParameters"));
 		tags.Add(new Tag("set", "SetVariable", null, "CheckTagStringWithParameters"));
 		tags.Add(new Tag("kill", "Kill", null, "CheckTagString"));

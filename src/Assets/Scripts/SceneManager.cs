@@ -882,7 +882,7 @@ public class SceneManager: Manager {
 		}
 		else{
 			foreach(SetOnConditional soc in root.GetComponents<SetOnConditional>()){
-				soc.Check();
+				root.gameObject.SetActive(soc.Check());
 			}
 		}
 		

@@ -55,4 +55,117 @@ public class ExploreTests
 		Presses("RIGHT");
 		Assert.Same(Set, MenuManager.ActiveMenu());
 	}
+
+	[Fact]
+	public void NeighboursFollowPositionsTheRegionAndAHotspotsOwnLinksAsActionsChangeTheSet()
+	{
+		ToSet();
+		Assert.Same(Item("Lamp"), Item("Bed").up);
+		Assert.Same(Item("Phone"), Item("Bed").right);
+		Assert.Equal("Right", Item("Drawer").right.item.name);
+		Assert.Null(Item("Window"));
+		Assert.Null(Item("Radiator"));
+		Assert.Equal("hiss", GameObject.Find("Radiator").GetComponent<RagePixelSprite>().lastAnimation);
+		Assert.Same(Item("Lamp"), Item("Radio").right);
+
+		Tag("Drawer").Trigger("use");
+		Assert.Same(Item("Letter"), Item("Radio").right);
+		Assert.False(SceneManager.Instance.GetObject("LampLight")[0].activeSelf);
+		Tag("Lamp").Trigger("use");
+		Assert.True(SceneManager.Instance.GetObject("LampLight")[0].activeSelf);
+		Tag("Radio").Trigger("use");
+		Assert.Equal("Radio", Memory.GetString("currMusic"));
+	}
+
+	[Fact]
+	public void ScrollingIsKeptInMemoryUnlessLocked()
+	{
+		ToSet();
+		NavigationWidget navigation = SceneManager.Instance.guiObjects.navigation;
+		SceneManager.Instance.CheckNavigationForInput(new InputEvent((int)InputFlag.RIGHT_TRIGGER_HOLD));
+		GameHarness.Run(2);
+		Assert.True(Memory.GetBool("scrollSet"));
+		Assert.Equal(-160, Memory.GetFloat("currX"));
+		Assert.Equal("true", Memory.GetString("$seen_street"));
+		Assert.True(navigation.left.gameObject.activeSelf);
+		Assert.False(navigation.right.gameObject.activeSelf);
+
+		navigation.left.Trigger(string.Empty);
+		GameHarness.Run(2);
+		Assert.False(Memory.GetBool("scrollSet"));
+		Assert.NotNull(Item("Bed"));
+
+		Memory.SetString("scrollMemoryLocked", "true");
+		navigation.right.Trigger(string.Empty);
+		GameHarness.Run(2);
+		Memory.SetString("scrollMemoryLocked", "false");
+		Assert.False(Memory.GetBool("scrollSet"));
+	}
+
+	[Fact]
+	public void ActionScriptsRunEveryTagOfALineTagsHeldInVariablesAndAForcedOrOverriddenTrigger()
+	{
+		SetTag tag = new GameObject("ScriptedTag", typeof(SetTag)).GetComponent<SetTag>();
+		tag.ActionList["look"] = new[] { "Text <set $first=one> between <set $second=$first>", "<$held>" };
+		tag.ActionList["use"] = new[] { "<set $used=yes>" };
+		Memory.SetString("$held", "\"<set $third=three>\"");
+		tag.Trigger("look");
+		Assert.Equal("one", Memory.GetString("$first"));
+		Assert.Equal("one", Memory.GetString("$second"));
+		Assert.Equal("three", Memory.GetString("$third"));
+
+		Memory.SetString("$used", "no");
+		tag.ForceTag("use");
+		tag.Trigger("look");
+		Assert.Equal("yes", Memory.GetString("$used"));
+
+		bool overridden = false;
+		tag.overrideTrigger = () => overridden = true;
+		Memory.SetString("$used", "no");
+		tag.Trigger("use");
+		Assert.True(overridden);
+		Assert.Equal("no", Memory.GetString("$used"));
+		Object.Destroy(tag.gameObject);
+	}
+
+	[Theory]
+	[InlineData("EQ", "true", "true", true)]
+	[InlineData("EQ", "1.0", "1", false)]
+	[InlineData("NEQ", "true", "false", true)]
+	[InlineData("LT", "2", "10", true)]
+	[InlineData("LTE", "10", "10", true)]
+	[InlineData("GT", "9", "10", false)]
+	[InlineData("GTE", "", "0", true)]
+	public void ConditionalsCompareTextForEqualityAndNumbersForOrder(string eval, string stored, string value, bool expected)
+	{
+		Memory.SetString("$cond", stored);
+		SetOnConditional.ConditionalItem item = new SetOnConditional.ConditionalItem();
+		item.variable = "$cond";
+		item.eval = (SetOnConditional.ConditionalItem.Evaluator)System.Enum.Parse(typeof(SetOnConditional.ConditionalItem.Evaluator), eval);
+		item.value = value;
+		Assert.Equal(expected, item.EvaluatesTo());
+	}
+
+	[Fact]
+	public void AConditionalAgainstAVariableReadsItEachTimeAndAllItemsMustHold()
+	{
+		SetOnConditional.ConditionalItem item = new SetOnConditional.ConditionalItem();
+		item.variable = "$mine";
+		item.value = "$theirs";
+		Memory.SetString("$mine", "2");
+		Memory.SetString("$theirs", "2");
+		Assert.True(item.EvaluatesTo());
+		Memory.SetString("$theirs", "3");
+		Assert.False(item.EvaluatesTo());
+
+		SetOnConditional conditional = new GameObject("Conditional", typeof(SetOnConditional)).GetComponent<SetOnConditional>();
+		SetOnConditional.ConditionalItem always = new SetOnConditional.ConditionalItem();
+		always.variable = "$mine";
+		always.value = "2";
+		conditional.Conditionals = new[] { always, item };
+		Assert.False(conditional.Check());
+		Memory.SetString("$theirs", "2");
+		Assert.True(conditional.Check());
+		Object.Destroy(conditional.gameObject);
+	}
 }

@@ -45,11 +45,11 @@ public class ExploreTests
 		GameHarness.Run(2);
 		Assert.Contains("An unsent letter.", GameHarness.Screen());
 		Presses("SELECT", "RIGHT");
-		Assert.Contains("Look right", GameHarness.Screen());
-		Presses("SELECT", "SELECT");
+		Assert.Contains("Curtain", GameHarness.Screen());
+		Presses("SELECT", "RIGHT", "SELECT", "RIGHT");
 		Assert.Equal(-160, Memory.GetFloat("currX"));
 		Assert.NotNull(Item("Window"));
-		Presses("LEFT");
+		Presses("BACK");
 		Assert.Same(SceneManager.Instance.guiObjects.textMenu, MenuManager.ActiveMenu());
 		Assert.Equal("SidebarItems", SceneManager.Instance.sidebar.panelSprite.spriteName);
 		Presses("RIGHT");
@@ -62,7 +62,7 @@ public class ExploreTests
 		ToSet();
 		Assert.Same(Item("Lamp"), Item("Bed").up);
 		Assert.Same(Item("Phone"), Item("Bed").right);
-		Assert.Equal("Right", Item("Drawer").right.item.name);
+		Assert.Equal("Right", Item("Door").right.item.name);
 		Assert.Null(Item("Window"));
 		Assert.Null(Item("Radiator"));
 		Assert.Equal("hiss", GameObject.Find("Radiator").GetComponent<RagePixelSprite>().lastAnimation);
@@ -89,6 +89,9 @@ public class ExploreTests
 		Assert.Equal("true", Memory.GetString("$seen_street"));
 		Assert.True(navigation.left.gameObject.activeSelf);
 		Assert.False(navigation.right.gameObject.activeSelf);
+		Tag("Pigeon").Trigger("talk");
+		Assert.Null(Item("Pigeon"));
+		GameHarness.Press("SELECT", 3);
 
 		navigation.left.Trigger(string.Empty);
 		GameHarness.Run(2);

@@ -52,6 +52,9 @@ public class ExploreTests
 		Presses("BACK");
 		Assert.Same(SceneManager.Instance.guiObjects.textMenu, MenuManager.ActiveMenu());
 		Assert.Equal("SidebarItems", SceneManager.Instance.sidebar.panelSprite.spriteName);
+		RagePixelSprite arrow = SceneManager.Instance.sidebar.transform.Find("Arrow(Clone)").GetComponent<RagePixelSprite>();
+		Assert.True(arrow.gameObject.activeSelf);
+		Assert.Equal("point", arrow.lastAnimation);
 		Presses("RIGHT");
 		Assert.Same(Set, MenuManager.ActiveMenu());
 	}
@@ -75,6 +78,8 @@ public class ExploreTests
 		Assert.True(SceneManager.Instance.GetObject("LampLight")[0].activeSelf);
 		Tag("Radio").Trigger("use");
 		Assert.Equal("Radio", Memory.GetString("currMusic"));
+		Tag("Window").Trigger("use");
+		Assert.True(SceneManager.Instance.guiObjects.doors.shouldClose);
 	}
 
 	[Fact]

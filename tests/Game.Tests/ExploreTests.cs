@@ -46,7 +46,8 @@ public class ExploreTests
 		Assert.Contains("An unsent letter.", GameHarness.Screen());
 		Presses("SELECT", "RIGHT");
 		Assert.Contains("Curtain", GameHarness.Screen());
-		Presses("SELECT", "RIGHT", "SELECT", "RIGHT");
+		Presses("SELECT", "RIGHT", "SELECT");
+		GameHarness.Run(1);
 		Assert.Equal(-160, Memory.GetFloat("currX"));
 		Assert.NotNull(Item("Window"));
 		Presses("BACK");

@@ -77,7 +77,7 @@ public static class Program
 		return startup;
 	}
 
-	static bool Click(string name)
+	public static bool Click(string name)
 	{
 		GameObject target = GameObject.Find(name);
 		BoxCollider2D box = target == null ? null : target.GetComponentInChildren<BoxCollider2D>();

@@ -15,21 +15,13 @@ public class AchievementTests
 		foreach (float wait in new float[] { 8, 4, 0.5f, 25, 2, 4, 3 }) GameHarness.Press("SELECT", wait);
 	}
 
-	// Looks at the hotspot reached by these presses from the first one.
-	static void LookAt(params string[] presses)
-	{
-		foreach (string press in presses) GameHarness.Press(press);
-		GameHarness.Press("SELECT");
-		GameHarness.Press("SELECT", 4);
-	}
-
 	[Fact]
 	public void AnAchievementEarnedInContentAndTheAchPersistValuesOutliveANewGame()
 	{
 		Memory.SetString("$ach_leadOn_achieved", "false");
 		Memory.SetString("$ach_leadOn", "false");
 		ToSetMenu();
-		LookAt("RIGHT", "RIGHT");
+		GameHarness.Interact("Notepad", "look");
 		Assert.Equal("true", Memory.GetString("$ach_leadOn_achieved"));
 		Assert.False(AchievmentManager.Instance.ForceUpdate);
 		SceneManager.Instance.ParseString("<set $drink_name=Martini><drinkDrink>");
@@ -51,7 +43,7 @@ public class AchievementTests
 		Memory.SetString("$FULL_GAME_UNLOCK", "false");
 		ToSetMenu(true);
 		Memory.SetString("$on_iap_failure", "<set $iap_failure_shown=true>");
-		LookAt("RIGHT", "RIGHT", "RIGHT", "LEFT");
+		GameHarness.Interact("Flyer", "look");
 		GameHarness.Press("SELECT", 2);
 		GameHarness.Press("SELECT", 3);
 		GameHarness.Press("SELECT", 3);
@@ -77,7 +69,7 @@ public class AchievementTests
 		Memory.SetString("$iap_failure_shown", "false");
 		Store.AnswerBought = true;
 		try {
-			LookAt("RIGHT", "RIGHT", "RIGHT", "LEFT");
+			GameHarness.Interact("Flyer", "look");
 			GameHarness.Press("SELECT", 2);
 			GameHarness.Press("SELECT", 3);
 			GameHarness.Press("SELECT", 3);

@@ -7,15 +7,6 @@ public class ExploreTests
 {
 	static SetMenu Set { get { return SceneManager.Instance.setMenu; } }
 
-	// A new game, through the set's first dialog, to its set menu.
-	static void ToSet()
-	{
-		GameHarness.NewGameToSet();
-		GameHarness.Press("SELECT", 2);
-		GameHarness.Press("SELECT", 4);
-		GameHarness.Press("SELECT", 3);
-	}
-
 	static SetMenu.SetMenuItem Item(string name)
 	{
 		return Set.menuItems.Find(i => i.item.name == name);
@@ -35,9 +26,9 @@ public class ExploreTests
 	[Fact]
 	public void MovesBetweenHotspotsRunsTheirInteractionsScrollsAndReachesTheSideMenu()
 	{
-		ToSet();
+		GameHarness.NewGameToSetMenu();
 		Assert.Equal("Radio", Set.selected.item.name);
-		Presses("RIGHT", "RIGHT", "RIGHT", "SELECT");
+		Presses("RIGHT", "RIGHT", "RIGHT", "RIGHT", "SELECT");
 		Assert.IsType<InteractionMenu>(MenuManager.ActiveMenu());
 		Presses("RIGHT", "SELECT", "UP");
 		Assert.Equal("Letter", Set.selected.item.name);
@@ -53,7 +44,7 @@ public class ExploreTests
 		Presses("BACK");
 		Assert.Same(SceneManager.Instance.guiObjects.textMenu, MenuManager.ActiveMenu());
 		Assert.Equal("SidebarItems", SceneManager.Instance.sidebar.panelSprite.spriteName);
-		RagePixelSprite arrow = SceneManager.Instance.sidebar.transform.Find("Arrow(Clone)").GetComponent<RagePixelSprite>();
+		RagePixelSprite arrow = SceneManager.Instance.guiObjects.textMenu.transform.Find("Arrow(Clone)").GetComponent<RagePixelSprite>();
 		Assert.True(arrow.gameObject.activeSelf);
 		Assert.Equal("point", arrow.lastAnimation);
 		Presses("RIGHT");
@@ -63,9 +54,9 @@ public class ExploreTests
 	[Fact]
 	public void NeighboursFollowPositionsTheRegionAndAHotspotsOwnLinksAsActionsChangeTheSet()
 	{
-		ToSet();
+		GameHarness.NewGameToSetMenu();
 		Assert.Same(Item("Lamp"), Item("Bed").up);
-		Assert.Same(Item("Phone"), Item("Bed").right);
+		Assert.Same(Item("Dresser"), Item("Bed").right);
 		Assert.Equal("Right", Item("Door").right.item.name);
 		Assert.Null(Item("Window"));
 		Assert.Null(Item("Radiator"));
@@ -86,7 +77,7 @@ public class ExploreTests
 	[Fact]
 	public void ScrollingIsKeptInMemoryUnlessLocked()
 	{
-		ToSet();
+		GameHarness.NewGameToSetMenu();
 		NavigationWidget navigation = SceneManager.Instance.guiObjects.navigation;
 		SceneManager.Instance.CheckNavigationForInput(new InputEvent((int)InputFlag.RIGHT_TRIGGER_HOLD));
 		GameHarness.Run(2);

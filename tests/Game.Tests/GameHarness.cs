@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Runtime.CompilerServices;
 using UnityEngine;
+using Xunit;
 
 // The game as the player starts it, for the tests: one first scene per test run (the managers live on),
 // Memory in a temporary folder, and a launch that begins again from Startup with the scene root cleared.
@@ -48,6 +49,29 @@ public static class GameHarness
 		Press("SELECT", 4);
 		Press("SELECT", 0.5f);
 		Press("SELECT", 25);
+	}
+
+	// NewGameToSet, then that dialog answered and ended: SunsetApartment's set menu takes input.
+	public static void NewGameToSetMenu()
+	{
+		NewGameToSet();
+		Press("SELECT", 2);
+		Press("SELECT", 4);
+		Press("SELECT", 3);
+	}
+
+	// The mouse onto the named object's collider and a click, as the player's `click NAME` does.
+	public static void Click(string name, float seconds = 1)
+	{
+		Assert.True(Program.Click(name), "nothing to click named " + name);
+		Run(seconds);
+	}
+
+	// In the set menu: a hotspot clicked, then its interaction icon (look, use, talk or item).
+	public static void Interact(string hotspot, string interaction, float seconds = 4)
+	{
+		Click(hotspot);
+		Click(interaction, seconds);
 	}
 
 	public static void Run(float seconds)

@@ -4,22 +4,11 @@ using Xunit;
 // Job 8: items given and taken by dialogs with the popup, the items menu (@ITEMS@) and using an item on a hotspot.
 public class InventoryTests
 {
-	// SunsetApartment's set menu, its first dialog answered.
-	static void ToSetMenu()
-	{
-		GameHarness.NewGameToSet();
-		GameHarness.Press("SELECT", 2);
-		GameHarness.Press("SELECT", 4);
-		GameHarness.Press("SELECT", 3);
-	}
-
 	[Fact]
 	public void AnItemIsFoundReadReplacedUsedOnAHotspotAndLost()
 	{
-		ToSetMenu();
-		GameHarness.Press("RIGHT");
-		GameHarness.Press("SELECT");
-		GameHarness.Press("SELECT", 3);
+		GameHarness.NewGameToSetMenu();
+		GameHarness.Interact("Dresser", "look", 3);
 		Assert.Contains("Envelope added to items", GameHarness.Screen());
 		Assert.Same(SceneManager.Instance.inventoryPopup, MenuManager.ActiveMenu());
 		GameHarness.Press("SELECT", 2);
@@ -37,8 +26,8 @@ public class InventoryTests
 		Assert.Same(SceneManager.Instance.inventoryMenu, MenuManager.ActiveMenu());
 		GameHarness.Press("BACK");
 
-		foreach (string button in new[] { "RIGHT", "RIGHT", "RIGHT", "UP", "SELECT", "LEFT" })
-			GameHarness.Press(button);
+		GameHarness.Click("Cabinet");
+		GameHarness.Press("LEFT");
 		Assert.Contains("Use an item on Cabinet", GameHarness.Screen());
 		GameHarness.Press("SELECT", 2);
 		Assert.Contains("Too small for a door.", GameHarness.Screen());
@@ -89,7 +78,7 @@ public class InventoryTests
 	[InlineData(false, "$inv_key", true, "key")]
 	public void LosingTheItemOfTheSetMenuModeReturnsTheSetMenuToAllHotspots(bool replace, string id, bool silent, string mode)
 	{
-		ToSetMenu();
+		GameHarness.NewGameToSetMenu();
 		Memory.SetString("$inv_envelope", "true");
 		Memory.SetString("$inv_key", "true");
 		Assert.True(SceneManager.Instance.SetMenuMode("key", true));
@@ -110,7 +99,7 @@ public class InventoryTests
 	[Fact]
 	public void TheItemsOfAHotspotAreTheOwnedItemsWhoseActionItTakes()
 	{
-		ToSetMenu();
+		GameHarness.NewGameToSetMenu();
 		Memory.SetString("$inv_envelope", "true");
 		Memory.SetString("$inv_key", "true");
 		SceneManager.Instance.LoadInventoryWithSetTag(GameObject.Find("Cabinet").GetComponent<SetTag>());

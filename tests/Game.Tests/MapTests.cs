@@ -7,18 +7,13 @@ public class MapTests
 	[Fact]
 	public void TheMapOpensFromTheSideMenuPreviewsTheOtherSetAndTravelsThere()
 	{
-		GameHarness.NewGameToSet();
-		GameHarness.Press("SELECT", 2);
-		GameHarness.Press("SELECT", 4);
-		GameHarness.Press("SELECT", 3);
+		GameHarness.NewGameToSetMenu();
 		Assert.DoesNotMatch(@"(?m)^. Map\r?$", GameHarness.Screen());
 
-		GameHarness.Press("UP");
-		GameHarness.Press("SELECT");
-		GameHarness.Press("SELECT", 4);
+		GameHarness.Interact("CityMap", "look");
 		Assert.Matches(@"(?m)^. Map\r?$", GameHarness.Screen());
 
-		GameHarness.Press("LEFT");
+		GameHarness.Press("BACK");
 		GameHarness.Press("SELECT", 3);
 		MapMenu map = Assert.IsType<MapMenu>(MenuManager.ActiveMenu());
 		Assert.Same(map.locationDict["SunsetApartment"], map.Selected);

@@ -37,24 +37,11 @@ public class SaveLoadTests : IDisposable
 		while (save.MoveNext()) { }
 	}
 
-	// A new game to the set menu, its first dialog answered.
-	static void ToSetMenu()
-	{
-		GameHarness.NewGameToSet();
-		GameHarness.Press("SELECT", 2);
-		GameHarness.Press("SELECT", 4);
-		GameHarness.Press("SELECT", 3);
-	}
-
 	// The set menu, then the Phone used: its call waits on "Hello?".
 	static void CallOnThePhone()
 	{
-		ToSetMenu();
-		GameHarness.Press("RIGHT");
-		GameHarness.Press("SELECT");
-		GameHarness.Press("RIGHT");
-		GameHarness.Press("RIGHT");
-		GameHarness.Press("SELECT", 3);
+		GameHarness.NewGameToSetMenu();
+		GameHarness.Interact("Phone", "use", 3);
 	}
 
 	// From the main menu (Continue tab first) into the load panel.
@@ -194,14 +181,8 @@ public class SaveLoadTests : IDisposable
 	[Fact]
 	public void ADialogKeyboardTakesTypedTextIntoItsVariableAndTheDialogGoesOn()
 	{
-		ToSetMenu();
-		GameHarness.Press("RIGHT");
-		GameHarness.Press("RIGHT");
-		GameHarness.Press("UP");
-		GameHarness.Press("SELECT");
-		GameHarness.Press("RIGHT");
-		GameHarness.Press("RIGHT");
-		GameHarness.Press("SELECT", 3);
+		GameHarness.NewGameToSetMenu();
+		GameHarness.Interact("SignPad", "use", 3);
 		Assert.Contains("Sign the pad:", GameHarness.Screen());
 		Assert.Contains("0/12", GameHarness.Screen());
 
@@ -215,9 +196,9 @@ public class SaveLoadTests : IDisposable
 	[Fact]
 	public void TheDialogKeyboardByDpadTypesLettersShiftSpaceDeleteAndDone()
 	{
-		ToSetMenu();
-		foreach (string b in new[] { "RIGHT", "RIGHT", "UP", "SELECT", "RIGHT", "RIGHT" })
-			GameHarness.Press(b);
+		GameHarness.NewGameToSetMenu();
+		GameHarness.Click("SignPad");
+		GameHarness.Press("RIGHT");
 		GameHarness.Press("JOY_B", 3);
 		Assert.Contains("DELETE", GameHarness.Screen());
 
@@ -237,7 +218,7 @@ public class SaveLoadTests : IDisposable
 	[InlineData(KeyboardMenu.shiftStyle.lower, false, -1, "Ab C9D", "ab cd", null)]
 	public void TheKeyboardTakesAllowedCharactersUpToItsLengthInItsStyle(KeyboardMenu.shiftStyle style, bool numbers, int maxLength, string typed, string expected, string counter)
 	{
-		ToSetMenu();
+		GameHarness.NewGameToSetMenu();
 		KeyboardMenu keyboard = SceneManager.Instance.keyboard;
 		string result = null;
 		keyboard.style = style;

@@ -101,7 +101,7 @@ public class DialogManager : MonoBehaviour {
 			return;
 		}
 		if(choiceTexts.Count > 0) {
-			showMenu(string.Join("\n", choiceTexts.ToArray()), SelectChoice, false);
+			showMenu(string.Join("\n", choiceTexts.ToArray()), SelectChoice, true);
 		}
 		else {
 			StartCoroutine(FinishNextFrame(passageCount));

@@ -113,4 +113,99 @@ public class MinigamesTests
 		Assert.Contains("Martini", GameHarness.Screen());
 		Assert.DoesNotContain("Negroni", GameHarness.Screen());
 	}
+
+	[Fact]
+	public void TargetsTakeTheNearestCellOnceAndLeaveItWhenUnregistered()
+	{
+		GameHarness.NewGameToSet();
+		Target center = Drone("Drone1"), corner = Drone("Drone2");
+		TargetManager.Instance.RegisterTarget(center);
+		TargetManager.Instance.RegisterTarget(corner);
+		TargetManager.Instance.RegisterTarget(center);
+
+		TargetManager.MovementCell cell = TargetManager.Instance.CurrentCell(center);
+		Assert.Equal(new[] { center }, cell.targets);
+		Assert.Same(cell.up.right, TargetManager.Instance.CurrentCell(corner));
+		Assert.Null(cell.up.up);
+		Assert.Equal(2, TargetManager.Instance.targets.Count);
+
+		TargetManager.Instance.UnregisterTarget(center);
+		Assert.Null(TargetManager.Instance.CurrentCell(center));
+		Assert.Empty(cell.targets);
+		TargetManager.Instance.Clear();
+	}
+
+	[Theory]
+	[InlineData("true")]
+	[InlineData("false")]
+	public void ClearingTheLastTargetWaitsForTheNextWaveOrClosesTheGrid(string hasWave)
+	{
+		GameHarness.NewGameToSet();
+		ZapWidget zap = ((GameObject)Object.Instantiate(Resources.Load("Menus/ZapGrid"))).GetComponent<ZapWidget>();
+		zap.Setup(true);
+		int clears = 0;
+		TargetManager.Instance.onClear = () => clears++;
+		TargetManager.Instance.active = true;
+		Memory.SetString("$hasWave", hasWave);
+		TargetManager.Instance.RegisterTarget(Drone("Drone1"));
+		GameHarness.Run(0.5f);
+		Assert.Equal(0, clears);
+
+		TargetManager.Instance.UnregisterTarget(Drone("Drone1"));
+		GameHarness.Run(0.5f);
+		Assert.Equal(1, clears);
+		Assert.Equal(hasWave == "true", TargetManager.Instance.waitingForWave);
+		Assert.Equal(hasWave == "true", TargetManager.Instance.active);
+		Assert.Equal(hasWave == "true", zap != null);
+
+		TargetManager.Instance.RegisterTarget(Drone("Drone2"));
+		GameHarness.Run(0.5f);
+		Assert.False(TargetManager.Instance.waitingForWave);
+		TargetManager.Instance.Clear();
+	}
+
+	[Fact]
+	public void AHitTargetReturnsToWhatItWasDoingAndItsLastHitpointKillsItWithItsRecharge()
+	{
+		ToHotspot();
+		Choose(0, 0.2f);
+		Target drone = Drone("Drone1");
+		for (int i = 0; i < 100 && drone.CurrentHitType() != TargetBehavior.HitType.hit; i++)
+			GameHarness.Run(0.05f);
+		Memory.SetString("$zap_charge", "9");
+		int kills = 0;
+		TargetManager.Instance.onKill = () => kills++;
+
+		drone.Hit();
+		Assert.Equal(1, drone.hitpoints);
+		Assert.Equal(TargetBehavior.HitType.none, drone.CurrentHitType());
+		GameHarness.Run(0.1f);
+		Assert.Equal(TargetBehavior.HitType.hit, drone.CurrentHitType());
+
+		drone.Hit();
+		Assert.Equal(TargetBehavior.HitType.destroy, drone.CurrentHitType());
+		GameHarness.Run(0.1f);
+		Assert.Equal(1, kills);
+		Assert.False(drone.gameObject.activeSelf);
+		Assert.DoesNotContain(drone, TargetManager.Instance.targets);
+		Assert.Equal("10", Memory.GetString("$zap_charge"));
+	}
+
+	[Theory]
+	[InlineData("9", 3, "10")]
+	[InlineData("2", -5, "0")]
+	[InlineData("", 4, "4")]
+	public void HealthAndChargeStayWithinZeroToTen(string start, int boost, string expected)
+	{
+		ZapWidget zap = ((GameObject)Object.Instantiate(Resources.Load("Menus/ZapGrid"))).GetComponent<ZapWidget>();
+		zap.healthVariable = "$test_health";
+		zap.chargeVariable = "$test_charge";
+		Memory.SetString("$test_health", start);
+		Memory.SetString("$test_charge", start);
+		zap.AddHealth(boost);
+		zap.AddCharge(boost);
+		Assert.Equal(expected, Memory.GetString("$test_health"));
+		Assert.Equal(expected, Memory.GetString("$test_charge"));
+		Object.Destroy(zap.gameObject);
+	}
 }

@@ -40,6 +40,9 @@ public class MinigamesTests
 		Choose(0);
 		ZapWidget zap = Assert.IsType<ZapWidget>(MenuManager.ActiveMenu());
 		Assert.Contains(Drone("Drone1"), TargetManager.Instance.targets);
+		GameHarness.Press("RIGHT");
+		Assert.Equal("Cell12", zap.reticle.transform.parent.name);
+		GameHarness.Press("LEFT");
 		Assert.Equal("center", zap.selected.item.name);
 
 		for (int shot = 0; shot < 8 && Memory.GetString("$hasWave") == "true"; shot++)
@@ -50,6 +53,7 @@ public class MinigamesTests
 		Assert.Contains(Drone("Drone2"), TargetManager.Instance.targets);
 		Assert.Contains(Drone("Drone3"), TargetManager.Instance.targets);
 		Assert.NotEqual("3", Memory.GetString("$zap_charge"));
+		Assert.Contains("SCORE: 100", GameHarness.Screen());
 	}
 
 	[Fact]
@@ -168,7 +172,7 @@ public class MinigamesTests
 	public void AHitTargetReturnsToWhatItWasDoingAndItsLastHitpointKillsItWithItsRecharge()
 	{
 		ToHotspot();
-		Choose(0, 0.2f);
+		Choose(0, 1);
 		Target drone = Drone("Drone1");
 		for (int i = 0; i < 100 && drone.CurrentHitType() != TargetBehavior.HitType.hit; i++)
 			GameHarness.Run(0.05f);

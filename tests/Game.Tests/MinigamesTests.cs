@@ -28,6 +28,16 @@ public class MinigamesTests
 		GameHarness.Press("SELECT", seconds);
 	}
 
+	// A zap grid placed over the set as <zapGrid> places it, its targets updated only when the test says.
+	static ZapWidget NewGrid()
+	{
+		ZapWidget zap = ((GameObject)Object.Instantiate(Resources.Load("Menus/ZapGrid"))).GetComponent<ZapWidget>();
+		zap.transform.parent = SceneManager.Instance.guiObjects.transform.parent;
+		zap.transform.localPosition = new Vector3(SceneManager.Instance.guiObjects.offset.x, SceneManager.Instance.guiObjects.offset.y, -25);
+		zap.Setup(true);
+		return zap;
+	}
+
 	static Target Drone(string name)
 	{
 		return SceneManager.Instance.GetObject(name)[0].GetComponent<Target>();
@@ -145,8 +155,7 @@ public class MinigamesTests
 	public void ClearingTheLastTargetWaitsForTheNextWaveOrClosesTheGrid(string hasWave)
 	{
 		GameHarness.NewGameToSet();
-		ZapWidget zap = ((GameObject)Object.Instantiate(Resources.Load("Menus/ZapGrid"))).GetComponent<ZapWidget>();
-		zap.Setup(true);
+		ZapWidget zap = NewGrid();
 		int clears = 0;
 		TargetManager.Instance.onClear = () => clears++;
 		TargetManager.Instance.active = true;
@@ -211,5 +220,25 @@ public class MinigamesTests
 		Assert.Equal(expected, Memory.GetString("$test_health"));
 		Assert.Equal(expected, Memory.GetString("$test_charge"));
 		Object.Destroy(zap.gameObject);
+	}
+
+	[Theory]
+	[InlineData(false)]
+	[InlineData(true)]
+	public void AShotAtATargetsCellHitsItUnlessItIsBehindItsCover(bool behindCouch)
+	{
+		GameHarness.NewGameToSet();
+		NewGrid();
+		SceneManager.Instance.SetObjectActive("Drone2", true);
+		GameHarness.Run(1);
+		Target drone = Drone("Drone2");
+		if (behindCouch)
+			SceneManager.Instance.GetObject("Couch")[0].transform.position = drone.transform.position;
+
+		// It has moved from the top right cell to the one left of it or below it.
+		GameHarness.Press(drone.transform.position.y > 50 ? "UP" : "RIGHT");
+		GameHarness.Press("SELECT");
+		Assert.Equal(behindCouch ? 1 : 0, drone.hitpoints);
+		TargetManager.Instance.Clear();
 	}
 }

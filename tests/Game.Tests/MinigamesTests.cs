@@ -5,18 +5,11 @@ using Xunit;
 // the dialogs of the Console and Minibar hotspots of SunsetApartment.
 public class MinigamesTests
 {
-	// A new game on to the Console's (up from the Bed) or, with right, the Minibar's dialog, whose choices wait.
+	// A new game on to the Console's or the Minibar's dialog, whose choices wait.
 	static void ToHotspot(bool minibar = false)
 	{
-		GameHarness.NewGameToSet();
-		GameHarness.Press("SELECT", 2);
-		GameHarness.Press("SELECT", 4);
-		GameHarness.Press("SELECT", 3);
-		GameHarness.Press("UP");
-		if (minibar)
-			GameHarness.Press("RIGHT");
-		GameHarness.Press("SELECT");
-		GameHarness.Press("SELECT", 3);
+		GameHarness.NewGameToSetMenu();
+		GameHarness.Interact(minibar ? "Minibar" : "Console", "look", 3);
 		GameHarness.Press("SELECT", 2);
 	}
 

@@ -7,10 +7,7 @@ public class PauseTests
 	// From a new game to the set menu of SunsetApartment (its dialog answered).
 	static SetMenu ToSetMenu()
 	{
-		GameHarness.NewGameToSet();
-		GameHarness.Press("SELECT", 2);
-		GameHarness.Press("SELECT", 4);
-		GameHarness.Press("SELECT", 3);
+		GameHarness.NewGameToSetMenu();
 		return (SetMenu)MenuManager.ActiveMenu();
 	}
 

@@ -20,6 +20,8 @@ public class AchievementTests
 	{
 		Memory.SetString("$ach_leadOn_achieved", "false");
 		Memory.SetString("$ach_leadOn", "false");
+		Memory.SetString("$achPersist_Martini", "false");
+		Memory.SetString("$ach_tooSophisticated", "0");
 		ToSetMenu();
 		GameHarness.Interact("Notepad", "look");
 		Assert.Equal("true", Memory.GetString("$ach_leadOn_achieved"));

@@ -18,11 +18,11 @@ public class InputDevicesTests
 		GameHarness.Run(1);
 		Assert.Equal("QuitTab", main.selected.item.name);
 
-		Click("OptionsTab");
+		GameHarness.Click("OptionsTab");
 		Assert.Equal("Top", MenuManager.ActiveMenu().gameObject.name);
 		Assert.Equal("OptionsTab", main.selected.item.name);
 
-		Click("Top/1");
+		GameHarness.Click("Top/1");
 		Assert.Equal("Display", ((TextMenu)MenuManager.ActiveMenu()).HighlightedText());
 		Assert.Contains("Text Speed", GameHarness.Screen());
 	}
@@ -187,17 +187,6 @@ public class InputDevicesTests
 	{
 		Memory.SetString("started_game", "false");
 		GameHarness.LaunchToMainMenu();
-	}
-
-	// The mouse onto the named object's box, pressed for a frame, then a second of play.
-	static void Click(string name)
-	{
-		Input.MoveMouse(Camera.main.WorldToScreenPoint(GameObject.Find(name).GetComponentInChildren<BoxCollider2D>().bounds.center));
-		PlayerLoop.Step();
-		Input.SetMouseButton(0, true);
-		PlayerLoop.Step();
-		Input.SetMouseButton(0, false);
-		GameHarness.Run(1);
 	}
 
 	// "button NAME", "key NAME" or "axis NAME VALUE", held for that many frames.

@@ -38,18 +38,6 @@ public class OptionsTests
 		foreach (string button in buttons) GameHarness.Press(button);
 	}
 
-	// The mouse onto the named object's collider and a click, as the player's `click`.
-	static void Click(string name)
-	{
-		BoxCollider2D box = GameObject.Find(name).GetComponentInChildren<BoxCollider2D>();
-		Input.MoveMouse(Camera.main.WorldToScreenPoint(box.bounds.center));
-		PlayerLoop.Step();
-		Input.SetMouseButton(0, true);
-		PlayerLoop.Step();
-		Input.SetMouseButton(0, false);
-		GameHarness.Run(1);
-	}
-
 	// A one-line text menu of the given script pushed over the main menu.
 	static TextMenu MenuLine(string line)
 	{
@@ -169,17 +157,17 @@ public class OptionsTests
 	public void ClickedSliderSegmentAndToggleSetTheirValues()
 	{
 		OpenOptions();
-		Click("musicVolume_slider_3");
+		GameHarness.Click("musicVolume_slider_3");
 		Assert.Equal(0.3f, AudioManager.Instance.musicVolume, 5);
 		Assert.Contains("Music ####-------", GameHarness.Screen());
 		Defaults();
 
 		MenuLine("Rule <toggle variable=rule off=2 on=5>");
 		Memory.SetFloat("rule", 2);
-		Click("rule_toggle");
+		GameHarness.Click("rule_toggle");
 		Assert.Equal(5f, Memory.GetFloat("rule"));
 		Assert.Contains("Rule Œ", GameHarness.Screen());
-		Click("rule_toggle");
+		GameHarness.Click("rule_toggle");
 		Assert.Equal(2f, Memory.GetFloat("rule"));
 	}
 

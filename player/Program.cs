@@ -119,7 +119,7 @@ public static class Program
 	}
 
 	// The on-screen keyboard takes one character a frame, as typed keys come; \n is enter, \b backspace.
-	static void Type(string text)
+	public static void Type(string text)
 	{
 		text = text.Replace("\\n", "\n").Replace("\\b", "\b");
 		foreach (char c in text) {

@@ -24,10 +24,7 @@ public class SaveLoadTests : IDisposable
 	// Typed keys, one a frame as they come ("\n" is enter, "\b" backspace).
 	static void Type(string text)
 	{
-		foreach (char c in text) {
-			Input.Type(c.ToString());
-			PlayerLoop.Step();
-		}
+		Program.Type(text);
 		GameHarness.Run(1);
 	}
 

@@ -24,6 +24,7 @@ public class InventoryTests
 		Assert.Contains("Envelope has become Brass key", GameHarness.Screen());
 		GameHarness.Press("SELECT", 3);
 		Assert.Same(SceneManager.Instance.inventoryMenu, MenuManager.ActiveMenu());
+		Assert.Single(SceneManager.Instance.inventoryMenu.menuItems);
 		GameHarness.Press("BACK");
 
 		GameHarness.Click("Cabinet");

@@ -102,8 +102,10 @@ public class NewGameTests
 		DialogManager.getInstance().LoadDialog("SunsetApartment/room", "Call");
 		GameHarness.Run(2);
 		Assert.Equal("Hello?", typewriter.textObject.PlainText.Trim());
+		Assert.True(typewriter.alwaysTalk);
 		GameHarness.Press("SELECT", 0.6f);
 		Assert.StartsWith("A voice:", typewriter.textObject.PlainText);
+		Assert.False(typewriter.alwaysTalk);
 		Assert.DoesNotContain("MISSING MEN", typewriter.textObject.PlainText);
 		GameHarness.Press("SELECT", 0.1f);
 		Assert.Contains("You asked about the MISSING MEN.", typewriter.textObject.PlainText);

@@ -46,7 +46,7 @@ public static class Utils {
 			foreach (Component component in go.GetComponents<Component>()) {
 				MethodInfo info = FindMethod(component.GetType(), method, args, flags);
 				if (info != null)
-					result = info.Invoke(component, args);
+					result = info.Invoke(component, info.GetParameters().Length == 0 ? null : args);
 			}
 			return result;
 		}
@@ -54,21 +54,25 @@ public static class Utils {
 		MethodInfo targetMethod = FindMethod(target.GetType(), method, args, flags);
 		if (targetMethod == null)
 			return null;
-		return targetMethod.Invoke(target, args);
+		return targetMethod.Invoke(target, targetMethod.GetParameters().Length == 0 ? null : args);
 	}
 
 	/// <summary>
-	/// The method of that name taking that many arguments, declared by the type or by one of its bases
+	/// The method of that name taking that many arguments, declared by the type or by one of its bases;
+	/// else one of that name taking none (a handler that needs no argument)
 	/// </summary>
 	private static MethodInfo FindMethod(System.Type type, string method, object[] args, BindingFlags flags) {
 		int count = args == null ? 0 : args.Length;
+		MethodInfo bare = null;
 		for (System.Type t = type; t != null; t = t.BaseType) {
 			foreach (MethodInfo info in t.GetMethods(flags | BindingFlags.DeclaredOnly)) {
 				if (info.Name == method && info.GetParameters().Length == count)
 					return info;
+				if (info.Name == method && info.GetParameters().Length == 0 && bare == null)
+					bare = info;
 			}
 		}
-		return null;
+		return bare;
 	}
 
 	/// <summary>

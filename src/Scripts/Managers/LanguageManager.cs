@@ -39,7 +39,7 @@ public class LanguageManager {
 			if (LanguageManager.languageRef [i] == current) {
 				Memory.SetString ("language", LanguageManager.languageRef [(i + 1) % LanguageManager.languageRef.Count], false);
 				Memory.SetBool ("changedLanguage", true);
-				return;
+				break;
 			}
 		}
 		DrinkManager.Instance.Reload ();

@@ -175,13 +175,17 @@ public class InventoryMenu : SetMenu
 	public void Refresh()
 	{
 		Clear();
+		foreach (InventoryMenu.InventoryItem item in inventoryItems)
+			if (Memory.GetString(item.id) == "true" && (interactiveObject == null || interactiveObject.ActionList.ContainsKey(item.action)))
+				activeItems.Add(item);
 		for (int i = 0; i < activeItems.Count; i++)
 		{
 			GameObject obj = activeItems[i].BuildSpriteObject(baseInventoryItem);
 			obj.transform.parent = transform;
 			obj.transform.localPosition = new Vector3(i * 20, 0, 0);
 		}
-		BuildSetMenu(null, true);
+		SetVisible(isVisible);
+		BuildSetMenu(null, false);
 	}
 
 	public void Create(SetTag setTag = null)

@@ -1,11 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 
-/// <summary>
-/// Carves a perfect maze (every cell reachable, one way between any two cells) from cell 0,0 and writes it into Memory:
-/// "$name_x_y_DIRECTION" is "true" where the cell is open that way, "$name_x_y_FINISH" is "true" at the exit,
-/// the cell farthest from 0,0. NORTH is y + 1, EAST is x + 1.
-/// </summary>
+//Carves a maze from 0,0 into Memory: "$name_x_y_DIRECTION" where open, "$name_x_y_FINISH" at the farthest cell
 public class MazeGenerator {
 	public enum MazeDirections { NORTH = 1, SOUTH = 2, EAST = 4, WEST = 8 };
 

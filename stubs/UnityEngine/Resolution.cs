@@ -5,8 +5,5 @@ namespace UnityEngine
 	{
 		public int width;
 		public int height;
-		public int refreshRate;
-
-		public override string ToString() => width + " x " + height + " @ " + refreshRate + "Hz";
 	}
 }

@@ -9,7 +9,7 @@ namespace UnityEngine
 		public static bool fullScreen { get; set; }
 
 		public static Resolution[] resolutions =>
-			new[] { new Resolution { width = 426, height = 240, refreshRate = 60 } };
+			new[] { new Resolution { width = 426, height = 240 } };
 
 		public static void SetResolution(int width, int height, bool fullscreen)
 		{

@@ -3,15 +3,11 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
-/// <summary>
-/// Runs the dialogs: reads a Tale file, types its passages through the GUI's typewriter and offers their choices
-/// in the GUI's dialog menu. One sits on each GUI prefab; the one most recently awake is the instance.
-/// </summary>
+//Runs the dialogs through the GUI's typewriter and dialog menu; the one most recently awake is the instance
 public class DialogManager : MonoBehaviour {
 	private static DialogManager instance;
 
-	//the dialog files read so far, one cache for every GUI's manager: a new set clears it (SceneManager calls
-	//ClearAssetCache while the old GUI's manager, destroyed or not, is still the instance)
+	//one cache for every GUI's manager: a new set clears it through the old one
 	private static Dictionary<string, TextAsset> assetCache = new Dictionary<string, TextAsset>();
 
 	public Typewriter dialogTypewriter;

@@ -1,9 +1,6 @@
 using UnityEngine;
 
-/// <summary>
-/// The scroll arrows of a GUI. Each arrow is shown while the set can scroll that way, by the distance
-/// the set gave with SetScrollValues, and using it scrolls the set by that distance.
-/// </summary>
+//The scroll arrows of a GUI, each shown while the set can scroll that way
 public class NavigationWidget : MonoBehaviour {
 	public SetTag up;
 	public SetTag down;

@@ -1,15 +1,9 @@
 using UnityEngine;
 using System.Collections.Generic;
 
-/// <summary>
-/// The hotspot menu of a set: every active SetTag of the set (in the active region) is an item chosen with the d-pad or the mouse.
-/// Subclasses reuse the items, links and selection for their own widgets.
-/// </summary>
+//The hotspot menu of a set: its active SetTags in the active region, chosen with the d-pad or the mouse
 public class SetMenu : Menu {
 
-	/// <summary>
-	/// An item of the menu and its neighbours for the d-pad
-	/// </summary>
 	public class SetMenuItem {
 		public GameObject item;
 		public SetMenuItem up;
@@ -20,54 +14,31 @@ public class SetMenu : Menu {
 		public bool triggered;
 	}
 
-	/// <summary>
-	/// Only the items inside this region are part of the menu (no region: everything is)
-	/// </summary>
+	//Only the items inside it are in the menu (none: all are)
 	public BoxCollider2D activeRegion;
-	/// <summary>
-	/// Open the interaction menu (look, item, use, talk) on a hotspot instead of running its action
-	/// </summary>
+	//A hotspot opens the interaction menu instead of running its action
 	public bool useInteractionMenu = false;
-	/// <summary>
-	/// Print the name of the selected hotspot
-	/// </summary>
+	//Print the selected hotspot's name
 	public bool rollover = false;
-	/// <summary>
-	/// Print the name of the selected hotspot even without rollover
-	/// </summary>
 	public bool showInfo = false;
-	/// <summary>
-	/// Highlight the selection when the menu is built or pushed
-	/// </summary>
 	public bool highlightSelection = true;
 	public Color highlightColor = Color.white;
-	/// <summary>
-	/// The interactions offered by the interaction menu, in the order of its icons
-	/// </summary>
+	//The interaction menu's icons, in order
 	public string[] interactions = new string[0];
-	/// <summary>
-	/// The action the items are triggered with, empty for the set's own interactions
-	/// </summary>
+	//The action the items are triggered with, empty for the set's own interactions
 	public string currentTag = string.Empty;
 
 	public List<SetMenuItem> menuItems = new List<SetMenuItem>();
 
 	public SetMenuItem selected;
 	protected SetMenuItem lastSelected;
-	/// <summary>
-	/// Was the selection made with the d-pad (as opposed to the mouse)
-	/// </summary>
+	//Selected with the d-pad, not the mouse
 	protected bool dpad = false;
 	protected List<SpriteHighlight> highlights = new List<SpriteHighlight>();
 	protected Dictionary<string, string> tagStrings = new Dictionary<string, string>();
 
-	/// <summary>
-	/// The item that was selected when a scroll took it out of the menu, selected again when it comes back
-	/// </summary>
+	//Selected again when a scroll that took it away brings it back
 	private GameObject scrollSelection;
-	/// <summary>
-	/// The frame the menu was last pushed
-	/// </summary>
 	private int pushFrame = -1;
 
 	public SetMenuItem Selected {
@@ -83,12 +54,7 @@ public class SetMenu : Menu {
 		return base.InputFlags() | (int)(InputFlag.BACK | InputFlag.BACK_NO_KB | InputFlag.LEFT_TRIGGER_HOLD | InputFlag.RIGHT_TRIGGER_HOLD | InputFlag.LEFT_SHOULDER | InputFlag.RIGHT_SHOULDER);
 	}
 
-	/// <summary>
-	/// Builds the menu from the hotspots of the set
-	/// </summary>
-	/// <param name="tag">Only the hotspots with this action, all of them when empty</param>
-	/// <param name="push">Push the menu once built</param>
-	/// <returns>false when there is nothing to choose</returns>
+	//The hotspots with that action (all when empty); false when nothing answers
 	public virtual bool BuildSetMenu(string tag = null, bool push = true) {
 		if(tag == null){
 			tag = string.Empty;
@@ -166,10 +132,7 @@ public class SetMenu : Menu {
 		return true;
 	}
 
-	/// <summary>
-	/// Rebuilds the menu in its current mode, keeping the selection if it is still there
-	/// </summary>
-	/// <param name="fromScroll">The set has just scrolled: a selection the scroll took away is selected again when it comes back</param>
+	//Rebuilds the menu in its mode, keeping the selection
 	public void Reload(bool fromScroll) {
 		bool hadSelection = selected != null;
 		if(fromScroll && hadSelection){
@@ -303,9 +266,7 @@ public class SetMenu : Menu {
 		menuItems.Add(menuItem);
 	}
 
-	/// <summary>
-	/// Links an item to the nearest item in each direction, then applies the hotspot's own layout
-	/// </summary>
+	//The nearest item each way, then the hotspot's own links
 	private void LinkNeighbors(SetMenuItem menuItem) {
 		float bestLeft = float.MaxValue;
 		float bestRight = float.MaxValue;
@@ -366,9 +327,7 @@ public class SetMenu : Menu {
 		}
 	}
 
-	/// <summary>
-	/// The first of a hotspot's own links that is in the menu; else no item when noLinkIfBlank and there are links, else the nearest item
-	/// </summary>
+	//The first of the hotspot's links in the menu, else none (noLinkIfBlank) or the nearest
 	private SetMenuItem ManualLink(SetTag[] links, bool noLinkIfBlank, SetMenuItem nearest) {
 		foreach(SetTag link in links) {
 			SetMenuItem linkItem = MenuItemFromTag(link);
@@ -382,9 +341,6 @@ public class SetMenu : Menu {
 		return nearest;
 	}
 
-	/// <summary>
-	/// Where an item is seen: the middle of what it draws, else its position
-	/// </summary>
 	private Vector3 ItemPosition(GameObject go) {
 		if(go.GetComponent<Renderer>() != null){
 			return go.GetComponent<Renderer>().bounds.center;
@@ -392,9 +348,6 @@ public class SetMenu : Menu {
 		return go.transform.position;
 	}
 
-	/// <summary>
-	/// The menu item of a hotspot, null if the hotspot is not in the menu
-	/// </summary>
 	protected SetMenuItem MenuItemFromTag(SetTag tag) {
 		if(tag == null){
 			return null;
@@ -407,9 +360,6 @@ public class SetMenu : Menu {
 		return null;
 	}
 
-	/// <summary>
-	/// Is the object inside the active region of the menu
-	/// </summary>
 	public bool InActiveRegion(GameObject go) {
 		if(activeRegion == null){
 			return true;
@@ -417,9 +367,6 @@ public class SetMenu : Menu {
 		return activeRegion.OverlapPoint(ItemPosition(go));
 	}
 
-	/// <summary>
-	/// Is this menu linked to the given menu
-	/// </summary>
 	public bool ContainsMenu(Menu menu) {
 		if(linkages == null){
 			return false;
@@ -432,10 +379,7 @@ public class SetMenu : Menu {
 		return false;
 	}
 
-	/// <summary>
-	/// A linked menu is handing the input back to this menu
-	/// </summary>
-	/// <returns>false to stay in the other menu</returns>
+	//A linked menu hands the input back; false stays there
 	public virtual bool ReturnFromMenu(Menu menu, InputFlag inputDir) {
 		//Back never leads into the set
 		if(inputDir == InputFlag.BACK || inputDir == InputFlag.BACK_NO_KB){
@@ -536,9 +480,7 @@ public class SetMenu : Menu {
 		}
 	}
 
-	/// <summary>
-	/// Shows the selection: outlines its sprites, runs its highlight scripts and prints its name
-	/// </summary>
+	//Outlines the selection, runs its highlight scripts and prints its name
 	protected virtual void HighlightSelection(bool playSound) {
 		foreach(SpriteHighlight highlight in highlights){
 			highlight.Clear();
@@ -574,10 +516,7 @@ public class SetMenu : Menu {
 		lastSelected = selected;
 	}
 
-	/// <summary>
-	/// Outlines the sprites of an object that carry a SpriteHighlight, and those of its children
-	/// that are not hotspots of their own
-	/// </summary>
+	//Children that are hotspots of their own are left out
 	private void HighlightSprites(GameObject go, bool children) {
 		SpriteHighlight spriteHighlight = go.GetComponent<SpriteHighlight>();
 		RagePixelSprite sprite = go.GetComponent<RagePixelSprite>();
@@ -597,9 +536,6 @@ public class SetMenu : Menu {
 		}
 	}
 
-	/// <summary>
-	/// Prints the name of the selection as a rollover
-	/// </summary>
 	protected virtual void SetRollover(string item) {
 		if(item.StartsWith("<$")) {
 			item = Memory.GetString(item.Replace("<", string.Empty).Replace(">", string.Empty).Trim());
@@ -611,9 +547,7 @@ public class SetMenu : Menu {
 		}
 	}
 
-	/// <summary>
-	/// Runs the selected hotspot: the menu's action when it has one, else the interaction menu, else its first interaction
-	/// </summary>
+	//The menu's action, else the interaction menu, else the first interaction
 	protected virtual void TriggerSelected() {
 		if(selected == null || selected.item == null){
 			return;
@@ -653,9 +587,6 @@ public class SetMenu : Menu {
 		setTag.Trigger(tag);
 	}
 
-	/// <summary>
-	/// Does the interaction menu have something to offer for the hotspot
-	/// </summary>
 	private bool HasInteraction(SetTag setTag) {
 		foreach(string interaction in interactions) {
 			if(setTag.ActionList.ContainsKey(interaction)){
@@ -672,9 +603,7 @@ public class SetMenu : Menu {
 		return false;
 	}
 
-	/// <summary>
-	/// Opens the interaction menu on a hotspot; "item" goes on to the inventory of the items it takes
-	/// </summary>
+	//"item" goes on to the items the hotspot takes
 	private void OpenInteractionMenu(SetTag setTag, SetMenuItem menuItem) {
 		InteractionMenu interactionMenu = SceneManager.Instance.guiObjects.interactionMenu;
 

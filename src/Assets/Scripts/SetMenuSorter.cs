@@ -1,10 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 
-/// <summary>
-/// Orders set menu items from left to right (top to bottom where they line up), so the first and the last items
-/// are the ones beside a side menu on the left or on the right
-/// </summary>
+//Left to right (then top to bottom), so the end items sit beside a side menu
 public class SetMenuSorter : IComparer<SetMenu.SetMenuItem> {
 	public int Compare(SetMenu.SetMenuItem a, SetMenu.SetMenuItem b) {
 		Vector3 posA = a.item.transform.position;

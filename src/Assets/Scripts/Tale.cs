@@ -19,7 +19,7 @@ public class Tale {
 				if(name != null) {
 					tale.AddPassage(name, body.ToString());
 				}
-				name = PassageName(line.Substring(2));
+				name = line.Substring(2).Trim();
 				body.Length = 0;
 			}
 			else if(name != null) {
@@ -30,15 +30,6 @@ public class Tale {
 			tale.AddPassage(name, body.ToString());
 		}
 		return tale;
-	}
-
-	//the header may carry Twine tags "[...]" or metadata "{...}" after the name
-	private static string PassageName(string header) {
-		int cut = header.IndexOfAny(new char[] { '[', '{' });
-		if(cut != -1) {
-			header = header.Substring(0, cut);
-		}
-		return header.Trim();
 	}
 
 	private void AddPassage(string name, string text) {

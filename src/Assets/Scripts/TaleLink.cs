@@ -1,5 +1,5 @@
 /// <summary>
-/// A choice of a passage: [[text|passage]] or [[passage]].
+/// A choice of a passage: [[text|passage]].
 /// </summary>
 public class TaleLink {
 	public string text;

@@ -2,10 +2,7 @@ using System.Collections.Generic;
 using System.Text;
 using System.Text.RegularExpressions;
 
-/// <summary>
-/// One passage of a Tale. runLogic() resolves its <<if>> / <<elseif>> / <<else>> / <<endif>> blocks against Memory
-/// and takes out its [[links]], which become the passage's choices; the rest is Typewriter tag script, left as is.
-/// </summary>
+//One passage of a Tale: runLogic() resolves its <<if>> blocks and takes out its [[links]] as choices
 public class TalePassage {
 	private static Regex macroLine = new Regex(@"^\s*(<<.*?>>\s*)+$");
 	private static Regex condition = new Regex(@"^\s*(\S+?)\s*(==|!=|<=|>=|<|>)\s*(.*?)\s*$");
@@ -60,12 +57,7 @@ public class TalePassage {
 
 	private void AddLink(string link) {
 		int bar = link.LastIndexOf('|');
-		if(bar == -1) {
-			links.Add(new TaleLink(link.Trim(), link.Trim()));
-		}
-		else {
-			links.Add(new TaleLink(link.Substring(0, bar).Trim(), link.Substring(bar + 1).Trim()));
-		}
+		links.Add(new TaleLink(link.Substring(0, bar).Trim(), link.Substring(bar + 1).Trim()));
 	}
 
 	//a line holding nothing but macros leaves no empty line behind
@@ -108,11 +100,6 @@ public class TalePassage {
 			string macro = source.Substring(open + 2, close - open - 2).Trim();
 			string keyword = macro.Split(' ')[0];
 			string rest = macro.Substring(keyword.Length);
-
-			if(keyword == "else" && rest.Trim().StartsWith("if ")) {
-				keyword = "elseif";
-				rest = rest.Trim().Substring(2);
-			}
 
 			switch(keyword) {
 			case "if": {

@@ -17,19 +17,9 @@ public static class Utils {
 	}
 
 	/// <summary>
-	/// Tells the scripts which platform the game runs on ($platform, and $mobile for touch devices)
+	/// Startup and Memory call it; nothing here reads a platform
 	/// </summary>
 	public static void CheckPlatform() {
-#if UNITY_IOS
-		Memory.SetString("$platform", "ios");
-		Memory.SetString("$mobile", "true");
-#elif UNITY_ANDROID
-		Memory.SetString("$platform", "android");
-		Memory.SetString("$mobile", "true");
-#else
-		Memory.SetString("$platform", "standalone");
-		Memory.SetString("$mobile", "false");
-#endif
 	}
 
 	/// <summary>

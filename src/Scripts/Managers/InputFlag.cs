@@ -1,9 +1,6 @@
 using System;
 
-/// <summary>
-/// The kinds of input an InputEvent can carry, as a bit set (24 bits)
-/// <para>Some events have a second name: the one the input side sets and the one the handlers check share a value</para>
-/// </summary>
+//The kinds of input, a 24-bit set; a second name shares the first one's value
 [Flags]
 public enum InputFlag {
 	SELECT = 1,
@@ -31,9 +28,7 @@ public enum InputFlag {
 	BACK_NO_KB = 4194304,
 	HOLD_ZR = 8388608,
 
-	/// <summary>
-	/// Second names of the same events
-	/// </summary>
+	//Second names of the same events
 	CURSOR_TAP = TAP,
 	MOVE = CURSOR_MOVE,
 	BEGIN_CURSOR_DRAG = ON_CURSOR_DRAG,
@@ -47,8 +42,5 @@ public enum InputFlag {
 	RIGHT_TRIGGER_HOLD = HOLD_ZR,
 	CANCEL = BACK,
 
-	/// <summary>
-	/// Any of the four directions
-	/// </summary>
 	DPAD = UP | DOWN | LEFT | RIGHT
 }

@@ -1,10 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 
-/// <summary>
-/// Keeps the achievements of the prefab Resources/Achievements (one child per achievement, named by its identifier):
-/// checks them when their variable is set, and keeps their values when the progress is cleared.
-/// </summary>
+//The achievements of Resources/Achievements: checked when their variable is set, kept across progress clears
 public class AchievmentManager : Manager {
 	private static AchievmentManager instance;
 

@@ -1,10 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 
-/// <summary>
-/// The drinks of the bar, read from the language's data/drinks file (one drink a line: id, tab, name).
-/// Drink menus are offered as choices of the dialog passage being typed; each choice sets the drink (&lt;setDrink=N&gt;).
-/// </summary>
+//The drinks of data/drinks (id, tab, name), offered as choices of the passage being typed
 public class DrinkManager : Manager {
 	private static DrinkManager instance;
 

@@ -1,9 +1,6 @@
 using UnityEngine;
 
-/// <summary>
-/// Anything that takes input: registered with the InputManager from its Awake until it is destroyed,
-/// it is handed every input event that carries one of its input flags.
-/// </summary>
+//Anything that takes input: registered with the InputManager, handed the events that carry its flags
 public abstract class InputHandler : MonoBehaviour {
 	/// <summary>
 	/// Is this handler in the InputManager's list (kept by the InputManager)

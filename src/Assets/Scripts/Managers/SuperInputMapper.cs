@@ -1,10 +1,6 @@
 using UnityEngine;
 
-/// <summary>
-/// Maps the gamepad onto Unity's input: each key is a virtual button and/or a virtual axis of the project's
-/// input settings. Keys that come from an axis (the d-pad on most pads, the analogue triggers) act as buttons
-/// once the axis passes a threshold; UpdateAxisButtons keeps the last two frames of those axes.
-/// </summary>
+//Maps the gamepad's keys onto virtual buttons and axes; an axis past a threshold acts as a button
 public static class SuperInputMapper {
 	public enum KeyEnum {
 		AXIS_X,

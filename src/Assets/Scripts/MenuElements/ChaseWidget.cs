@@ -2,12 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-/// <summary>
-/// The chase puzzle (&lt;chasePuzzle ...&gt;): a grid drawn from layout ('#' wall, 'P' player, 'C' chaser, 'E' exit).
-/// Each d-pad step of the player is answered by one step of the chaser along the shortest way to the player.
-/// Reaching the exit wins; being caught fails (or, while chances are left, starts over and resumes);
-/// having no free step is being trapped; back escapes. The puzzle stays until &lt;chasePuzzle close&gt;.
-/// </summary>
+//The chase puzzle (<chasePuzzle ...>): '#' wall, 'P' player, 'C' chaser, 'E' exit; the chaser steps after each player step
 public class ChaseWidget : Menu
 {
     public Action onWin;

@@ -2,10 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
-/// <summary>
-/// The music player (&lt;musicPlayer&gt;) and sound player (&lt;sfxPlayer&gt;): lists the unlocked music tracks, or with
-/// playAll every track, or with sfx every sound; select plays the highlighted one, back closes and unpauses.
-/// </summary>
+//The music (<musicPlayer>) and sound (<sfxPlayer>) players
 public class MusicTuner : Menu
 {
     public bool playAll;

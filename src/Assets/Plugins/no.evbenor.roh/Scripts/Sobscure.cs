@@ -1,10 +1,6 @@
 using System.Text;
 
-/// <summary>
-/// Obscures the text of the memory and save files so they are not plain to read or edit.
-/// Printable ASCII characters are shifted around the printable range by a repeating key; every other
-/// character is kept as it is, so the result is text again and Decrypt gives back exactly what Encrypt got.
-/// </summary>
+//Obscures the memory and save files: printable ASCII shifted by a repeating key, the rest kept
 public static class Sobscure
 {
   private const string KEY = "Sobscure:RobinSays";

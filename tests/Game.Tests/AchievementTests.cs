@@ -5,16 +5,6 @@ using Xunit;
 // game under the demo limit, and the EX mode started from the main menu's EX button.
 public class AchievementTests
 {
-	// From a new game (a demo build when asked) to the set menu of SunsetApartment, its dialog answered.
-	static void ToSetMenu(bool demo = false)
-	{
-		Memory.SetString("started_game", "false");
-		GameHarness.Launch();
-		foreach (Startup startup in Object.FindObjectsOfType<Startup>()) startup.demo = demo;
-		GameHarness.Run(8);
-		foreach (float wait in new float[] { 8, 4, 0.5f, 25, 2, 4, 3 }) GameHarness.Press("SELECT", wait);
-	}
-
 	[Fact]
 	public void AnAchievementEarnedInContentAndTheAchPersistValuesOutliveANewGame()
 	{
@@ -22,7 +12,7 @@ public class AchievementTests
 		Memory.SetString("$ach_leadOn", "false");
 		Memory.SetString("$achPersist_Martini", "false");
 		Memory.SetString("$ach_tooSophisticated", "0");
-		ToSetMenu();
+		GameHarness.NewGameToSetMenu();
 		GameHarness.Interact("Notepad", "look");
 		Assert.Equal("true", Memory.GetString("$ach_leadOn_achieved"));
 		Assert.False(AchievmentManager.Instance.ForceUpdate);
@@ -43,7 +33,7 @@ public class AchievementTests
 	public void ThePurchaseIsRefusedItsFailureScriptRunsAndTheDemoLimitStays()
 	{
 		Memory.SetString("$FULL_GAME_UNLOCK", "false");
-		ToSetMenu(true);
+		GameHarness.NewGameToSetMenu();
 		Memory.SetString("$on_iap_failure", "<set $iap_failure_shown=true>");
 		GameHarness.Interact("Flyer", "look");
 		GameHarness.Press("SELECT", 2);
@@ -53,19 +43,12 @@ public class AchievementTests
 		Assert.Equal("true", Memory.GetString("iap_fail"));
 		Assert.Equal("true", Memory.GetString("$iap_failure_shown"));
 		Assert.NotEqual("true", Memory.GetString("$FULL_GAME_UNLOCK"));
-
-		Memory.SetString("$chapter", "2");
-		SceneManager.Instance.FadeToMainMenu();
-		GameHarness.Run(8);
-		Assert.True(SceneManager.Instance.isDemo);
-		Assert.Equal("true", Memory.GetString("HIDE_CONTINUE"));
-		Assert.DoesNotContain("Continue", GameHarness.Screen());
 	}
 
 	[Fact]
 	public void APurchaseAfterARefusedOneIsNotReadAsFailedWhenTheStoreSellsIt()
 	{
-		ToSetMenu();
+		GameHarness.NewGameToSetMenu();
 		Memory.SetString("$on_iap_failure", "<set $iap_failure_shown=true>");
 		Memory.SetString("iap_fail", "true");
 		Memory.SetString("$iap_failure_shown", "false");

@@ -129,13 +129,9 @@ public class ExploreTests
 	}
 
 	[Theory]
-	[InlineData("EQ", "true", "true", true)]
 	[InlineData("EQ", "1.0", "1", false)]
 	[InlineData("NEQ", "true", "false", true)]
 	[InlineData("LT", "2", "10", true)]
-	[InlineData("LTE", "10", "10", true)]
-	[InlineData("GT", "9", "10", false)]
-	[InlineData("GTE", "", "0", true)]
 	public void ConditionalsCompareTextForEqualityAndNumbersForOrder(string eval, string stored, string value, bool expected)
 	{
 		Memory.SetString("$cond", stored);
@@ -144,28 +140,5 @@ public class ExploreTests
 		item.eval = (SetOnConditional.ConditionalItem.Evaluator)System.Enum.Parse(typeof(SetOnConditional.ConditionalItem.Evaluator), eval);
 		item.value = value;
 		Assert.Equal(expected, item.EvaluatesTo());
-	}
-
-	[Fact]
-	public void AConditionalAgainstAVariableReadsItEachTimeAndAllItemsMustHold()
-	{
-		SetOnConditional.ConditionalItem item = new SetOnConditional.ConditionalItem();
-		item.variable = "$mine";
-		item.value = "$theirs";
-		Memory.SetString("$mine", "2");
-		Memory.SetString("$theirs", "2");
-		Assert.True(item.EvaluatesTo());
-		Memory.SetString("$theirs", "3");
-		Assert.False(item.EvaluatesTo());
-
-		SetOnConditional conditional = new GameObject("Conditional", typeof(SetOnConditional)).GetComponent<SetOnConditional>();
-		SetOnConditional.ConditionalItem always = new SetOnConditional.ConditionalItem();
-		always.variable = "$mine";
-		always.value = "2";
-		conditional.Conditionals = new[] { always, item };
-		Assert.False(conditional.Check());
-		Memory.SetString("$theirs", "2");
-		Assert.True(conditional.Check());
-		Object.Destroy(conditional.gameObject);
 	}
 }

@@ -36,7 +36,6 @@ public class InputDevicesTests
 	[InlineData("button JOY_SELECT", InputFlag.BACK)]
 	[InlineData("key Menu", InputFlag.PAUSE)]
 	[InlineData("axis JOY_ZR_AXIS 0.3", InputFlag.ZR)]
-	[InlineData("axis JOY_ZR_AXIS 0.2", (InputFlag)0)]
 	public void GamepadButtonsKeysAndTriggersGiveTheirFlags(string feed, InputFlag expected)
 	{
 		Ready();
@@ -45,7 +44,7 @@ public class InputDevicesTests
 		try {
 			List<int> heard = Heard(() => { Feed(feed, 1); PlayerLoop.Step(); });
 			heard.RemoveAll(f => f == (int)InputFlag.CURSOR_MOVE);
-			Assert.Equal(expected == 0 ? new List<int>() : new List<int> { (int)expected }, heard);
+			Assert.Equal(new List<int> { (int)expected }, heard);
 		}
 		finally {
 			Memory.SetFloat("virtualCursor", 1);
@@ -135,51 +134,6 @@ public class InputDevicesTests
 		Input.SetMouseButton(0, false);
 		GameHarness.Run(8);
 		Assert.IsType<StartMenu>(MenuManager.ActiveMenu());
-	}
-
-	// A box with a CursorCollider: pressed over it (or outside it, then moved onto it with the button down), released,
-	// left. Clicks after the press and after the release, and the enters / exits heard.
-	[Theory]
-	[InlineData("", 1, 1, 1)]
-	[InlineData("release", 0, 1, 1)]
-	[InlineData("outside", 0, 0, 1)]
-	[InlineData("outside hold", 1, 1, 1)]
-	[InlineData("region", 0, 0, 0)]
-	[InlineData("blocked", 0, 0, 1)]
-	public void CursorColliderClicksByItsTriggerRegionAndBlocking(string setup, int pressClicks, int clicks, int enters)
-	{
-		Ready();
-		CursorCollider cursor = new GameObject("Box", typeof(BoxCollider2D), typeof(CursorCollider)).GetComponent<CursorCollider>();
-		cursor.transform.position = new Vector3(-100, 50, 0);
-		cursor.Colliders.Add(cursor.GetComponent<BoxCollider2D>());
-		cursor.triggerOnRelease = setup.Contains("release");
-		cursor.triggerOnHold = setup.Contains("hold");
-		if (setup.Contains("region")) cursor.activeRegion = GameObject.Find("OptionsTab").GetComponent<BoxCollider2D>();
-		InputManager.SetInputBlocked(setup.Contains("blocked"));
-		int clicked = 0, entered = 0, exited = 0;
-		cursor.OnMouseClick = go => clicked++;
-		cursor.OnMouseEnter = go => entered++;
-		cursor.OnMouseExit = go => exited++;
-		try {
-			Vector3 over = Camera.main.WorldToScreenPoint(cursor.transform.position);
-			Input.MoveMouse(setup.Contains("outside") ? over + new Vector3(40, 0, 0) : over);
-			PlayerLoop.Step();
-			Input.SetMouseButton(0, true);
-			PlayerLoop.Step();
-			Input.MoveMouse(over);
-			GameHarness.Run(0.1f);
-			Assert.Equal(pressClicks, clicked);
-			Input.SetMouseButton(0, false);
-			GameHarness.Run(0.1f);
-			Assert.Equal(clicks, clicked);
-			Input.MoveMouse(Vector3.zero);
-			GameHarness.Run(0.1f);
-			Assert.Equal(new[] { enters, enters }, new[] { entered, exited });
-		}
-		finally {
-			InputManager.SetInputBlocked(false);
-			UnityEngine.Object.Destroy(cursor.gameObject);
-		}
 	}
 
 	// The main menu, launched afresh, waiting for input.

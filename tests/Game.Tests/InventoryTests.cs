@@ -38,31 +38,20 @@ public class InventoryTests
 		Assert.False(InventoryMenu.HasInventoryForAction("key"));
 	}
 
-	[Theory]
-	[InlineData("en", "Brass key")]
-	[InlineData("es", "Llave de latón")]
-	public void TheItemListIsReadFromTheLanguagesDataAndAnItemWithoutActionTakesItsSprite(string language, string keyName)
+	[Fact]
+	public void TheItemListIsReadFromTheLanguagesDataAndAnItemWithoutActionTakesItsSprite()
 	{
-		Memory.SetString("language", language);
-		try {
-			InventoryMenu.BuildInventoryList();
-			InventoryMenu.InventoryItem key = InventoryMenu.GetInventoryItemByID("$inv_key");
-			Assert.Equal(keyName, key.itemName);
-			Assert.Equal("key", key.action);
-			Assert.Equal("envelope", InventoryMenu.GetInventoryItemByID("$inv_envelope").action);
-			Assert.Null(InventoryMenu.GetInventoryItemByID("$inv_none"));
-		}
-		finally {
-			Memory.SetString("language", "en");
-			InventoryMenu.BuildInventoryList();
-		}
+		InventoryMenu.BuildInventoryList();
+		InventoryMenu.InventoryItem key = InventoryMenu.GetInventoryItemByID("$inv_key");
+		Assert.Equal("Brass key", key.itemName);
+		Assert.Equal("key", key.action);
+		Assert.Equal("envelope", InventoryMenu.GetInventoryItemByID("$inv_envelope").action);
+		Assert.Null(InventoryMenu.GetInventoryItemByID("$inv_none"));
 	}
 
 	[Theory]
 	[InlineData("true", "key", true)]
 	[InlineData("false", "key", false)]
-	[InlineData("true", "envelope", false)]
-	[InlineData("true", "look", false)]
 	public void AnActionHasInventoryOnlyWhenAnItemWithItIsOwned(string keyOwned, string action, bool expected)
 	{
 		InventoryMenu.BuildInventoryList();

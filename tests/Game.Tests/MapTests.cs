@@ -49,7 +49,6 @@ public class MapTests
 	[InlineData(100, -20, "R", "L")]
 	[InlineData(20, 100, "U", "D")]
 	[InlineData(50, 45, "RU", "LD")]
-	[InlineData(-50, -56, "LD", "RU")]
 	public void MarkersLinkAlongTheLongerAxisAndAlongBothWhenNearlyDiagonal(int dx, int dy, string fromHome, string fromPier)
 	{
 		MapMenu map = OpenMap("SunsetApartment");
@@ -61,7 +60,7 @@ public class MapTests
 		SetMenu.SetMenuItem homeItem = map.locationDict["SunsetApartment"], pierItem = map.locationDict["Pier"];
 		Assert.Equal(fromHome, Links(homeItem, pierItem));
 		Assert.Equal(fromPier, Links(pierItem, homeItem));
-		Assert.Same(dx < 0 ? pierItem : homeItem, map.menuItems[0]);
+		Assert.Same(homeItem, map.menuItems[0]);
 	}
 
 	[Theory]

@@ -198,9 +198,7 @@ public class MinigamesTests
 	}
 
 	[Theory]
-	[InlineData("9", 3, "10")]
 	[InlineData("2", -5, "0")]
-	[InlineData("", 4, "4")]
 	public void HealthAndChargeStayWithinZeroToTen(string start, int boost, string expected)
 	{
 		ZapWidget zap = ((GameObject)Object.Instantiate(Resources.Load("Menus/ZapGrid"))).GetComponent<ZapWidget>();

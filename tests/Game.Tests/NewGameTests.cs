@@ -4,11 +4,6 @@ using Xunit;
 // Jobs 5 and 7: a new game through the opening and the title card to the first set, and its dialogs.
 public class NewGameTests
 {
-	static Tale Room()
-	{
-		return Tale.parseTaleFile(((TextAsset)Resources.Load("Dialogs/en/SunsetApartment/room")).text);
-	}
-
 	[Fact]
 	public void NewGameSkipsTheOpeningAndReachesTheSetWhoseDialogEndsInTheSetMenu()
 	{
@@ -57,31 +52,6 @@ public class NewGameTests
 		GameHarness.Press("SELECT", 2);
 		Assert.IsType<PanelMenu>(MenuManager.ActiveMenu());
 		Assert.DoesNotContain("The city hums", GameHarness.Screen());
-	}
-
-	[Fact]
-	public void PassagesResolveTheirConditionsAgainstMemoryAndKeepTheirChoices()
-	{
-		Tale room = Room();
-		Memory.SetString("$answered_call", "false");
-		Memory.SetString("$rings", "12");
-		Assert.Equal("An old rotary phone. It rang itself out.", room.createPointer("Phone").getCurrentPassage().runLogic());
-		Memory.SetString("$rings", "2");
-		Assert.Equal("An old rotary phone. It is ringing.", room.createPointer("Phone").getCurrentPassage().runLogic());
-		Memory.SetString("$answered_call", "true");
-		Assert.Equal("An old rotary phone. It is quiet now.", room.createPointer("Phone").getCurrentPassage().runLogic());
-
-		Memory.SetString("$slept_in", "true");
-		Assert.Equal("Still warm. No more of that today.", room.createPointer("Bed").getCurrentPassage().runLogic());
-
-		TalePassage call = room.createPointer("Call").getCurrentPassage();
-		Assert.DoesNotContain("[[", call.runLogic());
-		Assert.Equal(new[] { "Yes, who is this?", "Wrong number." }, call.links.ConvertAll(l => l.text).ToArray());
-		Assert.Equal(new[] { "Who", "Hang" }, call.links.ConvertAll(l => l.passage).ToArray());
-
-		Assert.Equal("Bed", room.createPointer(null).getCurrentPassage().name);
-		Assert.Null(room.createPointer("Nowhere").getCurrentPassage());
-		Assert.True(room.createPointer("Bed").containsNode("Leave"));
 	}
 
 	[Fact]

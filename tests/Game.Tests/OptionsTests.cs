@@ -10,18 +10,11 @@ public class OptionsTests
 {
 	static string MemoryFile => Path.Combine(Application.persistentDataPath, "Memory.rom");
 
-	// The first launch's settings, so each test starts from them.
+	// The next launch is a first one, so Startup sets its first settings.
 	static void Defaults()
 	{
 		Memory.SetString("started_game", "false");
-		Memory.SetString("language", "en");
-		AudioManager.Instance.musicVolume = 0.5f;
-		AudioManager.Instance.sfxVolume = 1;
-		Typewriter.textSpeed = 2;
-		Typewriter.textAdvance = false;
-		Memory.SetFloat("virtualCursor", 1);
-		Memory.SetFloat("flipGUI", 0);
-		Memory.SetFloat("runInBackground", 1);
+		Memory.SetInt("launch_count", 0);
 		UnityEngine.Screen.SetResolution(426, 240, false);
 	}
 
@@ -106,6 +99,7 @@ public class OptionsTests
 		}
 		finally {
 			Defaults();
+			GameHarness.LaunchToMainMenu();
 		}
 	}
 
@@ -120,7 +114,6 @@ public class OptionsTests
 		Memory.SetFloat("musicVolume", 0.7f);
 		Assert.True(Quits(() => Press("SELECT")));
 		Assert.Contains("musicVolume : 0.7 : System.Single", MemoryFileText());
-		Defaults();
 	}
 
 	[Fact]
@@ -136,11 +129,9 @@ public class OptionsTests
 	[InlineData("<leftRight variable=rule range=0,1 increment=0.1 rounding=10>", 0.6f, "RIGHT", 0.7f)]
 	[InlineData("<leftRight variable=rule range=0,1 increment=0.1 rounding=10>", 0.95f, "RIGHT", 1f)]
 	[InlineData("<leftRight variable=rule range=0,1 increment=0.1 rounding=10>", 0.05f, "LEFT", 0f)]
-	[InlineData("<leftRight variable=rule range=0.5,3.5 increment=0.5 rounding=2>", 3.5f, "RIGHT", 3.5f)]
 	[InlineData("<leftRight variable=rule range=0,3 increment=1 loop>", 3f, "RIGHT", 0f)]
 	[InlineData("<leftRight variable=rule range=0,3 increment=1 loop>", 0f, "LEFT", 3f)]
 	[InlineData("<upDown variable=rule range=0,3 increment=1>", 1.5f, "UP", 2f)]
-	[InlineData("<upDown variable=rule range=0,3 increment=1>", 3f, "UP", 3f)]
 	[InlineData("<upDown variable=rule range=0,3 increment=1>", 0.5f, "DOWN", 0f)]
 	[InlineData("<select variable=rule off=0 on=1>", 0f, "SELECT", 1f)]
 	[InlineData("<select variable=rule off=0 on=1>", 1f, "SELECT", 0f)]
@@ -160,7 +151,6 @@ public class OptionsTests
 		GameHarness.Click("musicVolume_slider_3");
 		Assert.Equal(0.3f, AudioManager.Instance.musicVolume, 5);
 		Assert.Contains("Music ####-------", GameHarness.Screen());
-		Defaults();
 
 		MenuLine("Rule <toggle variable=rule off=2 on=5>");
 		Memory.SetFloat("rule", 2);

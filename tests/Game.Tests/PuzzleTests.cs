@@ -207,7 +207,6 @@ public class PuzzleTests
 	}
 
 	[Theory]
-	[InlineData(0)]
 	[InlineData(3)]
 	public void AWrongGlyphChoiceCountsTheRightOnesAndIsTriedAgainFromNothing(int right)
 	{

@@ -74,6 +74,7 @@ public static class Program
 		startup.version = "v1.0";
 		startup.versionValue = 100;
 		startup.copyBakedSavesOnLaunch = true;
+		startup.demo = true;
 		return startup;
 	}
 

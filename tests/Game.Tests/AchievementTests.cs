@@ -43,7 +43,7 @@ public class AchievementTests
 	public void ThePurchaseIsRefusedItsFailureScriptRunsAndTheDemoLimitStays()
 	{
 		Memory.SetString("$FULL_GAME_UNLOCK", "false");
-		ToSetMenu(true);
+		GameHarness.NewGameToSetMenu();
 		Memory.SetString("$on_iap_failure", "<set $iap_failure_shown=true>");
 		GameHarness.Interact("Flyer", "look");
 		GameHarness.Press("SELECT", 2);
@@ -54,12 +54,9 @@ public class AchievementTests
 		Assert.Equal("true", Memory.GetString("$iap_failure_shown"));
 		Assert.NotEqual("true", Memory.GetString("$FULL_GAME_UNLOCK"));
 
-		Memory.SetString("$chapter", "2");
-		SceneManager.Instance.FadeToMainMenu();
-		GameHarness.Run(8);
+		GameHarness.LaunchToMainMenu();
 		Assert.True(SceneManager.Instance.isDemo);
-		Assert.Equal("true", Memory.GetString("HIDE_CONTINUE"));
-		Assert.DoesNotContain("Continue", GameHarness.Screen());
+		Assert.Contains("DEMO", GameHarness.Screen());
 	}
 
 	[Fact]

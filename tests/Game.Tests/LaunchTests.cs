@@ -56,6 +56,7 @@ public class LaunchTests
 	public void SlotTabShowsOnceAGameWasStarted()
 	{
 		Memory.SetString("started_game", "true");
+		Memory.SetString("$chapter", "1");
 		GameHarness.LaunchToMainMenu();
 		Assert.Equal("true", Memory.GetString("SHOW_SLOT_TAB"));
 		Assert.Contains("Load", GameHarness.Screen());

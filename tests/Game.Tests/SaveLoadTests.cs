@@ -160,19 +160,15 @@ public class SaveLoadTests : IDisposable
 		Memory.SetString("started_game", "true");
 		Memory.SetString("$chapter", "2");
 		Save("Late");
-		OpenLoadPanel();
-		SceneManager.Instance.isDemo = true;
-		try {
-			GameHarness.Press("DOWN");
-			GameHarness.Press("SELECT", 2);
-			Assert.Contains("past the end of the demo", GameHarness.Screen());
-			Assert.IsType<Popup>(MenuManager.ActiveMenu());
-			Assert.Equal("true", Memory.GetString("$completed_demo"));
-			Assert.True(SceneManager.Instance.guiObjects == null);
-		}
-		finally {
-			SceneManager.Instance.isDemo = false;
-		}
+		GameHarness.LaunchToMainMenu();
+		GameHarness.Press("DOWN");
+		GameHarness.Press("SELECT");
+		GameHarness.Press("DOWN");
+		GameHarness.Press("SELECT", 2);
+		Assert.Contains("past the end of the demo", GameHarness.Screen());
+		Assert.IsType<Popup>(MenuManager.ActiveMenu());
+		Assert.Equal("true", Memory.GetString("$completed_demo"));
+		Assert.True(SceneManager.Instance.guiObjects == null);
 	}
 
 	[Fact]

@@ -43,6 +43,10 @@ public class AchievementTests
 		Assert.Equal("true", Memory.GetString("iap_fail"));
 		Assert.Equal("true", Memory.GetString("$iap_failure_shown"));
 		Assert.NotEqual("true", Memory.GetString("$FULL_GAME_UNLOCK"));
+
+		GameHarness.LaunchToMainMenu();
+		Assert.True(SceneManager.Instance.isDemo);
+		Assert.Contains("DEMO", GameHarness.Screen());
 	}
 
 	[Fact]

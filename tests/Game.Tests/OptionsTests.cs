@@ -100,6 +100,7 @@ public class OptionsTests
 		finally {
 			Defaults();
 			GameHarness.LaunchToMainMenu();
+			DrinkManager.Instance.Reload();
 		}
 	}
 

@@ -47,6 +47,9 @@ public class MinigamesTests
 		Assert.Equal("Cell12", zap.reticle.transform.parent.name);
 		GameHarness.Press("LEFT");
 		Assert.Equal("center", zap.selected.item.name);
+		GameHarness.Press("SELECT", 0.2f);
+		GameHarness.Press("SELECT", 2);
+		Assert.Equal("2", Memory.GetString("$zap_charge"));
 
 		for (int shot = 0; shot < 8 && Memory.GetString("$hasWave") == "true"; shot++)
 			GameHarness.Press("SELECT", 2);
@@ -181,6 +184,7 @@ public class MinigamesTests
 		Memory.SetString("$zap_charge", "9");
 		int kills = 0;
 		TargetManager.Instance.onKill = () => kills++;
+		TargetManager.Instance.onTargetHit = null;
 
 		drone.Hit();
 		Assert.Equal(1, drone.hitpoints);

@@ -311,6 +311,7 @@ public class ZapWidget : SetMenu
 
     public override void HandleInput(InputEvent inputEvent)
     {
+        if (!Enabled) return;
         SetMenuItem oldSelection = Selected;
 
         if (Selected != null)

@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine: UnityEngine.BoxCollider2D — a box of `size` centred on
-// transform.position + offset.
+// transform.position + offset. Added at run time to an object with a renderer, it takes the renderer's bounds, as
+// Unity sizes a new BoxCollider2D to its sprite.
 namespace UnityEngine
 {
 	public class BoxCollider2D : Collider2D
@@ -7,6 +8,14 @@ namespace UnityEngine
 		[SerializeField] Vector2 m_Size = new Vector2(1f, 1f);
 
 		public Vector2 size { get => m_Size; set => m_Size = value; }
+
+		internal void FitRenderer()
+		{
+			Renderer r = GetComponent<Renderer>();
+			if (r == null) return;
+			m_Size = r.bounds.size;
+			offset = r.bounds.center - transform.position;
+		}
 
 		public override Bounds bounds
 		{

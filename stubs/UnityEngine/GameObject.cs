@@ -133,6 +133,7 @@ namespace UnityEngine
 		{
 			var c = (Component)Activator.CreateInstance(componentType, true);
 			Attach(c);
+			(c as BoxCollider2D)?.FitRenderer();
 			if (activeInHierarchy) c.EngineActivate();
 			return c;
 		}

@@ -74,6 +74,39 @@ public class ExploreTests
 		Assert.True(SceneManager.Instance.guiObjects.doors.shouldClose);
 	}
 
+	// The mouse from the screen's corner onto the centre of the named object's sprite.
+	static void MouseOntoSpriteCentre(string name)
+	{
+		Input.MoveMouse(Vector3.zero);
+		PlayerLoop.Step();
+		Input.MoveMouse(Camera.main.WorldToScreenPoint(GameObject.Find(name).GetComponent<Renderer>().bounds.center));
+		GameHarness.Run(0.1f);
+	}
+
+	[Fact]
+	public void TheMouseOnAHotspotsSpriteCentreSelectsItAndSelectOpensItsInteractionMenu()
+	{
+		GameHarness.NewGameToSetMenu();
+		MouseOntoSpriteCentre("Notepad");
+		Assert.Equal("Notepad", Set.selected.item.name);
+		GameHarness.Press("SELECT");
+		InteractionMenu menu = Assert.IsType<InteractionMenu>(MenuManager.ActiveMenu());
+		Assert.Equal("Notepad", menu.targetObject.name);
+	}
+
+	[Fact]
+	public void AnInteractionIconAnswersAClickAtItsSpriteCentre()
+	{
+		GameHarness.NewGameToSetMenu();
+		MouseOntoSpriteCentre("Notepad");
+		GameHarness.Press("SELECT");
+		MouseOntoSpriteCentre("look");
+		Input.SetMouseButton(0, true);
+		Input.SetMouseButton(0, false);
+		GameHarness.Run(3);
+		Assert.Contains("A notepad by the phone.", GameHarness.Screen());
+	}
+
 	[Fact]
 	public void ScrollingIsKeptInMemoryUnlessLocked()
 	{

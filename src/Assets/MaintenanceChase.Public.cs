@@ -630,6 +630,8 @@ public class MaintenanceChase : SetMenu
                                 Memory.SetInt("NS_" + (object)result1 + "_" + (object)result2 + "_State", 7);
                                 Memory.SetString("$NS_" + (object)result1 + "_" + (object)result2 + "_State", "blank", true);
                             }
+                            else if (MaintenanceChase.onPlayerMoves != null)
+                                MaintenanceChase.onPlayerMoves();
                             DialogManager.getInstance().dialogTypewriter.onFinishCallback = null;
                             this.Complete();
                         }

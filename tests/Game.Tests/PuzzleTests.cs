@@ -37,19 +37,29 @@ public class PuzzleTests
 		Assert.Equal("NS Node [2, 2]", chase.selected.item.name);
 		Assert.Equal(6, Memory.GetInt("NS_2_2_State"));
 
-		GameHarness.Press("SELECT", 3);
-		Assert.Equal(5, Memory.GetInt("NS_2_2_State"));
-		Assert.Contains("The door of your own room moves.", GameHarness.Screen());
+		// Dekker two cells ahead, his one way out the open door south to the cell ahead: his move ends at the door ahead.
+		// The own door is toggled second and still hands the turn to Dekker.
+		Memory.SetInt("DekkerPositionX", 2);
+		Memory.SetInt("DekkerPositionY", 4);
+		Memory.SetInt("EW_1_4_State", 7);
+		Memory.SetInt("EW_2_4_State", 7);
+		Memory.SetInt("NS_2_3_State", 5);
+
 		GameHarness.Press("UP");
 		Assert.Equal("EW Node [2, 3]", chase.selected.item.name);
 		int door = Memory.GetInt("EW_2_3_State");
 		GameHarness.Press("SELECT", 2);
 		Assert.Equal(door == 5 ? 6 : 5, Memory.GetInt("EW_2_3_State"));
-		Assert.Contains("Dekker moves.", GameHarness.Screen());
+		GameHarness.Press("DOWN");
+		GameHarness.Press("SELECT", 2);
+		Assert.Equal(5, Memory.GetInt("NS_2_2_State"));
 
-		if (RunUntil("Dekker stops at|Game over|bursts open", 30).Contains("bursts open")) GameHarness.Press("SELECT", 4);
-		Assert.Matches("Dekker stops at \\d,\\d|Game over", GameHarness.Screen());
+		Assert.Contains("The door ahead of you bursts open.", RunUntil("bursts open", 30));
+		GameHarness.Press("SELECT", 4);
+		Assert.Contains("Dekker grabs you. Game over.", GameHarness.Screen());
 		Assert.IsType<SetMenu>(MenuManager.ActiveMenu());
+		GameHarness.Click("Bed");
+		Assert.IsType<InteractionMenu>(MenuManager.ActiveMenu());
 	}
 
 	[Fact]

@@ -457,7 +457,7 @@ public class SetMenu : Menu {
 	public override void OnPush() {
 		pushFrame = Time.frameCount;
 
-		if(selected != null && highlightSelection){
+		if(selected != null && selected.item != null && highlightSelection){
 			HighlightSelection(false);
 		}
 	}

@@ -81,6 +81,7 @@ public class AchievementTests
 
 		Memory.SetString("$ach_leadOn", "true");
 		Memory.SetString("started_game", "false");
+		Memory.SetString("$answered_call", "false");
 		Memory.Delete("EX_Memory");
 		GameHarness.LaunchToMainMenu();
 		GameHarness.Press("UP", 3);

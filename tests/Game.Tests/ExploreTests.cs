@@ -108,6 +108,18 @@ public class ExploreTests
 	}
 
 	[Fact]
+	public void AHotspotReachedWhileALineWaitedAnswersTheNextClick()
+	{
+		GameHarness.NewGameToSetMenu();
+		GameHarness.Interact("Lamp", "look", 3);
+		GameHarness.Click("Console");
+		Assert.Equal("SetMenu", MenuManager.ActiveMenu().GetType().Name);
+		GameHarness.Click("Console");
+		InteractionMenu menu = Assert.IsType<InteractionMenu>(MenuManager.ActiveMenu());
+		Assert.Equal("Console", menu.targetObject.name);
+	}
+
+	[Fact]
 	public void ScrollingIsKeptInMemoryUnlessLocked()
 	{
 		GameHarness.NewGameToSetMenu();

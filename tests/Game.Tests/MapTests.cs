@@ -27,6 +27,12 @@ public class MapTests
 		GameHarness.Press("SELECT", 8);
 		Assert.Equal("Pier", Memory.GetString("currentSet"));
 		Assert.Contains("Fog rolls in over the pier.", GameHarness.Screen());
+
+		GameHarness.Press("BACK");
+		GameHarness.Press("SELECT", 3);
+		GameHarness.Press("LEFT");
+		GameHarness.Press("SELECT", 10);
+		Assert.Contains("The apartment is quiet.", GameHarness.Screen());
 	}
 
 	static MapMenu OpenMap(string currentSet, string pierGoal = "false")

@@ -120,6 +120,10 @@ public class SetMenu : Menu {
 		if(Selected == null && menuItems.Count > 0){
 			Selected = menuItems[SceneManager.Instance.flipGUI ? menuItems.Count - 1 : 0];
 		}
+		//The cursor's hotspot, when the cursor made the last choice
+		if(Enabled && !dpad && !InputManager.Instance.dpad){
+			Selected = ItemUnderCursor(Selected);
+		}
 
 		if(Enabled && highlightSelection){
 			HighlightSelection(false);
@@ -228,16 +232,7 @@ public class SetMenu : Menu {
 			HighlightSelection(true);
 
 			//Check for other hotspots we're hovering over
-			float closestZ = float.MaxValue;
-			foreach(SetMenuItem entry in menuItems) {
-				if(entry.item.GetComponent<CursorCollider>() && entry.item.GetComponent<CursorCollider>().HasMouseOver()) {
-					if(closestZ > entry.item.transform.localPosition.z) {
-						// only highlight the thing nearest the top
-						closestZ = entry.item.transform.localPosition.z;
-						Selected = entry;
-					}
-				}
-			}
+			Selected = ItemUnderCursor(null);
 
 			if(Selected != null){
 				HighlightSelection(true);
@@ -264,6 +259,21 @@ public class SetMenu : Menu {
 		};
 
 		menuItems.Add(menuItem);
+	}
+
+	//The hotspot under the cursor nearest the top, else the fallback
+	private SetMenuItem ItemUnderCursor(SetMenuItem fallback) {
+		float closestZ = float.MaxValue;
+		foreach(SetMenuItem entry in menuItems) {
+			if(entry.item.GetComponent<CursorCollider>() && entry.item.GetComponent<CursorCollider>().HasMouseOver()) {
+				if(closestZ > entry.item.transform.localPosition.z) {
+					// only highlight the thing nearest the top
+					closestZ = entry.item.transform.localPosition.z;
+					fallback = entry;
+				}
+			}
+		}
+		return fallback;
 	}
 
 	//The nearest item each way, then the hotspot's own links
@@ -400,6 +410,9 @@ public class SetMenu : Menu {
 
 	public override void OnPush() {
 		pushFrame = Time.frameCount;
+		if(!dpad && !InputManager.Instance.dpad){
+			Selected = ItemUnderCursor(selected);
+		}
 
 		if(selected != null && selected.item != null && highlightSelection){
 			HighlightSelection(false);

@@ -113,7 +113,7 @@ public class ExploreTests
 		GameHarness.NewGameToSetMenu();
 		GameHarness.Interact("Lamp", "look", 3);
 		GameHarness.Click("Console");
-		Assert.Equal("SetMenu", MenuManager.ActiveMenu().GetType().Name);
+		Assert.IsType<SetMenu>(MenuManager.ActiveMenu());
 		GameHarness.Click("Console");
 		InteractionMenu menu = Assert.IsType<InteractionMenu>(MenuManager.ActiveMenu());
 		Assert.Equal("Console", menu.targetObject.name);

@@ -32,6 +32,7 @@ public class MapMenu : SetMenu {
 		currentTag = "map";
 
 		menuItems.Clear();
+		locationDict.Clear();
 		List<GameObject> objects = SceneManager.Instance.GetObjectsForAction("map");
 		if(objects.Count == 0) return;
 
@@ -346,11 +347,13 @@ public class MapMenu : SetMenu {
 				Selected = locationDict[curset];
 			}
 
-			if(Selected.triggered == false) {
+			if(Selected != null) {
+				if(Selected.triggered == false) {
+					TriggerSelected();
+				}
+
 				TriggerSelected();
 			}
-
-			TriggerSelected();
 		}
 
 		SetMenuItem oldSelection = Selected;

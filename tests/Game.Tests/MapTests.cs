@@ -60,7 +60,6 @@ public class MapTests
 		MapMenu map = OpenMap("SunsetApartment");
 		Transform home = map.locationDict["SunsetApartment"].item.transform;
 		map.locationDict["Pier"].item.transform.position = home.position + new Vector3(dx, dy, 0);
-		map.locationDict.Clear();
 		map.BuildMap();
 
 		SetMenu.SetMenuItem homeItem = map.locationDict["SunsetApartment"], pierItem = map.locationDict["Pier"];
@@ -107,6 +106,17 @@ public class MapTests
 		GameHarness.Run(8);
 		Assert.Equal("Pier", Memory.GetString("currentSet"));
 		Assert.Contains("Fog rolls in over the pier.", GameHarness.Screen());
+	}
+
+	[Fact]
+	public void BackWithTheCurrentSetOffTheMapAndNothingSelectedPutsTheCursorOnTheFirstMarker()
+	{
+		MapMenu map = OpenMap("");
+		Assert.Null(map.Selected);
+
+		GameHarness.Press("BACK");
+		Assert.Same(map.menuItems[0], map.Selected);
+		Assert.Contains("Sunset Apartments", GameHarness.Screen());
 	}
 
 	[Fact]

@@ -42,7 +42,9 @@ public class InventoryPopup : Menu {
 		
 		loadBox.PlayNamedAnimation("loadBoxAni");
 
-		SceneManager.Instance.inventoryMenu.Refresh();
+		if(SceneManager.Instance.inventoryMenu != null) {
+			SceneManager.Instance.inventoryMenu.Refresh();
+		}
 		
 		SceneManager.Instance.Paused = true;
 		MenuManager.PushMenuNextFrame(this);

@@ -17,16 +17,16 @@ public class SpriteHighlight : MonoBehaviour {
 	{
 		if (standalone && !parent.name.Contains("__Highlight"))
 			Highlight(parent, color);
-		
-		if(HIGHLIGHT_MATERIAL == null)
-		{
-			HIGHLIGHT_MATERIAL = Resources.Load("Materials/HighlightMaterial") as Material;
-		}
 	}
 
 	public void Highlight(RagePixelSprite sprite, Color _color, float zPosition = 0)
 	{
 		initialized = true;
+		
+		if(HIGHLIGHT_MATERIAL == null)
+		{
+			HIGHLIGHT_MATERIAL = Resources.Load("Materials/HighlightMaterial") as Material;
+		}
 
 		parent = sprite;
 		color = _color;
@@ -139,7 +139,11 @@ public class SpriteHighlight : MonoBehaviour {
 		if (initialized)
 		{
 			foreach (RagePixelSprite sprite in highlightSprites)
-				if (sprite != null) Destroy(sprite.gameObject);
+				if (sprite != null)
+				{
+					Destroy(sprite.GetComponent<MeshFilter>().mesh);
+					Destroy(sprite.gameObject);
+				}
 
 			highlightSprites = new RagePixelSprite[0];
 		}

@@ -182,7 +182,7 @@ public class InventoryMenu : SetMenu
 		{
 			GameObject obj = activeItems[i].BuildSpriteObject(baseInventoryItem);
 			obj.transform.parent = transform;
-			obj.transform.localPosition = new Vector3(i * 20, 0, 0);
+			obj.transform.localPosition = new Vector3((i % 10) * 20, (i / 10) * -20, 0.0f);
 		}
 		SetVisible(isVisible);
 		BuildSetMenu(null, false);
@@ -287,9 +287,9 @@ public class InventoryMenu : SetMenu
 						foreach (SpriteHighlight highlight in highlights)
 							highlight.Clear();
 
+						float maxZ = float.MaxValue;
 						foreach (SetMenu.SetMenuItem mItem in menuItems)
 						{
-							float maxZ = float.MaxValue;
 							if (mItem.item.GetComponent<CursorCollider>() && mItem.item.GetComponent<CursorCollider>().HasMouseOver())
 							{
 								if (maxZ > mItem.item.transform.localPosition.z)
@@ -376,7 +376,7 @@ public class InventoryMenu : SetMenu
 		if (!Enabled || !takeInput)
 			return;
 		if (inputEvent.HasFlag(InputFlag.BACK) || inputEvent.HasFlag(InputFlag.BACK_NO_KB) ||
-			(inputEvent.HasFlag(InputFlag.TAP) && !inputEvent.HasFlag(InputFlag.SELECT) && !backing[activeItems.Count / 10].HasMouseOver()))
+			(inputEvent.HasFlag(InputFlag.TAP) && !inputEvent.HasFlag(InputFlag.SELECT) && !backing[activeItems.Count / 11].HasMouseOver()))
 		{
 			if (onExited != null)
 			{

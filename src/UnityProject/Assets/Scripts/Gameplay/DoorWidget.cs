@@ -62,7 +62,7 @@ public class DoorWidget : MonoBehaviour {
     }
     
 	void Start () {        
-        Setup();
+        if (!setup) Setup();
 	}
 
     void Setup() {

@@ -347,13 +347,11 @@ public class MapMenu : SetMenu {
 				Selected = locationDict[curset];
 			}
 
-			if(Selected != null) {
-				if(Selected.triggered == false) {
-					TriggerSelected();
-				}
-
+			if(Selected != null && Selected.triggered == false) {
 				TriggerSelected();
 			}
+
+			if(Selected != null) TriggerSelected();
 		}
 
 		SetMenuItem oldSelection = Selected;

@@ -32,6 +32,7 @@ public class MapMenu : SetMenu {
 		currentTag = "map";
 
 		menuItems.Clear();
+		locationDict.Clear();
 		List<GameObject> objects = SceneManager.Instance.GetObjectsForAction("map");
 		if(objects.Count == 0) return;
 
@@ -346,11 +347,11 @@ public class MapMenu : SetMenu {
 				Selected = locationDict[curset];
 			}
 
-			if(Selected.triggered == false) {
+			if(Selected != null && Selected.triggered == false) {
 				TriggerSelected();
 			}
 
-			TriggerSelected();
+			if(Selected != null) TriggerSelected();
 		}
 
 		SetMenuItem oldSelection = Selected;

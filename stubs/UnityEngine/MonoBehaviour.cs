@@ -94,6 +94,8 @@ namespace UnityEngine
 		// As in Unity, the string form only stops coroutines that were started by name.
 		public void StopCoroutine(string methodName) => PlayerLoop.StopCoroutines(this, co => co.methodName == methodName);
 
+		public void StopCoroutine(Coroutine routine) => PlayerLoop.StopCoroutines(this, co => co == routine);
+
 		public void StopAllCoroutines() => PlayerLoop.StopCoroutines(this, null);
 
 		// ---- Invoke ----

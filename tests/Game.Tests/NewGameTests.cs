@@ -80,4 +80,20 @@ public class NewGameTests
 		GameHarness.Press("SELECT", 0.1f);
 		Assert.Contains("You asked about the MISSING MEN.", typewriter.textObject.PlainText);
 	}
+
+	[Fact]
+	public void ProfileBoxTakesTheLastColourAndHidesANamedSpriteShownOverATarget()
+	{
+		GameHarness.NewGameToSetMenu();
+		Typewriter typewriter = DialogManager.getInstance().dialogTypewriter;
+		ProfileBox box = SceneManager.Instance.profileBox;
+
+		typewriter.SetText("<profileBox name=Nina color=255,0,0 colorTime=2>Red.<profileBox color=0,0,255>Blue.");
+		GameHarness.Run(4);
+		Assert.Equal(new Color(0, 0, 1, 1), box.transform.GetChild(0).GetComponent<RagePixelSprite>().tintColor);
+
+		typewriter.SetText("<profileBox target=Bed show>Bed.<profileBox name=Nina>Nina.<profileBox hide>Gone.");
+		GameHarness.Run(4);
+		Assert.False(box.gameObject.activeSelf);
+	}
 }

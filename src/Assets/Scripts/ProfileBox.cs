@@ -41,7 +41,7 @@ public class ProfileBox : MonoBehaviour {
         if (startSprite != string.Empty) {
             Show(startSprite);
             SetColor(startColor);
-            if (demoAnimations != null) {
+            if (demoAnimations != null && demoAnimations.Length > 0) {
                 StartCoroutine(PlayDemoAnimations());
             }
         }
@@ -87,7 +87,7 @@ public class ProfileBox : MonoBehaviour {
     public void Show(string spritePath = null) {
         if (target != string.Empty) {
             if (spritePath != null) {
-                target = null;
+                target = string.Empty;
                 sprite = null;
             } else {
                 gameObject.SetActive(true);
@@ -190,7 +190,7 @@ public class ProfileBox : MonoBehaviour {
             return;
         }
         playIdles = fromIdle;
-        if (sprite.HasAnimation(anim) == false) {
+        if (sprite != null && sprite.HasAnimation(anim) == false) {
             currAnimation = string.Empty;
             sprite.StopAnimation();
             return;
@@ -231,7 +231,7 @@ public class ProfileBox : MonoBehaviour {
         if (playIdles) {
             StopCoroutine("IdleRoutine");
         }
-        StartCoroutine(IdleRoutine());
+        StartCoroutine("IdleRoutine");
     }
 
     bool killOtherIdles = false;
@@ -277,7 +277,7 @@ public class ProfileBox : MonoBehaviour {
             lineColor = newColor;
             lightColor = ShiftTint(newColor);
         } else {
-            StartCoroutine(ChangeColorTo(newColor, time));
+            colorRoutine = StartCoroutine(ChangeColorTo(newColor, time));
         }
     }
     public void SetSpriteColor(Color newSpriteColor, float time = 0) {
@@ -297,13 +297,15 @@ public class ProfileBox : MonoBehaviour {
             lineColor = newLineColor;
             lightColor = newLightColor;
         } else {
-            StartCoroutine(ChangeColorsTo(newLineColor, newLightColor, time));
+            colorRoutine = StartCoroutine(ChangeColorsTo(newLineColor, newLightColor, time));
         }
     }
 
+    Coroutine colorRoutine;
     void StopColorRoutines() {
-        StopCoroutine("ChangeColorTo");
-        StopCoroutine("ChangeColorsTo");
+        if (colorRoutine != null) {
+            StopCoroutine(colorRoutine);
+        }
     }
 
     IEnumerator ChangeColorTo(Color newColor, float time) {

@@ -64,6 +64,10 @@ public class MenuRulesTests
 
 		index = 0;
 		Assert.False(Tag.CheckTags(tags, ref index, "plain text", out result));
+
+		index = 0;
+		Assert.False(Tag.CheckTags(tags, ref index, "< 4 <color=255,0,0>", out result));
+		Assert.True(Tag.CheckToSkipTag(ref index, "<wobble> then <color=255,0,0>"));
 	}
 
 	[Fact]

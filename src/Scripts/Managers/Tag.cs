@@ -167,7 +167,7 @@ public class Tag {
 		if(result.tagString.Length > 1) {
 			string checkTag = result.tagString.Substring (1);
 			int begin = checkTag.IndexOf (TAG_POSTFIX);
-			if (begin > checkTag.IndexOf (TAG_PREFIX)) {
+			if (begin != -1 && (begin < checkTag.IndexOf (TAG_PREFIX) || !checkTag.Contains (TAG_PREFIX))) {
 				result.tagString = result.tagString.Substring (0, Mathf.Max(0,result.tagString.IndexOf (TAG_POSTFIX)+1));
 				index = index + result.tagString.IndexOf (TAG_POSTFIX);
 				return true;

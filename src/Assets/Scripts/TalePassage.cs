@@ -57,7 +57,7 @@ public class TalePassage {
 
 	private void AddLink(string link) {
 		int bar = link.LastIndexOf('|');
-		links.Add(new TaleLink(link.Substring(0, bar).Trim(), link.Substring(bar + 1).Trim()));
+		links.Add(new TaleLink(link.Substring(0, bar == -1 ? link.Length : bar).Trim(), link.Substring(bar + 1).Trim()));
 	}
 
 	//a line holding nothing but macros leaves no empty line behind

@@ -81,7 +81,7 @@ public class SceneManager: Manager {
 		private set {}
 	}
 
-	void OnApplicationPaused(bool pauseStatus){
+	void OnApplicationPause(bool pauseStatus){
 		Application.runInBackground = Memory.GetFloat("runInBackground") == 0 ? false : true;
 		GetActiveObjectString();
 		if(!playingCutscene && !playingTransition){
@@ -167,9 +167,9 @@ public class SceneManager: Manager {
 			yield return new WaitForEndOfFrame();
 		}
 		
+		quitCutsceneTimer = 3.0f;
+		quitCutscene = false;
 		if(!killCutscene){
-			quitCutsceneTimer = 3.0f;
-			quitCutscene = false;
 			if(objectList.ContainsKey("quitCutscene")){
 				SetObjectActive("quitCutscene", false);
 			}

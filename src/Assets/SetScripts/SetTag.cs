@@ -224,7 +224,7 @@ public class SetTag : MonoBehaviour
 				{
 					//This is a valid tag, close out the script
 					//First, clear out this tag from the checkLine so we don't double check it next
-					checkLine = checkLine.Replace(result.tagString, string.Empty);
+					checkLine = checkLine.Substring(result.tagString.Length);
 					switch (result.response)
 					{
 						case TAG_RESPONSE.VALID:

@@ -34,6 +34,8 @@ public class LanguageManager {
 	}
 
 	public static void AdvanceLanguage() {
+		if (!init)
+			Init ();
 		string current = Memory.GetString ("language");
 		for (int i = 0; i < LanguageManager.languageRef.Count; i++) {
 			if (LanguageManager.languageRef [i] == current) {

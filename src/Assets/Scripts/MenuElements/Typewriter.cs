@@ -1026,7 +1026,7 @@ public class Typewriter : InputHandler
                         }
                     }
 
-                    if (talk || alwaysTalk && !immediate && thisTPC > 0)
+                    if ((talk || alwaysTalk) && !immediate && thisTPC > 0)
                     {
                         if (textObject.text.Trim() != lastText.Trim())
                         {

@@ -276,7 +276,7 @@ public static class Memory
 
     if(key.StartsWith("$achPersist_"))
     {
-      if(!GetString("achPersist").Contains(key))
+      if(!(GetString("achPersist") + ",").Contains("," + key + ","))
       {
         if(value == "true")
         {
@@ -287,7 +287,7 @@ public static class Memory
       {
         if(value != "true")
         {
-          SetString("achPersist", GetString("achPersist").Replace("," + key, string.Empty));
+          SetString("achPersist", (GetString("achPersist") + ",").Replace("," + key + ",", ",").TrimEnd(','));
         }
       }
     }
@@ -316,7 +316,7 @@ public static class Memory
 
     if(key.StartsWith("music_"))
     {
-      if(!GetString("musicUnlocks").Contains(key))
+      if(!(GetString("musicUnlocks") + ",").Contains("," + key + ","))
       {
         SetString("musicUnlocks", GetString("musicUnlocks") + "," + key);
       }

@@ -80,4 +80,36 @@ public class NewGameTests
 		GameHarness.Press("SELECT", 0.1f);
 		Assert.Contains("You asked about the MISSING MEN.", typewriter.textObject.PlainText);
 	}
+
+	[Fact]
+	public void ADuckedSoundGivesTheMusicBackItsTrackVolumeAndAStoppedRepeatingSoundStaysStopped()
+	{
+		GameHarness.NewGameToSetMenu();
+		SceneManager.Instance.ParseString("<playMusic name=Arcade volume=0.8>");
+		GameHarness.Run(2);
+		SceneManager.Instance.ParseString("<playSound name=ZapHit duck=0.2>");
+		GameHarness.Run(2);
+		Assert.Equal(0.8f, Memory.GetFloat("currMusicVolume"));
+		Assert.Equal(0.8f * AudioManager.Instance.musicVolume, AudioManager.Instance.transform.Find("Arcade").GetComponent<AudioSource>().volume, 5);
+
+		SceneManager.Instance.ParseString("<playSound name=ZapHit random=1,1>");
+		GameHarness.Run(0.5f);
+		SceneManager.Instance.ParseString("<stopSound name=ZapHit>");
+		GameHarness.Run(0.6f);
+		Assert.Equal(-1, AudioManager.Instance.FindClipForSound("ZapHit", true));
+	}
+
+	[Fact]
+	public void MusicChangesAfterASetLoadCutsAFadeShort()
+	{
+		GameHarness.NewGameToSetMenu();
+		SceneManager.Instance.ParseString("<playMusic name=Arcade>");
+		GameHarness.Run(2);
+		SceneManager.Instance.ParseString("<playMusic name=Lounge>");
+		SceneManager.Instance.LoadSet("SunsetApartment");
+		GameHarness.Run(5);
+		SceneManager.Instance.ParseString("<playMusic name=Arcade>");
+		GameHarness.Run(2);
+		Assert.NotEqual(-1, AudioManager.Instance.FindClipForSound("Arcade", true));
+	}
 }

@@ -141,7 +141,7 @@ public class AnimationManager : Manager
 			ragePixelSprite.PlayNamedAnimation(anim);
 			if (mode != -1)
 			{
-				ragePixelSprite.animationMode = RagePixelSprite.AnimationMode.Loop;
+				ragePixelSprite.animationMode = (RagePixelSprite.AnimationMode)mode;
 			}
 		}
 	}
@@ -177,7 +177,7 @@ public class AnimationManager : Manager
 	{
 		foreach (RagePixelSprite sprite in this.sprites)
 		{
-			if (sprite.GetCurrentRow().GetAnimationByName(anim) == null)
+			if (sprite == null || sprite.GetCurrentRow().GetAnimationByName(anim) == null)
 			{
 				continue;
 			}
@@ -284,7 +284,10 @@ public class AnimationManager : Manager
 		}
 		for (int k = 0; k < ragePixelSprites.Length; k++)
 		{
-			ragePixelSprites[k].SetTintColor(color);
+			if (ragePixelSprites[k] != null)
+			{
+				ragePixelSprites[k].SetTintColor(color);
+			}
 		}
 	}
 }

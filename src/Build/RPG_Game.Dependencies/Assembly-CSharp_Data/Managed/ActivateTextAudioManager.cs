@@ -294,8 +294,8 @@ public class AudioManager : Manager
 
 	public IEnumerator DuckVolumeRoutine(int clipIndex, float volume)
 	{
-		float previousVolume = this.musicVolume;
-		AudioClip musicClip = this.audioChannels[this.musicChannel].audio.clip;
+		float previousVolume = this.lastVolume;
+		AudioClip musicClip = this.musicChannel != -1 ? this.audioChannels[this.musicChannel].audio.clip : null;
 		if (musicClip != null)
 		{
 			this.playMusic(musicClip.name, volume, 5f, false, false, false, false, false);
@@ -313,7 +313,7 @@ public class AudioManager : Manager
 				yield return new WaitForEndOfFrame();
 			}
 		}
-		if (musicClip == this.audioChannels[this.musicChannel].audio.clip && musicClip != null)
+		if (musicClip != null && musicClip == this.audioChannels[this.musicChannel].audio.clip)
 		{
 			this.playMusic(musicClip.name, previousVolume, 5f, false, false, false, false, false);
 		}
@@ -520,12 +520,12 @@ public class AudioManager : Manager
 			AudioClip talkClip = this.talkClips[(int)(UnityEngine.Random.value * 1000f) % (int)this.talkClips.Length];
 			if (this.talkChannel == -1)
 			{
-				this.talkChannel = this.playClipOnOpenChannel(talkClip, false, this.sfxVolume, true, string.Empty, 0f, -1f, false);
+				this.talkChannel = this.playClipOnOpenChannel(talkClip, false, 1f, true, string.Empty, 0f, -1f, false);
 				this.audioChannels[this.talkChannel].reserved = true;
 			}
 			else
 			{
-				this.playClipOnChannel(talkClip, this.talkChannel, false, this.sfxVolume, string.Empty, 0f, -1f);
+				this.playClipOnChannel(talkClip, this.talkChannel, false, 1f, string.Empty, 0f, -1f);
 			}
 			while (this.talk && this.audioChannels[this.talkChannel].audio.isPlaying)
 			{
@@ -539,6 +539,9 @@ public class AudioManager : Manager
 	public void Clear()
 	{
 		base.StopAllCoroutines();
+		this.inFade = false;
+		this.stopFades = false;
+		this.talk = false;
 		for (int i = 0; i < (int)this.audioChannels.Length; i++)
 		{
 			if (i != this.musicChannel && !this.PersistList.Contains(i))
@@ -625,6 +628,10 @@ public class AudioManager : Manager
 
 	public void StopSound(string clipName)
 	{
+		while (this.RepeatList.Contains(clipName))
+		{
+			this.RepeatList.Remove(clipName);
+		}
 		for (int i = this.FindClipForSound(clipName, true); i != -1; i = this.FindClipForSound(clipName, true))
 		{
 			if (i != -1)

@@ -82,7 +82,7 @@ public class NewGameTests
 	}
 
 	[Fact]
-	public void ADuckedSoundGivesTheMusicBackItsTrackVolumeAndAStoppedRepeatingSoundStaysStopped()
+	public void ADuckedSoundRestoresTheTrackVolumeAStoppedRepeatStaysStoppedAndASetLoadLeavesMusicChangeable()
 	{
 		GameHarness.NewGameToSetMenu();
 		SceneManager.Instance.ParseString("<playMusic name=Arcade volume=0.8>");
@@ -97,14 +97,7 @@ public class NewGameTests
 		SceneManager.Instance.ParseString("<stopSound name=ZapHit>");
 		GameHarness.Run(0.6f);
 		Assert.Equal(-1, AudioManager.Instance.FindClipForSound("ZapHit", true));
-	}
 
-	[Fact]
-	public void MusicChangesAfterASetLoadCutsAFadeShort()
-	{
-		GameHarness.NewGameToSetMenu();
-		SceneManager.Instance.ParseString("<playMusic name=Arcade>");
-		GameHarness.Run(2);
 		SceneManager.Instance.ParseString("<playMusic name=Lounge>");
 		SceneManager.Instance.LoadSet("SunsetApartment");
 		GameHarness.Run(5);

@@ -145,6 +145,26 @@ public class OptionsTests
 		Assert.Contains("Rule " + after, GameHarness.Screen());
 	}
 
+	// Without wrap, moving off an end that is a header or footer label stays on the nearest item.
+	[Theory]
+	[InlineData("UP", "> First")]
+	[InlineData("DOWN", "> Last")]
+	public void MovingOffALabelledEndStaysOnTheNearestItem(string button, string highlighted)
+	{
+		MenuLine("Header<label>\nFirst\nLast\nFooter<label>");
+		if (button == "DOWN") Press("DOWN");
+		Press(button);
+		Assert.Contains(highlighted, GameHarness.Screen());
+	}
+
+	[Fact]
+	public void AnUnsetPrintedVariablePrintsAsNothing()
+	{
+		Memory.DeleteKey("$rule_name");
+		MenuLine("Name:<$rule_name>.");
+		Assert.Contains("Name:.", GameHarness.Screen());
+	}
+
 	[Fact]
 	public void ClickedSliderSegmentAndToggleSetTheirValues()
 	{

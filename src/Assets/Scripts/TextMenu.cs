@@ -341,7 +341,7 @@ public class TextMenu : Menu {
     }
     void PrintVariable(TagCheckResult print) {
         string v = Memory.GetString(print.Fields.Components[0]);
-        if (v[0] == '\"' && v[v.Length - 1] == '\"') {
+        if (v.Length >= 2 && v[0] == '\"' && v[v.Length - 1] == '\"') {
             v = v.Substring(1, v.Length - 2);
         }
 
@@ -813,6 +813,10 @@ public class TextMenu : Menu {
         bool invokeEnabled = false;
 
         int next = wrap ? (highlightedIndex + maxIndex) % maxIndex : Mathf.Clamp(highlightedIndex, 0, maxIndex - 1);
+        //without wrap, a label clamped onto at either end is stepped over back toward the items
+        while (!wrap && next != highlightedIndex && menuItems[next].label && (highlightedIndex < 0 ? next < maxIndex - 1 : next > 0)) {
+            next += highlightedIndex < 0 ? 1 : -1;
+        }
         if (highlightedIndex != next || !highlightChanged) {
             highlightChanged = false;
             highlightedIndex = next;
@@ -1160,7 +1164,7 @@ public class TextMenu : Menu {
                     newValue -= (max - min);
                 }
             }
-            newValue = (int)(newValue / increment);
+            newValue = (int)(newValue / increment + 0.1f);
             newValue *= increment;
             Memory.SetFloat(variableName, Mathf.Clamp(newValue, min, max));
             if (updateTarget != string.Empty) {
@@ -1175,7 +1179,7 @@ public class TextMenu : Menu {
                     newValue += (max - min);
                 }
             }
-            newValue = (int)(newValue / increment) * increment;
+            newValue = (int)(newValue / increment + 0.1f) * increment;
 
             Memory.SetFloat(variableName, Mathf.Clamp(newValue, min, max));
             if (updateTarget != string.Empty) {

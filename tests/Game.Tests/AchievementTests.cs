@@ -98,4 +98,30 @@ public class AchievementTests
 		GameHarness.Run(1);
 		Memory.Delete("EX_Memory");
 	}
+
+	[Fact]
+	public void AfterTheEXSaveStopsAtTheDemoLimitTheEXButtonTakesNoSecondSelect()
+	{
+		GameHarness.Launch();
+		Memory.SetString("$ach_leadOn", "true");
+		Memory.SetString("started_game", "true");
+		Memory.SetString("$chapter", "6");
+		var save = Memory.Save("EX_Memory");
+		while (save.MoveNext()) { }
+		GameHarness.LaunchToMainMenu();
+		GameHarness.Press("DOWN");
+		GameHarness.Press("DOWN");
+		foreach (string button in new[] { "UP", "UP", "UP" }) GameHarness.Press(button);
+		Assert.Equal("EXButton", MenuManager.ActiveMenu().gameObject.name);
+		GameHarness.Press("SELECT", 2);
+		Assert.Contains("past the end of the demo", GameHarness.Screen());
+		GameHarness.Press("SELECT");
+		GameHarness.Press("SELECT", 2);
+		Assert.DoesNotContain("past the end of the demo", GameHarness.Screen());
+		Assert.Equal("EXButton", MenuManager.ActiveMenu().gameObject.name);
+
+		Memory.SetString("$completed_demo", "false");
+		Memory.SetString("$ach_leadOn", "false");
+		Memory.Delete("EX_Memory");
+	}
 }

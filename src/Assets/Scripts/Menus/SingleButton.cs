@@ -91,7 +91,7 @@ public class SingleButton : Menu
 
     public override void HandleInput(InputEvent inputEvent)
     {
-        if (!base.Enabled) return;
+        if (!base.Enabled || !this.takeInput) return;
         if (inputEvent.HasFlag(InputFlag.SELECT) || inputEvent.HasFlag(InputFlag.TAP))
         {
             this.Trigger();

@@ -172,7 +172,7 @@ public class KeyboardMenu : SetMenu
                     this.entry = string.Empty;
                     this.AddString("\n");
                 }
-                if (this.entry.Length == 0)
+                else if (this.entry.Length == 0)
                 {
                     if (this.canCancel)
                         this.AddString("\n");

@@ -225,4 +225,21 @@ public class SaveLoadTests : IDisposable
 		Type("\n");
 		Assert.Equal(expected, result);
 	}
+
+	[Fact]
+	public void BackOnTheTypedKeyboardCompletesItOnceWithNothing()
+	{
+		GameHarness.NewGameToSetMenu();
+		KeyboardMenu keyboard = SceneManager.Instance.keyboard;
+		int completed = 0;
+		string result = null;
+		keyboard.canCancel = true;
+		keyboard.onComplete = entry => { completed++; result = entry; };
+		keyboard.Create();
+		GameHarness.Run(1);
+		Type("abc");
+		GameHarness.Press("BACK");
+		Assert.Equal(1, completed);
+		Assert.Equal(string.Empty, result);
+	}
 }

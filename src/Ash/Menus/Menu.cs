@@ -105,6 +105,9 @@ public abstract class Menu : InputHandler {
     //We might not want to overide this and instead make a global virtual for the class menu
     public virtual bool CheckMenuLinks(InputEvent inputEvent)
     {
+        if (linkages == null)
+            return false;
+
         foreach (MenuLink link in linkages)
         {
             if (inputEvent.HasFlag(link.inputDirection) && link.menu != null && link.menu.CanPush())
@@ -218,7 +221,8 @@ public abstract class Menu : InputHandler {
     /// </summary>
     public void ClearLinks()
     {
-        linkages.Clear();
+        if (linkages != null)
+            linkages.Clear();
 
         // Set the list back to null so the inspector will serialize changes properly
         linkages = null;

@@ -34,7 +34,7 @@ public class Popup : Menu
                 gameObject.SetActive(false);
                 MenuManager.PopMenuIf(this);
                 if(destroyOnPop)
-                    Destroy(this);
+                    Destroy(gameObject);
             }
         }
 

@@ -66,7 +66,7 @@ public class InteractionMenu : SetMenu {
 			if(d.x > activeRegion.size.x - 30) {
 				ox = activeRegion.size.x - 30 - d.x;
 			}
-			if(d.y < 30f) {	
+			if(d.y < 24f) {	
 				oy = 24f - d.y;
 			}
 			if(d.y > activeRegion.size.y - 24f) {

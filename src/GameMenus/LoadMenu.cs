@@ -200,7 +200,7 @@ public class LoadMenu : Panel {
 		}
 		
 		keyboard.onComplete = saveFile => {
-			if(saveFile != string.Empty) {
+			if(saveFile.Trim() != string.Empty) {
 				Memory.Delete(entry);
 				
 				saveFile = saveFile.Trim();

@@ -77,7 +77,7 @@ public class SaveMenu : MonoBehaviour {
             keyboard.canCancel = true;
 			keyboard.Create(text);
 			keyboard.onComplete = delegate(string saveFile) {
-				if (saveFile != string.Empty) {
+				if (saveFile.Trim() != string.Empty) {
                     saveFile = saveFile.Trim();
                     if (saving != null) {
                         saving.SetActive(true);

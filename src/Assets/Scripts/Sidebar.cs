@@ -127,6 +127,7 @@ public class Sidebar : MonoBehaviour {
 			}
 			else if (targetPanel != defaultPanel)
 			{
+				lastMenuName = string.Empty;
 				SwitchToSprite(defaultPanel);
 			}
 		}

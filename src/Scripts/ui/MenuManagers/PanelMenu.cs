@@ -394,6 +394,7 @@ public class PanelMenu : SetMenu {
 
 			if(shouldTrigger)
 				displayPanel.Trigger();
+			shouldTrigger = false;
 		} else {
 			displayPanel.Run();
 		}

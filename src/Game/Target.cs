@@ -11,6 +11,7 @@ public class Target : MonoBehaviour {
     public List<BoxCollider2D> cover = new List<BoxCollider2D>();
     public bool useRectangle;
 	public bool freeHit = false;
+    bool wasHit;
 
     
     List<TargetBehavior.BehaviorSwitch> nextBehaviors;
@@ -70,6 +71,7 @@ public class Target : MonoBehaviour {
 
     public void ChangeBehavior() {
         if (currBehavior.returnToLast) {
+            lastBehavior.hp = hitpoints;
             if (!lastBehavior.resumeOnHit) {
                 lastBehavior.Setup();
             } else {
@@ -79,13 +81,13 @@ public class Target : MonoBehaviour {
         } else {
             nextBehaviors = new List<TargetBehavior.BehaviorSwitch>();
             foreach (TargetBehavior.BehaviorSwitch behaviorSwitch in currBehavior.behaviors) {
-                if (!behaviorSwitch.onlyWithoutHit || !behaviorSwitch.onlyAfterHit) {
+                if ((!behaviorSwitch.onlyAfterHit || wasHit) && (!behaviorSwitch.onlyWithoutHit || !wasHit)) {
                     for (int i = 0; i < behaviorSwitch.priority+1; i++) {
                         nextBehaviors.Add(behaviorSwitch);
                     }
                 }
             }
-            TargetBehavior newBehavior = nextBehaviors[(int)(UnityEngine.Random.value * 1000) % nextBehaviors.Count].behavior;
+            TargetBehavior newBehavior = nextBehaviors.Count == 0 ? currBehavior : nextBehaviors[(int)(UnityEngine.Random.value * 1000) % nextBehaviors.Count].behavior;
             newBehavior.Reset();
             SetBehavior(newBehavior);
         }
@@ -108,6 +110,7 @@ public class Target : MonoBehaviour {
     public void Hit() {
         if (!currBehavior.invulnerable) {
             hitpoints--;
+            wasHit = true;
             TargetManager.Instance.TargetHit(this);
         }
 

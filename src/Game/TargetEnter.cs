@@ -5,13 +5,20 @@ public class TargetEnter : TargetBehavior {
     public TargetAnimation enter;
     bool done = false;
 
+    public override void Reset()
+    {
+        done = false;
+        base.Reset();
+    }
+
     // Use this for initialization
     void Start () {
     
     }
     
-    // Update is called once per frame
-    void Update () {
+    // Called once per frame while this is the target's behavior
+    public override void UpdateBehavior () {
+        base.UpdateBehavior();
         if (timeInBehavior >= timeForBehavior) {
             Play(enter);
         } else {

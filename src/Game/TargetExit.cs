@@ -4,14 +4,21 @@ public class TargetExit : TargetBehavior {
 
     public TargetAnimation exit;
     bool done = false;
+
+    public override void Reset()
+    {
+        done = false;
+        base.Reset();
+    }
     
     // Use this for initialization
     void Start () {
     
     }
     
-    // Update is called once per frame
-    void Update () {
+    // Called once per frame while this is the target's behavior
+    public override void UpdateBehavior () {
+        base.UpdateBehavior();
         if (timeInBehavior >= timeForBehavior) {
             Play(exit);
         } else {

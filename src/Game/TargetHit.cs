@@ -6,6 +6,7 @@ public class TargetHit : TargetBehavior {
     bool done = false;
 
     public override void Setup() {
+        done = false;
         Play(hit);
     }
 

@@ -51,7 +51,7 @@ public class TargetScripted : TargetBehavior {
 
     public override void Setup()
     {
-        if (actions != null) {
+        if (actions != null && actions.Count != 0) {
             SetAction();
         }
     }
@@ -80,6 +80,7 @@ public class TargetScripted : TargetBehavior {
                 break;
 			case TargetScriptAction.ActionType.MOVE:
 			{
+				currAction.done = false;
 				if( currAction.delayMove != 0) {	
 					invulnerable = true;
 					Invoke ("Move", currAction.delayMove);
@@ -110,7 +111,7 @@ public class TargetScripted : TargetBehavior {
             currActionIndex++;
             if (currActionIndex >= actions.Count) {
                 if (loopActions) {
-                    currActionIndex = loopStart;
+                    currActionIndex = Mathf.Max(loopStart, 0);
                 } else {
                     Remove();
                     return;
@@ -123,7 +124,7 @@ public class TargetScripted : TargetBehavior {
                     break;
                 case TargetScriptAction.ActionType.EXIT:
                     Remove();
-                    break;
+                    return;
             }
             
             SetAction();

@@ -201,6 +201,26 @@ public class MinigamesTests
 		Assert.Equal("10", Memory.GetString("$zap_charge"));
 	}
 
+	[Fact]
+	public void ADroneThatLeavesTakesHalfASecondToExitAndHalfASecondToEnterAgain()
+	{
+		ToHotspot();
+		Choose(0);
+		TargetManager.Instance.onHit = null;
+		// Its shots left aside, the time from its leaving (after it first idled) until it idles again.
+		Target drone = Drone("Drone1");
+		bool idled = false;
+		float away = 0;
+		for (int frame = 0; frame < 12000 && (away == 0 || drone.CurrentHitType() == TargetBehavior.HitType.none); frame++) {
+			PlayerLoop.Step();
+			idled |= drone.CurrentHitType() == TargetBehavior.HitType.hit;
+			if (idled && drone.CurrentHitType() == TargetBehavior.HitType.none)
+				away += Time.deltaTime;
+		}
+		Assert.InRange(away, 0.95f, 1.1f);
+		TargetManager.Instance.Clear();
+	}
+
 	[Theory]
 	[InlineData("2", -5, "0")]
 	public void HealthAndChargeStayWithinZeroToTen(string start, int boost, string expected)

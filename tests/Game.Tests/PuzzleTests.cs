@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
@@ -9,15 +10,15 @@ public class PuzzleTests
 {
 	const string File = "SunsetApartment/minigames";
 
-	// A new game to the set menu, the Laptop used, and the laptop's game on that line. The glyph widget
-	// lives outside the scene root, so a widget left by an earlier test goes first, as in a new run of the program.
-	static void PlayLaptopGame(int line)
+	// A new game to the set menu, the Laptop used, and the laptop's game on that line, run that many seconds. The glyph
+	// widget lives outside the scene root, so a widget left by an earlier test goes first, as in a new run of the program.
+	static void PlayLaptopGame(int line, float seconds = 4)
 	{
 		GameHarness.NewGameToSetMenu();
 		if (SceneManager.Instance.gw != null) UnityEngine.Object.Destroy(SceneManager.Instance.gw.gameObject);
 		GameHarness.Interact("Laptop", "use", 3);
 		for (int i = 0; i < line; i++) GameHarness.Press("DOWN");
-		GameHarness.Press("SELECT", 4);
+		GameHarness.Press("SELECT", seconds);
 	}
 
 	// Runs until the screen matches the pattern (at most that many seconds), then two seconds more for the typing
@@ -229,5 +230,39 @@ public class PuzzleTests
 		GameHarness.Press("SELECT", 3);
 		Assert.Same(widget, MenuManager.ActiveMenu());
 		Assert.DoesNotContain(widget.glyphSprites, g => g.GetComponent<Glyph>().isActive);
+	}
+
+	[Fact]
+	public void AGlyphClickedWhileThePuzzleStartsIsIgnored()
+	{
+		PlayLaptopGame(2, 1);
+		TextWriter error = Console.Error;
+		StringWriter log = new StringWriter();
+		Console.SetError(log);
+		try {
+			GameHarness.Click("Glyph(Clone)", 4);
+		}
+		finally {
+			Console.SetError(error);
+		}
+		Assert.DoesNotContain("Exception", log.ToString());
+		Assert.Same(SceneManager.Instance.gw, MenuManager.ActiveMenu());
+	}
+
+	[Fact]
+	public void WithTheRightGlyphsLockedARetryCountsOnlyTheGlyphsItTurnsOn()
+	{
+		PlayLaptopGame(2);
+		GlyphWidget widget = SceneManager.Instance.gw;
+		widget.lockCorrect = true;
+		List<int> pattern = Choice(widget, 4);
+		SelectGlyphs(widget, Choice(widget, 3));
+		RunUntil("glyphs were right", 30);
+		GameHarness.Press("SELECT", 3);
+
+		// The three right ones stay lit for the retry; one of them chosen again stays lit and is still counted.
+		SelectGlyphs(widget, new[] { pattern[0], pattern[3] });
+		Assert.True(widget.glyphSprites[pattern[0]].GetComponent<Glyph>().isActive);
+		Assert.Contains("All 4 glyphs were right.", RunUntil("All 4 glyphs were right", 30));
 	}
 }

@@ -159,9 +159,9 @@ public class GlyphWidget : SetMenu {
                             highlight.Clear();
                         }
 
+                        float min = float.MaxValue;
                         for (int i = 0; i < menuItems.Count; i++) {
                             var newitem = menuItems[i];
-                            float min = float.MaxValue;
                             if (newitem.item.GetComponent<CursorCollider>() && newitem.item.GetComponent<CursorCollider>().HasMouseOver()) {
                                 if (min > newitem.item.transform.localPosition.z) {
                                     min = newitem.item.transform.localPosition.z;
@@ -176,7 +176,7 @@ public class GlyphWidget : SetMenu {
                 }
             };
             collider.OnMouseClick = (GameObject clickedObject) => {
-                if (clickedObject == selected.item && Enabled && takeInput) {
+                if (selected != null && clickedObject == selected.item && Enabled && takeInput) {
                     if (!selected.triggered || (!DialogManager.getInstance().dialogTypewriter.typing && DialogManager.getInstance().dialogTypewriter.Text.Trim().Length == 0)) {
                         TriggerSelected();
                         if (DialogManager.getInstance().dialogTypewriter != null) {
@@ -367,10 +367,10 @@ public class GlyphWidget : SetMenu {
         
         Glyph g = selected.item.GetComponent<Glyph>();
 
-        if (g.isActive) {
+        if (g.isActive && !g.lockActive) {
             numGlyphsSelected--;
         }
-        else {
+        else if (!g.isActive) {
             numGlyphsSelected++;
         }
         AudioManager.Instance.PlaySound(toggle.name, 1f, false); 

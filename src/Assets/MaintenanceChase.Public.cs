@@ -410,9 +410,9 @@ public class MaintenanceChase : SetMenu
                 return;
             this.Selected = (SetMenuItem)null;
             this.HighlightSelection(true);
+            float num = float.MaxValue;
             foreach (SetMenuItem menuItem in this.menuItems)
             {
-                float num = float.MaxValue;
                 if ((bool)(UnityEngine.Object)menuItem.item.GetComponent<CursorCollider>() && (bool)menuItem.item.GetComponent<CursorCollider>().HasMouseOver())
                 {
                     if ((double)num > (double)menuItem.item.transform.localPosition.z)
@@ -752,12 +752,14 @@ public class MaintenanceChase : SetMenu
         }
         if (vector2List1.Count == 0 && vector2List2.Count == 0)
         {
+            // Only a trail to forget or a beeline to drop opens another way; walled in, he stays.
             List<Vector2> dekkerPositions = MaintenanceChase.dekkerPositions;
+            bool retry = dekkerPositions.Count > 1 || MaintenanceChase.beeline;
+            MaintenanceChase.beeline = dekkerPositions.Count > 1 && (MaintenanceChase.beeline || (double)UnityEngine.Random.value > 0.5);
             if (dekkerPositions != null)
                 dekkerPositions.Clear();
-            if ((double)UnityEngine.Random.value > 0.5)
-                MaintenanceChase.beeline = true;
-            MaintenanceChase.UpdateEnemyPosition();
+            if (retry)
+                MaintenanceChase.UpdateEnemyPosition();
         }
         else if (vector2List1.Count > 0)
         {
@@ -916,12 +918,12 @@ public class MaintenanceChase : SetMenu
                     case "north":
                         MaintenanceChase.dekkerToRight = true;
                         if (x >= 2 && MaintenanceChase.eastState == Node.State.closed)
-                            Memory.SetInt("EW_" + (object)(x - 1) + "_" + (object)y + "_State", 8);
+                            Memory.SetInt("EW_" + (object)(x - 2) + "_" + (object)y + "_State", 8);
                         return true;
                     case "south":
                         MaintenanceChase.dekkerToLeft = true;
                         if (x >= 2 && MaintenanceChase.eastState == Node.State.closed)
-                            Memory.SetInt("EW_" + (object)(x - 1) + "_" + (object)y + "_State", 8);
+                            Memory.SetInt("EW_" + (object)(x - 2) + "_" + (object)y + "_State", 8);
                         return true;
                     case "east":
                         MaintenanceChase.dekkerToFront = true;

@@ -122,6 +122,20 @@ public class PuzzleTests
 		}
 	}
 
+	[Fact]
+	public void DekkerMakingABeelineWithOnlyAWallCloserToThePlayerStillMoves()
+	{
+		// Dekker east of the player, the blank wall of the player's room between them: no closer cell to go to.
+		PlayLaptopGame(0);
+		Memory.SetInt("DekkerPositionX", 3);
+		Memory.SetInt("DekkerPositionY", 2);
+		MaintenanceChase.beeline = true;
+		MaintenanceChase.activeMenu.UpdateEnemy(1);
+
+		Assert.Contains("Dekker stops at", RunUntil("Dekker stops at", 15));
+		Assert.NotEqual(2, Memory.GetInt("DekkerPositionX"));
+	}
+
 	// The maze's cells in the order MapMazeWidget lays them out (x, then y).
 	static MazeMapCell Cell(int x, int y)
 	{

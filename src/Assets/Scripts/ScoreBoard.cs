@@ -37,7 +37,7 @@ public class ScoreBoard : MonoBehaviour {
             transform.localPosition = initPos;
         }
         if (internalScore < score) {
-            internalScore += (int)(score * Time.deltaTime);
+            internalScore += Mathf.Max(1, (int)(score * Time.deltaTime));
             if (internalScore > score) {
                 internalScore = score;
             }

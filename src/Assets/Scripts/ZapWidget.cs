@@ -297,7 +297,7 @@ public class ZapWidget : SetMenu
 				charge.gameObject.SetActive(true);
 				if(healthVariable == string.Empty)
 				{
-					health.gameObject.transform.localPosition = Vector3.up*7;
+					charge.gameObject.transform.localPosition = Vector3.up*7;
 				}
 			}
 			charge.PlayNamedAnimation(Memory.GetString(chargeVariable));
@@ -355,6 +355,7 @@ public class ZapWidget : SetMenu
                         return;
                     }
                     SelectCenter();
+                    oldSelection = Selected;
                 }
                 Selected = oldSelection;
                 HighlightSelection(false);

@@ -169,6 +169,8 @@ public class SaveLoadTests : IDisposable
 		Assert.IsType<Popup>(MenuManager.ActiveMenu());
 		Assert.Equal("true", Memory.GetString("$completed_demo"));
 		Assert.True(SceneManager.Instance.guiObjects == null);
+		GameHarness.Press("SELECT");
+		Assert.DoesNotContain("past the end of the demo", GameHarness.Screen());
 	}
 
 	[Fact]

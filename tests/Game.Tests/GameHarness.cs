@@ -5,7 +5,8 @@ using UnityEngine;
 using Xunit;
 
 // The game as the player starts it, for the tests: one first scene per test run (the managers live on),
-// Memory in a temporary folder, and a launch that begins again from Startup with the scene root cleared.
+// Memory in a temporary folder, and a launch that begins again from Startup with the scene root cleared and the
+// mouse back where the program starts it.
 public static class GameHarness
 {
 	static bool built;
@@ -27,6 +28,7 @@ public static class GameHarness
 		SceneManager.Instance.StopAllCoroutines();
 		foreach (Transform child in Camera.main.transform.GetChild(0))
 			UnityEngine.Object.Destroy(child.gameObject);
+		Input.MoveMouse(Vector3.zero);
 		PlayerLoop.Step();
 		Program.AddStartup();
 	}

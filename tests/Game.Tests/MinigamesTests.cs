@@ -51,8 +51,12 @@ public class MinigamesTests
 		GameHarness.Press("SELECT", 2);
 		Assert.Equal("2", Memory.GetString("$zap_charge"));
 
-		for (int shot = 0; shot < 8 && Memory.GetString("$hasWave") == "true"; shot++)
+		// Each shot once the drone is in reach again (not entering, leaving or hit).
+		for (int shot = 0; shot < 8 && Memory.GetString("$hasWave") == "true"; shot++) {
+			while (Drone("Drone1").CurrentHitType() == TargetBehavior.HitType.none)
+				PlayerLoop.Step();
 			GameHarness.Press("SELECT", 2);
+		}
 		Assert.False(Drone("Drone1").gameObject.activeSelf);
 		Assert.Contains("second wave", GameHarness.Screen());
 		GameHarness.Run(2);

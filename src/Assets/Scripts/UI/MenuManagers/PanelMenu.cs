@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using Rewired;
 using System.Collections.Generic;
 using System;
 

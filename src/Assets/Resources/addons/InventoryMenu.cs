@@ -100,7 +100,7 @@ public class InventoryMenu : SetMenu
 
 	protected override int InputFlags()
 	{
-		return base.InputFlags() | 32768 | 4194304;
+		return base.InputFlags() | (int)InputFlag.BACK | (int)InputFlag.BACK_NO_KB;
 	}
 
 	private void Start()
@@ -368,7 +368,7 @@ public class InventoryMenu : SetMenu
 
 	public override int GetInputFlags()
 	{
-		return base.GetInputFlags() | 64;
+		return base.GetInputFlags() | (int)InputFlag.TAP;
 	}
 
 	public override void HandleInput(InputEvent inputEvent) 

@@ -263,7 +263,7 @@ public class InteractionMenu : SetMenu {
 	}
 	
 	public override int GetInputFlags() {
-		return 64 | base.GetInputFlags();
+		return (int)InputFlag.TAP | base.GetInputFlags();
 	}
 	
 	public override void HandleInput(InputEvent inputEvent) {

@@ -9,7 +9,7 @@ public class InventoryPopup : Menu {
 	float creationTime = -1f;
 	
 	protected override int InputFlags() {
-		return 4227137;
+		return (int)(InputFlag.SELECT | InputFlag.TAP | InputFlag.BACK | InputFlag.BACK_NO_KB);
 	}
 	
 	void SetItem(string id, string message) {

@@ -285,7 +285,7 @@ public class LoadMenu : Panel {
 			Create();
 		}
 		else if(memPage == 0) {
-			menu.CheckMenuLinks(new InputEvent(8));
+			menu.CheckMenuLinks(new InputEvent((int)InputFlag.LEFT));
 		}
 	}
 	

@@ -268,7 +268,7 @@ public abstract class Menu : InputHandler {
     /// <returns>The input flags this menu accepts</returns>
     protected override int InputFlags()
     {
-        return 196639;
+        return (int)(InputFlag.SELECT | InputFlag.DPAD | InputFlag.TOUCH_LEFT | InputFlag.TOUCH_RIGHT);
     }
 	/// <summary>
 	/// Handles the input.

@@ -13,7 +13,7 @@ public class Popup : Menu
     {
 
         //We don't need pointer states or do we, should the dialog close or should it just set
-        return 4227137;
+        return (int)(InputFlag.SELECT | InputFlag.TAP | InputFlag.BACK | InputFlag.BACK_NO_KB);
 
     }
 

@@ -458,7 +458,7 @@ public class PanelMenu : SetMenu {
 	}
 
 	protected override int InputFlags() {
-		return base.InputFlags() | 4227104;
+		return base.InputFlags() | (int)(InputFlag.PAUSE | InputFlag.BACK | InputFlag.BACK_NO_KB);
 	}
 
 	public override void HandleInput(InputEvent inputEvent) {

@@ -9,10 +9,6 @@ public class SingleButton : Menu
     private List<Tag> tags;
     public bool takeInput = true;
 
-    public SingleButton()
-    {
-    }
-
     private void Start()
     {
         this.BuildTags();
@@ -130,10 +126,10 @@ public class SingleButton : Menu
         {
             while (checkLine != null && checkLine.IndexOf('<') != -1)
             {
-                int num = 0;
+                int startIndex = 0;
                 checkLine = checkLine.Substring(checkLine.IndexOf('<'));
                 TagCheckResult tcResult;
-                if (Tag.CheckTags(this.tags, ref num, checkLine, out tcResult))
+                if (Tag.CheckTags(this.tags, ref startIndex, checkLine, out tcResult))
                 {
                     checkLine = checkLine.Replace(tcResult.tagString,string.Empty);
                     TAG_RESPONSE response = tcResult.response;

@@ -15,10 +15,6 @@ public class SingleImageButton : SingleButton
 
     private bool highlighted;
 
-    public SingleImageButton()
-    {
-    }
-
     protected override void Highlight()
     {
         this.highlighted = true;

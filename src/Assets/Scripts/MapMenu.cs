@@ -451,7 +451,7 @@ public class MapMenu : SetMenu {
 			// could start an Actindelope or whatever, so prefabs should only be shown when it
 			// would be safe to go to the level.
 			if(loadPrefab) {
-				GameObject prefab = GameObject.Instantiate(marker.set) as GameObject;
+				GameObject prefab = GameObject.Instantiate(marker.set);
 				prefab.transform.parent = mapDisplayRoot.transform;
 				prefab.transform.localPosition = marker.displayOffset - Vector3.forward*40;
 				mapDisplayRoot.GetComponent<ClippingWidget>().ApplyClipping();

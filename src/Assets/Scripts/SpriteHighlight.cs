@@ -36,7 +36,7 @@ public class SpriteHighlight : MonoBehaviour {
 
 		highlightSprites = new RagePixelSprite[4];
 
-		GameObject cSprite = Instantiate(parent.gameObject, parent.transform.position, parent.transform.rotation) as GameObject;
+		GameObject cSprite = Instantiate(parent.gameObject, parent.transform.position, parent.transform.rotation);
 
 		foreach (Transform child in cSprite.transform)
 		{
@@ -44,19 +44,19 @@ public class SpriteHighlight : MonoBehaviour {
 			
 			if(child.GetComponent<MeshFilter>() != null)
 			{
-				child.GetComponent<MeshFilter>().mesh = Instantiate(parent.GetComponent<MeshFilter>().mesh) as Mesh;
+				child.GetComponent<MeshFilter>().mesh = Instantiate(parent.GetComponent<MeshFilter>().mesh);
 			}
 			Destroy(child.gameObject);
 		}
 		
 		cSprite.name += "__Highlight__Parent";
 		
-		cSprite.GetComponent<MeshFilter>().mesh = Instantiate(parent.GetComponent<MeshFilter>().mesh) as Mesh;
+		cSprite.GetComponent<MeshFilter>().mesh = Instantiate(parent.GetComponent<MeshFilter>().mesh);
 		cSprite.GetComponent<RagePixelSprite>().playAnimation = false;
 		
 		for (int i = 0; i < 4; i++)
 		{
-			highlightSprites[i] = (Instantiate(cSprite, parent.transform.position + offsets[i] + Vector3.forward*zPosition, parent.transform.rotation) as GameObject).GetComponent<RagePixelSprite>();
+			highlightSprites[i] = Instantiate(cSprite, parent.transform.position + offsets[i] + Vector3.forward*zPosition, parent.transform.rotation).GetComponent<RagePixelSprite>();
 
 			foreach (Transform child in highlightSprites[i].transform)
 			{
@@ -64,14 +64,14 @@ public class SpriteHighlight : MonoBehaviour {
 
 				if(child.GetComponent<MeshFilter>() != null)
 				{
-					child.GetComponent<MeshFilter>().mesh = Instantiate(parent.GetComponent<MeshFilter>().mesh) as Mesh;
+					child.GetComponent<MeshFilter>().mesh = Instantiate(parent.GetComponent<MeshFilter>().mesh);
 				}
 				Destroy(child.gameObject);
 			}
 			
 			highlightSprites[i].name += "__Highlight";
 			
-			highlightSprites[i].GetComponent<MeshFilter>().mesh = Instantiate(parent.GetComponent<MeshFilter>().mesh) as Mesh;
+			highlightSprites[i].GetComponent<MeshFilter>().mesh = Instantiate(parent.GetComponent<MeshFilter>().mesh);
 			highlightSprites[i].transform.parent = parent.transform;
 			
 			highlightSprites[i].useCustomMaterial = true;

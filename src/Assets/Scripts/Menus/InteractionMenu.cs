@@ -152,7 +152,7 @@ public class InteractionMenu : SetMenu {
 								}
 								float z = float.MaxValue;
 								foreach(SetMenuItem item in menuItems) {
-									if((bool) item.item.GetComponent<CursorCollider>() && item.item.GetComponent<CursorCollider>().HasMouseOver()) {
+									if(item.item.GetComponent<CursorCollider>() && item.item.GetComponent<CursorCollider>().HasMouseOver()) {
 										if(z > item.item.transform.localPosition.z) {
 											z = item.item.transform.localPosition.z;
 											selected = item;

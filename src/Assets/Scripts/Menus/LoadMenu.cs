@@ -101,7 +101,7 @@ public class LoadMenu : Panel {
 						MapMarker mm = marker.gameObject.GetComponent<MapMarker>();
 						
 						if(mm != null) {
-							GameObject go = (GameObject) Instantiate(mm.set);
+							GameObject go = Instantiate(mm.set);
 							
 							go.transform.parent = slotDisplay.setDisplay.transform;
 							go.transform.localPosition = displayOffset + mm.displayOffset - (Vector3.forward * 40);
@@ -325,7 +325,7 @@ public class LoadMenu : Panel {
 					currLoadingObject.SetActive(false);
 				}
 				
-				GameObject error = (GameObject) Instantiate(loadingErrorPopup);
+				GameObject error = Instantiate(loadingErrorPopup);
 				
 				error.transform.position = lastPosition + new Vector3(46f, 69f, -10f);
 				error.transform.localPosition = Utils.SnapToInt(error.transform.localPosition);

@@ -9,12 +9,12 @@ public class ContinuePanel : Panel {
 
 	public override void Run() {
 		if(sceneDisplay == null) {
-			var marker = markerRoot.transform.FindChild(Memory.GetString("currentSet")) as Transform;
+			var marker = markerRoot.transform.FindChild(Memory.GetString("currentSet"));
 			if(marker != null) {
 				MapMarker mark = marker.gameObject.GetComponent<MapMarker>();
 
 				if(mark != null) {
-					sceneDisplay = (GameObject)Instantiate(mark.set);
+					sceneDisplay = Instantiate(mark.set);
 					sceneDisplay.transform.parent = transform;
 					sceneDisplay.transform.localPosition = mark.displayOffset - Vector3.forward * 40f;
 

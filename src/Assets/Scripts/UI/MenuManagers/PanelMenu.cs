@@ -342,7 +342,7 @@ public class PanelMenu : SetMenu {
 
 		//Position object
 		if(panel != null) {
-			displayPanel = ((GameObject)Instantiate(panel.gameObject)).GetComponent<Panel>();
+			displayPanel = Instantiate(panel.gameObject).GetComponent<Panel>();
 
 			displayPanel.transform.parent = panelRoot;
 			displayPanel.transform.localPosition = Vector3.zero;

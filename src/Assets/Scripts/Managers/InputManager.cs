@@ -63,7 +63,7 @@ public class InputManager : Manager {
 
 			for (int h = 0; h < Handlers.Count; h++) {
 				int feedback = Handlers [h].GetInputFlags () & heard.flags;
-				if (feedback != 0 && (Handlers [h].GetInputFlags () & heard.flags) != 0) {
+				if (feedback != 0) {
 					Handlers [h].HandleInput (heard);
 				}
 			}

@@ -294,18 +294,17 @@ public class InteractionMenu : SetMenu {
 		if(selected != null && tagIconForObject.ContainsKey(selected.item)) {
 			selected.item.GetComponent<RagePixelSprite>().PlayNamedAnimation(tagIconForObject[selected.item].activeAnim);
 			
-			SetTag tag_object = targetObject;
-			string s = string.Empty;
+			string verb = string.Empty;
 			string key = tagIconForObject[selected.item].tag;
 			
-			if(tag_object.RolloverText.ContainsKey(key)) {
-				s = tag_object.RolloverText[key];
+			if(targetObject.RolloverText.ContainsKey(key)) {
+				verb = targetObject.RolloverText[key];
 			}
 			else {
-				s = tagStrings[key];
+				verb = tagStrings[key];
 			}
 			
-			SetRollover(s + " " + (tag_object.descriptiveName != string.Empty ? tag_object.descriptiveName : targetObject.gameObject.name));
+			SetRollover(verb + " " + (targetObject.descriptiveName != string.Empty ? targetObject.descriptiveName : targetObject.gameObject.name));
 		}
 		
 		lastSelected = selected;

@@ -822,8 +822,8 @@ public class TextMenu : Menu {
             highlightedIndex = next;
 
             if (menuItems[highlightedIndex] != null) {
-                int next2 = highlightedIndex;
-                int last2 = lastHighlighted;
+                int keptHighlighted = highlightedIndex;
+                int keptLastHighlighted = lastHighlighted;
 
                 if (inputEvent.HasFlag(InputFlag.RIGHT)) {
                     if (highlightedIndex < 0 || highlightedIndex > menuItems.Length) {
@@ -875,13 +875,13 @@ public class TextMenu : Menu {
                         invokeEnabled = true;
                     }
                 }
-                if (highlightedIndex != next2 || lastHighlighted != last2) {
+                if (highlightedIndex != keptHighlighted || lastHighlighted != keptLastHighlighted) {
                     if (OnHighlightIndex != null) {
-                        OnHighlightIndex(next2);
+                        OnHighlightIndex(keptHighlighted);
                     }
                 }
-                highlightedIndex = next2;
-                lastHighlighted = last2;
+                highlightedIndex = keptHighlighted;
+                lastHighlighted = keptLastHighlighted;
 
                 if (wrap && LastHighlighted != highlightedIndex) {
                     highlightChanged = true;

@@ -30,8 +30,8 @@ public class InventoryMenu : SetMenu
 
 		public GameObject BuildSpriteObject(GameObject baseObject)
 		{
-			GameObject Item = UnityEngine.Object.Instantiate<GameObject>(baseObject);
-			sprite = Item.GetComponent<RagePixelSprite>();
+			GameObject itemObject = UnityEngine.Object.Instantiate<GameObject>(baseObject);
+			sprite = itemObject.GetComponent<RagePixelSprite>();
 			currSprite = spriteName;
 			if (currSprite.StartsWith("$"))
 				currSprite = Memory.GetString(currSprite);
@@ -45,8 +45,8 @@ public class InventoryMenu : SetMenu
 			else
 				sprite.SetSprite(currSprite);
 
-			tag = Item.AddComponent<SetTag>();
-			return Item;
+			tag = itemObject.AddComponent<SetTag>();
+			return itemObject;
 		}
 
 		public void UpdateSprite()
@@ -144,10 +144,10 @@ public class InventoryMenu : SetMenu
 		inventoryItems = new List<InventoryMenu.InventoryItem>();
 		inventoryByID = new Dictionary<string, InventoryMenu.InventoryItem>();
 		TextAsset asset = Resources.Load("Dialogs/" + Memory.GetString("language") + "/data/inventory") as TextAsset;
-		string[] strLines = asset.text.Split('\n');
-		foreach (string str in strLines)
+		string[] lines = asset.text.Split('\n');
+		foreach (string line in lines)
 		{
-			string[] split = str.Split('\t');
+			string[] split = line.Split('\t');
 			InventoryMenu.InventoryItem item = new InventoryMenu.InventoryItem(split[0], split[1], split[2], split[3], null);
 			inventoryItems.Add(item);
 			inventoryByID.Add(item.id, item);
@@ -287,14 +287,14 @@ public class InventoryMenu : SetMenu
 						foreach (SpriteHighlight highlight in highlights)
 							highlight.Clear();
 
-						float maxZ = float.MaxValue;
+						float closestZ = float.MaxValue;
 						foreach (SetMenu.SetMenuItem mItem in menuItems)
 						{
 							if (mItem.item.GetComponent<CursorCollider>() && mItem.item.GetComponent<CursorCollider>().HasMouseOver())
 							{
-								if (maxZ > mItem.item.transform.localPosition.z)
+								if (closestZ > mItem.item.transform.localPosition.z)
 								{
-									maxZ = mItem.item.transform.localPosition.z;
+									closestZ = mItem.item.transform.localPosition.z;
 									selected = mItem;
 								}
 							}

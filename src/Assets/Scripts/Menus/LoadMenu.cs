@@ -84,15 +84,15 @@ public class LoadMenu : Panel {
 			slotDisplay.nameLabel.SetText(saveFile);
 			
 			if(sdi != null) {
-				string b = sdi.date.Month.ToString() + "." + sdi.date.Day.ToString() + "." + (sdi.date.Year % 100).ToString() + " | " + sdi.date.Hour + ":" + (sdi.date.Minute < 10 ? "0" + sdi.date.Minute.ToString() : sdi.date.Minute.ToString());
+				string date = sdi.date.Month.ToString() + "." + sdi.date.Day.ToString() + "." + (sdi.date.Year % 100).ToString() + " | " + sdi.date.Hour + ":" + (sdi.date.Minute < 10 ? "0" + sdi.date.Minute.ToString() : sdi.date.Minute.ToString());
 				
 				slotDisplay.dateLabel.transform.localPosition += slotDisplay.dateLabel.GetComponent<Renderer>().bounds.extents.x * Vector3.right * 2;
-				slotDisplay.dateLabel.SetText(b);
+				slotDisplay.dateLabel.SetText(date);
 				slotDisplay.dateLabel.transform.localPosition += slotDisplay.dateLabel.GetComponent<Renderer>().bounds.extents.x * Vector3.left * 2;
 				
-				int t = 0;
-				int.TryParse(sdi.chapter, out t);
-				slotDisplay.chapterLabel.SetText(Utils.ActNameFromInt(t));
+				int chapter = 0;
+				int.TryParse(sdi.chapter, out chapter);
+				slotDisplay.chapterLabel.SetText(Utils.ActNameFromInt(chapter));
 				
 				if(slotDisplay.setDisplay != null) {
 					Transform marker = markerRoot.transform.FindChild(sdi.set);

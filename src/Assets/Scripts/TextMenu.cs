@@ -346,7 +346,7 @@ public class TextMenu : Menu {
         }
 
         foreach (var m in menuItems) {
-            if (!ReferenceEquals(m, null)) {
+            if (m != null) {
                 m.line = Utils.ReplaceFirst(m.line, print.tagString, v);
                 m.plaintext = m.line;
             }

@@ -388,24 +388,24 @@ public abstract class Menu : InputHandler {
 
         TagFieldResult tagFields = result.Fields;
 
-        string[] array = tagFields.Evaluated["setMode"].Split(',');
+        string[] modes = tagFields.Evaluated["setMode"].Split(',');
 
         bool inv = tagFields.Components.Contains("inv");
 
         if (inv)
             DialogManager.getInstance().dialogTypewriter.ClearText(false);
 
-        if(!SceneManager.Instance.SetMenuMode(array[0], inv, true))
+        if(!SceneManager.Instance.SetMenuMode(modes[0], inv, true))
         {
             DialogManager.getInstance().finishedDialog(false, true);
 
             if (tagFields.Evaluated["setMode"] != "\"\"")
             {
-                for(int i = 0; i < array.Length; i++)
+                for(int i = 0; i < modes.Length; i++)
                 {
-                    if (DialogManager.getInstance().CheckDialog("default", array[i]))
+                    if (DialogManager.getInstance().CheckDialog("default", modes[i]))
                     {
-                        LoadDialogFromMenu("default", array[i]);
+                        LoadDialogFromMenu("default", modes[i]);
                     }
                 }
             }

@@ -1,5 +1,4 @@
 using UnityEngine;
-using ProtoAPI;
 
 public class SpriteHighlight : MonoBehaviour {
 

@@ -34,7 +34,7 @@ abstract public class Manager : MonoBehaviour {
                 instance.Init();
 
             }
-            return (T)instance;
+            return instance;
         }
 
         protected virtual void OnDestroy()

@@ -355,12 +355,12 @@ public class SceneManager: Manager {
 		AudioManager.Instance.stopMusic();
 		InputManager.SetInputBlocked(true);
 		
-		yield return StartCoroutine(FadeOverlay(0.5f));
+		yield return StartCoroutine(FadeOverlay(TRANSITION_FADE_TIME));
 
 		AudioManager.Instance.Clear();
 		ClearSceneRootObjects();
 
-		yield return StartCoroutine(FadeOverlay(0.5f, true));
+		yield return StartCoroutine(FadeOverlay(TRANSITION_FADE_TIME, true));
 
 		SplashIntro();
 	}
@@ -371,7 +371,7 @@ public class SceneManager: Manager {
 
 	public IEnumerator FadeToMainMenuRoutine(string menu = "MainMenu", bool playTheme = true, bool unblock = true, bool clear = true) {
 		InputManager.SetInputBlocked(true);
-		yield return StartCoroutine(FadeOverlay(0.5f));
+		yield return StartCoroutine(FadeOverlay(TRANSITION_FADE_TIME));
 
 		if(clear){
 			ClearSceneRootObjects();
@@ -379,7 +379,7 @@ public class SceneManager: Manager {
 		yield return StartCoroutine(LoadMainMenuRoutine(menu, playTheme, clear));
 		
 		yield return new WaitForSeconds(0.2f);
-		yield return StartCoroutine(FadeOverlay(0.5f, true));
+		yield return StartCoroutine(FadeOverlay(TRANSITION_FADE_TIME, true));
 		
 		if(setMenu != null){
 			setMenu.activeRegion = null;
@@ -789,11 +789,11 @@ public class SceneManager: Manager {
 			Tale setupTale = Tale.parseTaleFile(ta.text);
 			TalePointer setupTalePointer = setupTale.createPointer("Root");
 			string toParse = setupTalePointer.getCurrentPassage().runLogic() + additionalSetup;
-			Typewriter temp = gameObject.GetComponent<Typewriter>();
-			if(temp == null){
-				temp = gameObject.AddComponent<Typewriter>();
+			Typewriter parser = gameObject.GetComponent<Typewriter>();
+			if(parser == null){
+				parser = gameObject.AddComponent<Typewriter>();
 			}
-			temp.ParseBlock(toParse);
+			parser.ParseBlock(toParse);
 			
 			if(setupTalePointer.containsNode("Setup")){
 				DialogManager.getInstance().LoadDialog(set + "/setup", "Setup", clearLocals, null, true, false, false);
@@ -889,8 +889,7 @@ public class SceneManager: Manager {
 		foreach(Transform tr in root.transform) {
 			BuildSetListsRecurse(tr.gameObject, fromMenu, activeObjects);
 			if(fromMenu){
-				GameObject sc = tr.gameObject;
-				sc.name += "(PREVIEW_FROM_MENU)";
+				tr.gameObject.name += "(PREVIEW_FROM_MENU)";
 			}
 		}
 		
@@ -1078,7 +1077,7 @@ public class SceneManager: Manager {
 		BuildSetLists(rootObject);
 		yield return StartCoroutine(LoadAndParse(cutscenePath, "setup"));
 		
-		yield return StartCoroutine(FadeOverlay(0.5f, true));
+		yield return StartCoroutine(FadeOverlay(TRANSITION_FADE_TIME, true));
 		
 		playingCutscene = true;
 		
@@ -1129,11 +1128,11 @@ public class SceneManager: Manager {
 	}
 	
 	public void ParseString(string toParse) {
-		Typewriter temp = gameObject.GetComponent<Typewriter>();
-		if(temp == null){
-			temp = gameObject.AddComponent<Typewriter>();
+		Typewriter parser = gameObject.GetComponent<Typewriter>();
+		if(parser == null){
+			parser = gameObject.AddComponent<Typewriter>();
 		}
-		temp.ParseBlock(toParse);
+		parser.ParseBlock(toParse);
 	}
 	
 	private IEnumerator LoadAndParse(string dialogFileName, string setupNode = "setup") {
@@ -1149,12 +1148,12 @@ public class SceneManager: Manager {
 			if(setupTale.HasPassage(setupNode)){
 				setupTalePointer = setupTale.createPointer(setupNode);
 				string toParse = setupTalePointer.getCurrentPassage().runLogic();
-				Typewriter temp = gameObject.GetComponent<Typewriter>();
-				if(temp == null){
-					temp = gameObject.AddComponent<Typewriter>();
+				Typewriter parser = gameObject.GetComponent<Typewriter>();
+				if(parser == null){
+					parser = gameObject.AddComponent<Typewriter>();
 				}
-				temp.ParseBlock(toParse);
-				Destroy(temp);
+				parser.ParseBlock(toParse);
+				Destroy(parser);
 			}
 		}
 	}

@@ -122,7 +122,7 @@ public class SetTag : MonoBehaviour
             if (fields.Evaluated[key].Length > 0 && fields.Evaluated[key][0] == '$')
             {
                 //Set to another config variable
-                Memory.SetString(key, Memory.GetString(fields.Evaluated[key].ToString()));
+                Memory.SetString(key, Memory.GetString(fields.Evaluated[key]));
             }
             else
             {
@@ -251,10 +251,10 @@ public class SetTag : MonoBehaviour
 	void LoadDialog(TagCheckResult result)
 	{
 		TagFieldResult fields = result.tag.GetFieldsFromTag(result.tagString);
-		if (fields.Evaluated.ContainsKey(("path")))
+		if (fields.Evaluated.ContainsKey("path"))
 		{
 			string nodeName = null;
-			if (fields.Evaluated.ContainsKey(("node")))
+			if (fields.Evaluated.ContainsKey("node"))
 				nodeName = fields.Evaluated["node"];
 			SceneManager.Instance.LoadDialog(fields.Evaluated["path"], nodeName, null, true, false, false);
 		}
@@ -264,7 +264,7 @@ public class SetTag : MonoBehaviour
 	void LoadSet(TagCheckResult result)
 	{
 		TagFieldResult fields = result.Fields;
-		if (fields.Evaluated.ContainsKey(("path")))
+		if (fields.Evaluated.ContainsKey("path"))
 		{
 			float x = 0;
 			float y = 0;
@@ -272,15 +272,15 @@ public class SetTag : MonoBehaviour
 			string continuePath = string.Empty;
 			string additionalSetup = string.Empty;
 
-			if (fields.Evaluated.ContainsKey(("x")))
+			if (fields.Evaluated.ContainsKey("x"))
 				float.TryParse(fields.Evaluated["x"], out x);
-			if (fields.Evaluated.ContainsKey(("y")))
+			if (fields.Evaluated.ContainsKey("y"))
 				float.TryParse(fields.Evaluated["y"], out y);
-			if (fields.Evaluated.ContainsKey(("continueNode")))
+			if (fields.Evaluated.ContainsKey("continueNode"))
 				continueNode = fields.Evaluated["continueNode"];
-			if (fields.Evaluated.ContainsKey(("continuePath")))
+			if (fields.Evaluated.ContainsKey("continuePath"))
 				continuePath = fields.Evaluated["continuePath"];
-			if (fields.Evaluated.ContainsKey(("additionalSetup")))
+			if (fields.Evaluated.ContainsKey("additionalSetup"))
 				additionalSetup = fields.Evaluated["additionalSetup"].Replace("[","<").Replace("]",">").Replace("|","=");
 			
 			SceneManager.Instance.LoadSet(fields.Evaluated["path"], clearLocals:true, x:x, y:y, setupPath:continuePath, setupNode:continueNode, additionalSetup:additionalSetup, blockMusic:false);
@@ -296,12 +296,12 @@ public class SetTag : MonoBehaviour
 		this.forceTagString = tag;
 	}
 
-	void CheckVariableForTags(TagCheckResult print)
+	void CheckVariableForTags(TagCheckResult result)
 	{
-		if (print.Fields.Components[0].Length <= 0)
+		if (result.Fields.Components[0].Length <= 0)
 			return;
 
-		string str = Memory.GetString(print.Fields.Components[0]);
+		string str = Memory.GetString(result.Fields.Components[0]);
 		if (str.Length <= 0)
 			return;
 		if (str[0] == "\""[0] && str[str.Length - 1] == "\""[0])
@@ -316,10 +316,10 @@ public class SetTag : MonoBehaviour
 		TagFieldResult fields = result.Fields;
 		float volume = 1;
 
-		if (fields.Evaluated.ContainsKey(("volume")))
+		if (fields.Evaluated.ContainsKey("volume"))
 			float.TryParse(fields.Evaluated["volume"], out volume);
 
-		if (fields.Evaluated.ContainsKey(("name")))
+		if (fields.Evaluated.ContainsKey("name"))
 		{
 			AudioManager.Instance.playMusic(fields.Evaluated["name"], volume, 1, false, false, false, false, false);
 			Memory.SetString("currMusic", fields.Evaluated["name"]);
@@ -336,11 +336,11 @@ public class SetTag : MonoBehaviour
 			SceneManager.Instance.profileBox.ClearIdle();
 		}
 
-		if (fields.Evaluated.ContainsKey(("idleAnims")) && fields.Evaluated.ContainsKey(("idlePause")))
+		if (fields.Evaluated.ContainsKey("idleAnims") && fields.Evaluated.ContainsKey("idlePause"))
 		{
 			string[] animNames = fields.Evaluated["idleAnims"].Trim().Split(new char[]{","[0]});
 			string pause = fields.Evaluated["idlePause"];
-			if (fields.Evaluated.ContainsKey(("idleRange")))
+			if (fields.Evaluated.ContainsKey("idleRange"))
 			{
 				//Seed the first call wait time between A and B
 				float a = 0;
@@ -362,7 +362,7 @@ public class SetTag : MonoBehaviour
 
 		
 
-		if (fields.Evaluated.ContainsKey(("target")))
+		if (fields.Evaluated.ContainsKey("target"))
 		{
 			SceneManager.Instance.profileBox.SetTarget(fields.Evaluated["target"]);
 		}
@@ -372,7 +372,7 @@ public class SetTag : MonoBehaviour
 			SceneManager.Instance.profileBox.Show(null);
 		}
 
-		if (fields.Evaluated.ContainsKey(("name")))
+		if (fields.Evaluated.ContainsKey("name"))
 		{
 			SceneManager.Instance.profileBox.SetPattern("lines");
 			string name = fields.Evaluated["name"];
@@ -380,13 +380,13 @@ public class SetTag : MonoBehaviour
 		}
 
 		//<profileBox:sprite>
-		if (fields.Evaluated.ContainsKey(("sprite")))
+		if (fields.Evaluated.ContainsKey("sprite"))
 		{
 			SceneManager.Instance.profileBox.SetTarget(string.Empty);
 			SceneManager.Instance.profileBox.SetSprite(fields.Evaluated["sprite"]);
 		}
 
-		if (fields.Evaluated.ContainsKey(("anim")))
+		if (fields.Evaluated.ContainsKey("anim"))
 		{
 			string animName = fields.Evaluated["anim"];
 			if (animName.Contains(","))
@@ -413,14 +413,14 @@ public class SetTag : MonoBehaviour
 			SceneManager.Instance.profileBox.Hide();
 		}
 
-		if (fields.Evaluated.ContainsKey(("pattern")))
+		if (fields.Evaluated.ContainsKey("pattern"))
 		{
 			SceneManager.Instance.profileBox.SetPattern(fields.Evaluated["pattern"]);
 		}
-		if (fields.Evaluated.ContainsKey(("color")))
+		if (fields.Evaluated.ContainsKey("color"))
 		{
 			float time = 0;
-			if (fields.Evaluated.ContainsKey(("colorTime")))
+			if (fields.Evaluated.ContainsKey("colorTime"))
 				float.TryParse(fields.Evaluated["colorTime"], out time);
 
 			string[] colorString = fields.Evaluated["color"].Split(new char[]{","[0]});
@@ -456,10 +456,10 @@ public class SetTag : MonoBehaviour
 				SceneManager.Instance.profileBox.SetColor(new Color(r/255.0f, g/255.0f, b/255.0f, a/255.0f), time:time);
 			}
 		}
-		if (fields.Evaluated.ContainsKey(("spriteColor")))
+		if (fields.Evaluated.ContainsKey("spriteColor"))
 		{
 			float time = 0;
-			if (fields.Evaluated.ContainsKey(("colorTime")))
+			if (fields.Evaluated.ContainsKey("colorTime"))
 				float.TryParse(fields.Evaluated["colorTime"], out time);
 
 			string[] colorString = fields.Evaluated["spriteColor"].Split(new char[]{","[0]});
@@ -488,7 +488,7 @@ public class SetTag : MonoBehaviour
 	void ShowObject(TagCheckResult result)
 	{
 		TagFieldResult fields = result.Fields;
-		if (fields.Evaluated.ContainsKey(("target")))
+		if (fields.Evaluated.ContainsKey("target"))
 		{
 			SceneManager.Instance.SetObjectActive(fields.Evaluated["target"], true);
 		}
@@ -499,7 +499,7 @@ public class SetTag : MonoBehaviour
 	void HideObject(TagCheckResult result)
 	{
 		TagFieldResult fields = result.Fields;
-		if (fields.Evaluated.ContainsKey(("target")))
+		if (fields.Evaluated.ContainsKey("target"))
 		{
 			SceneManager.Instance.SetObjectActive(fields.Evaluated["target"], false);
 		}
@@ -514,10 +514,10 @@ public class SetTag : MonoBehaviour
 	{
 		TagFieldResult fields = result.Fields;
 		Vector2 scroll = Vector2.zero;
-		if (fields.Evaluated.ContainsKey(("x")))
+		if (fields.Evaluated.ContainsKey("x"))
 			float.TryParse(fields.Evaluated["x"], out scroll.x);
 
-		if (fields.Evaluated.ContainsKey(("y")))
+		if (fields.Evaluated.ContainsKey("y"))
 			float.TryParse(fields.Evaluated["y"], out scroll.y);
 
 		SceneManager.Instance.ScrollScene(scroll);
@@ -531,16 +531,16 @@ public class SetTag : MonoBehaviour
 		float up = 0;
 		float down = 0;
 
-		if (fields.Evaluated.ContainsKey(("left")))
+		if (fields.Evaluated.ContainsKey("left"))
 			float.TryParse(fields.Evaluated["left"], out left);
 
-		if (fields.Evaluated.ContainsKey(("right")))
+		if (fields.Evaluated.ContainsKey("right"))
 			float.TryParse(fields.Evaluated["right"], out right);
 
-		if (fields.Evaluated.ContainsKey(("up")))
+		if (fields.Evaluated.ContainsKey("up"))
 			float.TryParse(fields.Evaluated["up"], out up);
 
-		if (fields.Evaluated.ContainsKey(("down")))
+		if (fields.Evaluated.ContainsKey("down"))
 			float.TryParse(fields.Evaluated["down"], out down);
 
 		SceneManager.Instance.SetScrolling(left, right, up, down);
@@ -607,22 +607,22 @@ public class SetTag : MonoBehaviour
 	void PlayAnimation(TagCheckResult result)
 	{
 		TagFieldResult fields = result.Fields;
-		if (fields.Evaluated.ContainsKey(("target")) && fields.Evaluated.ContainsKey(("name")))
+		if (fields.Evaluated.ContainsKey("target") && fields.Evaluated.ContainsKey("name"))
 		{
 			string target = fields.Evaluated["target"];
 			string name = fields.Evaluated["name"];
 			float duration = 0;
-			bool play = false;
+			bool random = false;
 			float min = 0;
 			float max = 0;
 			string audioClip = null;
 
-			if (fields.Evaluated.ContainsKey(("duration")))
+			if (fields.Evaluated.ContainsKey("duration"))
 				float.TryParse(fields.Evaluated["duration"], out duration);
 
-			if (fields.Evaluated.ContainsKey(("random")))
+			if (fields.Evaluated.ContainsKey("random"))
 			{
-				play = true;
+				random = true;
 				string[] minMax = fields.Evaluated["random"].Trim().Split(new char[]{","[0]});
 				if (minMax.Length > 1)
 				{
@@ -635,26 +635,26 @@ public class SetTag : MonoBehaviour
 				}
 			}
 
-			if (fields.Evaluated.ContainsKey(("audioClip")))
+			if (fields.Evaluated.ContainsKey("audioClip"))
 				audioClip = fields.Evaluated["audioClip"];
 
 			RagePixelSprite.AnimationMode? mode = null;
 
 			if (fields.Components.Contains("loop"))
-				mode = (RagePixelSprite.AnimationMode)RagePixelSprite.AnimationMode.Loop;
+				mode = RagePixelSprite.AnimationMode.Loop;
 			else if (fields.Components.Contains("reverseLoop"))
-				mode = (RagePixelSprite.AnimationMode)RagePixelSprite.AnimationMode.LoopReverse;
+				mode = RagePixelSprite.AnimationMode.LoopReverse;
 			else if (fields.Components.Contains("pingPong"))
-				mode = (RagePixelSprite.AnimationMode)RagePixelSprite.AnimationMode.PingPong;
+				mode = RagePixelSprite.AnimationMode.PingPong;
 			else if (fields.Components.Contains("once"))
-				mode = (RagePixelSprite.AnimationMode)RagePixelSprite.AnimationMode.PlayOnce;
+				mode = RagePixelSprite.AnimationMode.PlayOnce;
 			else if (fields.Components.Contains("reverse"))
-				mode = (RagePixelSprite.AnimationMode)RagePixelSprite.AnimationMode.PlayOnceReverse;
+				mode = RagePixelSprite.AnimationMode.PlayOnceReverse;
 
 			AnimationManager.Instance.NewAnimation(target:target,
 			                                       name:name,
 			                                       duration:duration,
-			                                       random:play,
+			                                       random:random,
 			                                       randomMin:min,
 			                                       randomMax:max,
 			                                       audioClip:audioClip,

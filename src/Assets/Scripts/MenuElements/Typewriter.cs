@@ -320,7 +320,7 @@ public class Typewriter : InputHandler
         InputManager.SetInputBlocked(true);
         takeInput = false;
         SceneManager.Instance.keyboard.canCancel = false;
-        SceneManager.Instance.keyboard.Create(defaultText, SceneManager.Instance.keyboard.showNumbers ? linesUsed * textObject.textLeading : linesUsed * textObject.textLeading);
+        SceneManager.Instance.keyboard.Create(defaultText, linesUsed * textObject.textLeading);
     }
 
     void Quit(TagCheckResult result)
@@ -347,14 +347,12 @@ public class Typewriter : InputHandler
 
         if (fields.Evaluated.ContainsKey("clips"))
         {
-            AudioManager.Instance.SetTalkFolder((fields.Evaluated["clips"]));
+            AudioManager.Instance.SetTalkFolder(fields.Evaluated["clips"]);
         }
 
         if (fields.Evaluated.ContainsKey("delay") && !goToSet)
         {
-            float parseDelay = delay;
-            float.TryParse(fields.Evaluated["delay"].Trim(), out parseDelay);
-            delay = parseDelay;
+            float.TryParse(fields.Evaluated["delay"].Trim(), out delay);
         }
 
         bool hold = false;
@@ -392,7 +390,7 @@ public class Typewriter : InputHandler
         foreach (string variable in fields.Evaluated.Keys)
         {
             if (fields.Evaluated[variable].Length > 0 && fields.Evaluated[variable][0] == '$')
-                Memory.SetString(variable, Memory.GetString(fields.Evaluated[variable].ToString()), fields.Components.Contains("force"));
+                Memory.SetString(variable, Memory.GetString(fields.Evaluated[variable]), fields.Components.Contains("force"));
             else
                 Memory.SetString(variable, fields.Evaluated[variable], fields.Components.Contains("force"));
 
@@ -496,13 +494,13 @@ public class Typewriter : InputHandler
         SetText(newText, delay, result.Fields.Components.Contains("immediate"), auto, false, isNoSkip, hold);
     }
 
-    void PrintVariable(TagCheckResult print)
+    void PrintVariable(TagCheckResult result)
     {
 
-        string value = Memory.GetString(print.Fields.Components[0]);
+        string value = Memory.GetString(result.Fields.Components[0]);
         value = Utils.StripQuotes(value);
 
-        if (print.Fields.Components[0].StartsWith("$LIST_"))
+        if (result.Fields.Components[0].StartsWith("$LIST_"))
         {
             value = value.Replace("\t", string.Empty);
             value = value.Replace("\n", string.Empty);
@@ -523,8 +521,8 @@ public class Typewriter : InputHandler
         }
 
         //this replaces the first instance of the tag with the variables text
-        writerIndex = text.IndexOf(print.tagString);
-        text = Utils.ReplaceFirst(text, print.tagString, value);
+        writerIndex = text.IndexOf(result.tagString);
+        text = Utils.ReplaceFirst(text, result.tagString, value);
     }
 
     void LoadSet(TagCheckResult result)
@@ -983,8 +981,7 @@ public class Typewriter : InputHandler
                     writerIndex++;
 
 
-                    float time = 0;
-                    if (time < thisTPC && !goToSet && !immediate)
+                    if (thisTPC > 0 && !goToSet && !immediate)
                     {
                         //Use up all the time per character if not finishing up
                         yield return new WaitForSeconds(thisTPC);
@@ -1123,17 +1120,17 @@ public class Typewriter : InputHandler
 
             if (fields.Evaluated.ContainsKey("idleRange"))
             {
-                float x = 0;
-                float y = 0;
+                float min = 0;
+                float max = 0;
 
                 string[] vals = fields.Evaluated["idleRange"].Trim().Split(',');
                 if (vals.Length != 2)
                     return;
 
-                float.TryParse(vals[0], out x);
-                float.TryParse(vals[1], out y);
+                float.TryParse(vals[0], out min);
+                float.TryParse(vals[1], out max);
 
-                SceneManager.Instance.profileBox.SetIdles(anims, pause, x, y);
+                SceneManager.Instance.profileBox.SetIdles(anims, pause, min, max);
             }
             else
             {
@@ -1823,8 +1820,8 @@ public class Typewriter : InputHandler
 
             float duration = 0;
             bool random = false;
-            float startTime = 0;
-            float endTime = 0;
+            float randomMin = 0;
+            float randomMax = 0;
             string audio = null;
 
             if (fields.Evaluated.ContainsKey("duration"))
@@ -1833,15 +1830,15 @@ public class Typewriter : InputHandler
             if (fields.Evaluated.ContainsKey("random"))
             {
                 random = true;
-                string[] indices = fields.Evaluated["random"].Trim().Split(',');
-                if (indices.Length > 1)
+                string[] range = fields.Evaluated["random"].Trim().Split(',');
+                if (range.Length > 1)
                 {
-                    float.TryParse(indices[0], out startTime);
-                    float.TryParse(indices[1], out endTime);
+                    float.TryParse(range[0], out randomMin);
+                    float.TryParse(range[1], out randomMax);
                 }
                 else
                 {
-                    float.TryParse(indices[0], out endTime);
+                    float.TryParse(range[0], out randomMax);
                 }
             }
 
@@ -1862,7 +1859,7 @@ public class Typewriter : InputHandler
             else if (fields.Components.Contains("reverse"))
                 mode = RagePixelSprite.AnimationMode.PlayOnceReverse;
 
-            AnimationManager.Instance.NewAnimation(target, anim, duration, random, startTime, endTime, audio, !mode.HasValue ? -1 : (int)mode.Value, fields.Components.Contains("sync"), fields.Components.Contains("add"));
+            AnimationManager.Instance.NewAnimation(target, anim, duration, random, randomMin, randomMax, audio, !mode.HasValue ? -1 : (int)mode.Value, fields.Components.Contains("sync"), fields.Components.Contains("add"));
         }
 
         if (fields.Components.Contains("flipX"))
@@ -1921,8 +1918,8 @@ public class Typewriter : InputHandler
             float fadeTime = 0;
             float delay = 0;
             bool random = false;
-            float startPitch = 0;
-            float endPitch = 0;
+            float randomMin = 0;
+            float randomMax = 0;
             float duckVolume = -1;
             float doppler = 0;
             bool persist = false;
@@ -1962,15 +1959,15 @@ public class Typewriter : InputHandler
             if (fields.Evaluated.ContainsKey("random"))
             {
                 random = true;
-                string[] indices = fields.Evaluated["random"].Trim().Split(',');
-                if (indices.Length > 1)
+                string[] range = fields.Evaluated["random"].Trim().Split(',');
+                if (range.Length > 1)
                 {
-                    float.TryParse(indices[0], out startPitch);
-                    float.TryParse(indices[1], out endPitch);
+                    float.TryParse(range[0], out randomMin);
+                    float.TryParse(range[1], out randomMax);
                 }
                 else
                 {
-                    float.TryParse(indices[0], out endPitch);
+                    float.TryParse(range[0], out randomMax);
                 }
             }
 
@@ -1997,7 +1994,7 @@ public class Typewriter : InputHandler
             }
             else
             {
-                AudioManager.Instance.PlaySound(name, volume, loop, fadeTime, delay, random, startPitch, endPitch, target, doppler, duckVolume, persist);
+                AudioManager.Instance.PlaySound(name, volume, loop, fadeTime, delay, random, randomMin, randomMax, target, doppler, duckVolume, persist);
             }
         }
     }

@@ -42,9 +42,6 @@ public static class Memory
     public DateTime date;
     public List<string> activeObjects;
 
-    public SaveDisplayInfo()
-    {
-    }
     public string ToString()
     {
       return "Set: " + set + ", Chapter: " + chapter + ", DateTime: " + date.ToString();
@@ -434,8 +431,7 @@ public static class Memory
 		if(hashTableChanged || force)
 		{
 			Serialize();
-			StreamWriter fileStream = null;
-			fileStream = File.CreateText(fileName);
+			StreamWriter fileStream = File.CreateText(fileName);
 			if (fileStream == null) {
 				Debug.LogWarning("PlayerPrefs::Flush() opening file for writing failed: " + fileName);
 			}
@@ -510,7 +506,7 @@ public static class Memory
   {
     if(typeName == "System.String")
     {
-      return value.ToString();
+      return value;
     }
     else if (typeName == "System.Int32")
     {
@@ -552,19 +548,19 @@ public static class Memory
       else if(name.Contains(".meta") && File.Exists(info[i].FullName))
       {
         StreamReader fileStream = new StreamReader(info[i].FullName);
-        string[] info1 = Sobscure.Decrypt(new StringBuilder(fileStream.ReadToEnd())).ToString().Split(',');
+        string[] meta = Sobscure.Decrypt(new StringBuilder(fileStream.ReadToEnd())).ToString().Split(',');
         name = name.Replace(".meta", string.Empty);
         SaveDisplayInfo displayInfo = new SaveDisplayInfo();
         displayInfo.date = info[i].CreationTime;
-        displayInfo.set = info1[0];
-        displayInfo.chapter = info1[1];
-        if(info1.Length > 2)
+        displayInfo.set = meta[0];
+        displayInfo.chapter = meta[1];
+        if(meta.Length > 2)
         {
           displayInfo.activeObjects = new List<string>();
-          for(int j = 2; j < info1.Length; j++)
+          for(int j = 2; j < meta.Length; j++)
           {
-            if(info1[j] != string.Empty)
-              displayInfo.activeObjects.Add(info1[j]);
+            if(meta[j] != string.Empty)
+              displayInfo.activeObjects.Add(meta[j]);
           }
         }
 

@@ -20,9 +20,9 @@ public class LanguageManager {
 			if (tokens [0] == "@LANGUAGE_ID@") {
 				for (int i = 1; i < tokens.Length; i++) {
 					languageRef.Add (tokens [i]);
-					Dictionary<string,string> indi = new Dictionary<string, string>();
-					indi.Add (tokens[0], tokens [i]);
-					languageDictionary.Add (tokens[i], indi);
+					Dictionary<string,string> entries = new Dictionary<string, string>();
+					entries.Add (tokens[0], tokens [i]);
+					languageDictionary.Add (tokens[i], entries);
 				}
 			} else {
 				for(int i = 1; i < tokens.Length; i++) {

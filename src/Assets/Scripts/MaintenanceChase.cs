@@ -51,15 +51,12 @@ public class MaintenanceChase : SetMenu
     public static void Clear()
     {
         beeline = false;
-        List<Vector2> list1 = dekkerPositions;
-        if (list1 != null)
-            list1.Clear();
-        List<string> list2 = movesThisTurn;
-        if (list2 != null)
-            list2.Clear();
-        List<Vector2> list3 = dekkerPositions;
-        if (list3 != null)
-            list3.Clear();
+        if (dekkerPositions != null)
+            dekkerPositions.Clear();
+        if (movesThisTurn != null)
+            movesThisTurn.Clear();
+        if (dekkerPositions != null)
+            dekkerPositions.Clear();
         Memory.SetString("$dekkerDoorExplosion", "false");
     }
 
@@ -182,7 +179,6 @@ public class MaintenanceChase : SetMenu
 
     public void MoveEnemyToPlayer()
     {
-        List<Vector2> dekkerPositions = MaintenanceChase.dekkerPositions;
         if (dekkerPositions != null)
             dekkerPositions.Clear();
         MaintenanceChase.beeline = false;
@@ -204,7 +200,7 @@ public class MaintenanceChase : SetMenu
         }
         else
         {
-            SetMenuItem next = this.Selected;
+            SetMenuItem oldSelection = this.Selected;
             if (this.Selected != null)
             {
                 if (inputEvent.HasFlag(InputFlag.SELECT))
@@ -242,18 +238,18 @@ public class MaintenanceChase : SetMenu
                 this.HighlightSelection(true);
                 if (this.CheckMenuLinks(inputEvent))
                     return;
-                if (next == null)
+                if (oldSelection == null)
                 {
                     if (this.menuItems.Count == 0)
                         return;
-                    next = this.playerNode;
+                    oldSelection = this.playerNode;
                 }
-                this.Selected = next;
+                this.Selected = oldSelection;
                 this.HighlightSelection(false);
             }
             else
             {
-                if (this.Selected == next)
+                if (this.Selected == oldSelection)
                     return;
                 this.Selected.triggered = false;
                 this.HighlightSelection(true);
@@ -267,64 +263,64 @@ public class MaintenanceChase : SetMenu
         this.nodeDict.Clear();
         this.nodeReference.Clear();
         this.gameObject.SetActive(true);
-        int x = Memory.GetInt(MaintenanceChase.enemyString + "X");
-        int y = Memory.GetInt(MaintenanceChase.enemyString + "Y");
-        int result1 = 0;
-        int result2 = 0;
-        int.TryParse(Memory.GetString("$PlayerPositionX"), out result1);
-        int.TryParse(Memory.GetString("$PlayerPositionY"), out result2);
-        string str = Memory.GetString("$PlayerOrientation");
-        bool flag1 = Memory.GetString("$chaseStarted") == "true";
+        int enemyX = Memory.GetInt(MaintenanceChase.enemyString + "X");
+        int enemyY = Memory.GetInt(MaintenanceChase.enemyString + "Y");
+        int playerX = 0;
+        int playerY = 0;
+        int.TryParse(Memory.GetString("$PlayerPositionX"), out playerX);
+        int.TryParse(Memory.GetString("$PlayerPositionY"), out playerY);
+        string orientation = Memory.GetString("$PlayerOrientation");
+        bool chaseStarted = Memory.GetString("$chaseStarted") == "true";
         this.background.transform.localPosition = this.backgroundOffset;
         this.background.SetSize(this.ySpacing * MaintenanceChase.height - (int)this.backgroundOffset.y, this.xSpacing * MaintenanceChase.width - (int)this.backgroundOffset.x);
-        this.selected = (SetMenuItem)null;
-        for (int index1 = -1; index1 < MaintenanceChase.height; ++index1)
+        this.selected = null;
+        for (int y = -1; y < MaintenanceChase.height; ++y)
         {
-            for (int index2 = -1; index2 < MaintenanceChase.width; ++index2)
+            for (int x = -1; x < MaintenanceChase.width; ++x)
             {
-                if (index1 >= 0 && index2 >= 0 || index1 == -1 && index2 == 2)
+                if (y >= 0 && x >= 0 || y == -1 && x == 2)
                 {
                     GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(this.hub);
                     gameObject.transform.parent = this.background.transform;
-                    gameObject.name = "Hub [" + (object)index2 + ", " + (object)index1 + "]";
-                    gameObject.transform.localPosition = new Vector3((float)(this.xSpacing * index2), (float)(this.ySpacing * index1 + (flag1 ? 0 : 50)), 0.0f) - this.backgroundOffset;
-                    if (index2 == x && index1 == y & flag1)
+                    gameObject.name = "Hub [" + x + ", " + y + "]";
+                    gameObject.transform.localPosition = new Vector3(this.xSpacing * x, this.ySpacing * y + (chaseStarted ? 0 : 50), 0.0f) - this.backgroundOffset;
+                    if (x == enemyX && y == enemyY & chaseStarted)
                         gameObject.transform.FindChild("Enemy").gameObject.SetActive(true);
-                    else if (index2 == result1 && index1 == result2)
-                        gameObject.transform.FindChild(str).gameObject.SetActive(true);
+                    else if (x == playerX && y == playerY)
+                        gameObject.transform.FindChild(orientation).gameObject.SetActive(true);
                 }
-                if (index2 >= 0 && index2 < MaintenanceChase.width)
+                if (x >= 0 && x < MaintenanceChase.width)
                 {
                     GameObject go = UnityEngine.Object.Instantiate<GameObject>(this.nsNode);
                     go.transform.parent = this.background.transform;
-                    go.transform.localPosition = new Vector3((float)(this.xSpacing * index2), (float)(this.ySpacing * index1 + (flag1 ? 0 : 50)), 0.0f) + this.nsNodeOffset - this.backgroundOffset;
-                    go.name = "NS Node [" + (object)index2 + ", " + (object)index1 + "]";
+                    go.transform.localPosition = new Vector3(this.xSpacing * x, this.ySpacing * y + (chaseStarted ? 0 : 50), 0.0f) + this.nsNodeOffset - this.backgroundOffset;
+                    go.name = "NS Node [" + x + ", " + y + "]";
                     Node node = new Node();
                     node.sprite = go.GetComponent<RagePixelSprite>();
-                    node.SetStateString("NS_" + (object)index2 + "_" + (object)index1 + "_State");
-                    node.pos = new Vector2((float)index2, (float)index1);
-                    SetMenuItem setMenuItem = (SetMenuItem)null;
+                    node.SetStateString("NS_" + x + "_" + y + "_State");
+                    node.pos = new Vector2(x, y);
+                    SetMenuItem setMenuItem = null;
                     if (!node.GetState().ToString().Contains("blank") && node.GetState() != Node.State.locked)
                         setMenuItem = this.AddNodeToSetMenu(node);
-                    if (index2 == result1 && (index1 == result2 || index1 == result2 - 1) && this.selected == null)
+                    if (x == playerX && (y == playerY || y == playerY - 1) && this.selected == null)
                         this.selected = setMenuItem;
                     if (setMenuItem != null)
                         this.nodeReference.Add(go.name, setMenuItem);
                 }
-                if (index1 >= 0 && index1 < MaintenanceChase.height || index1 == -1 && (index2 == 2 || index2 == 1))
+                if (y >= 0 && y < MaintenanceChase.height || y == -1 && (x == 2 || x == 1))
                 {
                     GameObject go = UnityEngine.Object.Instantiate<GameObject>(this.ewNode);
                     go.transform.parent = this.background.transform;
-                    go.transform.localPosition = new Vector3((float)(this.xSpacing * index2), (float)(this.ySpacing * index1 + (flag1 ? 0 : 50)), 0.0f) + this.ewNodeOffset - this.backgroundOffset;
-                    go.name = "EW Node [" + (object)index2 + ", " + (object)index1 + "]";
+                    go.transform.localPosition = new Vector3(this.xSpacing * x, this.ySpacing * y + (chaseStarted ? 0 : 50), 0.0f) + this.ewNodeOffset - this.backgroundOffset;
+                    go.name = "EW Node [" + x + ", " + y + "]";
                     Node node = new Node();
                     node.sprite = go.GetComponent<RagePixelSprite>();
-                    node.SetStateString("EW_" + (object)index2 + "_" + (object)index1 + "_State");
-                    node.pos = new Vector2((float)index2, (float)index1);
-                    SetMenuItem setMenuItem = (SetMenuItem)null;
+                    node.SetStateString("EW_" + x + "_" + y + "_State");
+                    node.pos = new Vector2(x, y);
+                    SetMenuItem setMenuItem = null;
                     if (!node.GetState().ToString().Contains("blank"))
                         setMenuItem = this.AddNodeToSetMenu(node);
-                    if ((index2 == result1 || index2 == result1 - 1) && index1 == result2 && this.selected == null)
+                    if ((x == playerX || x == playerX - 1) && y == playerY && this.selected == null)
                         this.selected = setMenuItem;
                     if (setMenuItem != null)
                         this.nodeReference.Add(go.name, setMenuItem);
@@ -332,31 +328,31 @@ public class MaintenanceChase : SetMenu
                 this.playerNode = this.selected;
             }
         }
-        if (!flag1)
+        if (!chaseStarted)
         {
             int x1 = 2;
             for (int y1 = -4; y1 < -1; ++y1)
             {
                 GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(this.hub);
                 gameObject.transform.parent = this.background.transform;
-                gameObject.name = "Hub [" + (object)x1 + ", " + (object)y1 + "]";
-                gameObject.transform.localPosition = new Vector3((float)(this.xSpacing * x1), (float)(this.ySpacing * y1 + (flag1 ? 0 : 50)), 0.0f) - this.backgroundOffset;
+                gameObject.name = "Hub [" + x1 + ", " + y1 + "]";
+                gameObject.transform.localPosition = new Vector3(this.xSpacing * x1, this.ySpacing * y1 + (chaseStarted ? 0 : 50), 0.0f) - this.backgroundOffset;
                 if (y1 == -2)
                     gameObject.transform.FindChild("Friends").gameObject.SetActive(true);
                 GameObject go1 = UnityEngine.Object.Instantiate<GameObject>(this.nsNode);
                 go1.transform.parent = this.background.transform;
-                go1.transform.localPosition = new Vector3((float)(this.xSpacing * x1), (float)(this.ySpacing * y1 + (flag1 ? 0 : 50)), 0.0f) + this.nsNodeOffset - this.backgroundOffset;
-                go1.name = "NS Node [" + (object)x1 + ", " + (object)y1 + "]";
+                go1.transform.localPosition = new Vector3(this.xSpacing * x1, this.ySpacing * y1 + (chaseStarted ? 0 : 50), 0.0f) + this.nsNodeOffset - this.backgroundOffset;
+                go1.name = "NS Node [" + x1 + ", " + y1 + "]";
                 new Node() { sprite = go1.GetComponent<RagePixelSprite>() }.SetState(Node.State.locked);
                 GameObject go2 = UnityEngine.Object.Instantiate<GameObject>(this.ewNode);
                 go2.transform.parent = this.background.transform;
-                go2.transform.localPosition = new Vector3((float)(this.xSpacing * (x1 - 1)), (float)(this.ySpacing * y1 + (flag1 ? 0 : 50)), 0.0f) + this.ewNodeOffset - this.backgroundOffset;
-                go2.name = "EW Node [" + (object)x1 + ", " + (object)y1 + "]";
+                go2.transform.localPosition = new Vector3(this.xSpacing * (x1 - 1), this.ySpacing * y1 + (chaseStarted ? 0 : 50), 0.0f) + this.ewNodeOffset - this.backgroundOffset;
+                go2.name = "EW Node [" + x1 + ", " + y1 + "]";
                 new Node() { sprite = go2.GetComponent<RagePixelSprite>() }.SetState(Node.State.blank_e);
                 GameObject go3 = UnityEngine.Object.Instantiate<GameObject>(this.ewNode);
                 go3.transform.parent = this.background.transform;
-                go3.transform.localPosition = new Vector3((float)(this.xSpacing * x1), (float)(this.ySpacing * y1 + (flag1 ? 0 : 50)), 0.0f) + this.ewNodeOffset - this.backgroundOffset;
-                go3.name = "EW Node [" + (object)x1 + ", " + (object)y1 + "]";
+                go3.transform.localPosition = new Vector3(this.xSpacing * x1, this.ySpacing * y1 + (chaseStarted ? 0 : 50), 0.0f) + this.ewNodeOffset - this.backgroundOffset;
+                go3.name = "EW Node [" + x1 + ", " + y1 + "]";
                 new Node() { sprite = go3.GetComponent<RagePixelSprite>() }.SetState(Node.State.blank_w);
             }
         }
@@ -368,12 +364,12 @@ public class MaintenanceChase : SetMenu
     private SetMenuItem AddNodeToSetMenu(Node node)
     {
         GameObject gameObject = node.sprite.gameObject;
-        SetMenuItem key = new SetMenuItem();
-        key.item = gameObject;
-        this.nodeDict.Add(key, node);
-        this.smiDict.Add(node, key);
+        SetMenuItem item = new SetMenuItem();
+        item.item = gameObject;
+        this.nodeDict.Add(item, node);
+        this.smiDict.Add(node, item);
         CursorCollider cursorCollider = gameObject.GetComponent<CursorCollider>();
-        if ((UnityEngine.Object)cursorCollider == (UnityEngine.Object)null)
+        if (cursorCollider == null)
         {
             BoxCollider2D component = gameObject.GetComponent<BoxCollider2D>();
             cursorCollider = gameObject.AddComponent<CursorCollider>();
@@ -381,7 +377,7 @@ public class MaintenanceChase : SetMenu
         }
         cursorCollider.triggerOnHold = true;
         cursorCollider.activeRegion = this.activeRegion;
-        cursorCollider.OnMouseEnter = (Action<GameObject>)(enteredObject =>
+        cursorCollider.OnMouseEnter = enteredObject =>
         {
             if (!this.takeInput || !this.Enabled && !this.HasEnabledLink())
                 return;
@@ -390,34 +386,34 @@ public class MaintenanceChase : SetMenu
             this.dpad = false;
             foreach (SetMenuItem menuItem in this.menuItems)
             {
-                if ((UnityEngine.Object)menuItem.item == (UnityEngine.Object)enteredObject)
+                if (menuItem.item == enteredObject)
                 {
-                    if (this.Selected != null && menuItem != null && this.Selected.item.transform.position.z < menuItem.item.transform.position.z && (bool)this.Selected.item.GetComponent<CursorCollider>().HasMouseOver())
+                    if (this.Selected != null && menuItem != null && this.Selected.item.transform.position.z < menuItem.item.transform.position.z && this.Selected.item.GetComponent<CursorCollider>().HasMouseOver())
                         break;
                     this.Selected = menuItem;
                     this.HighlightSelection(true);
                     break;
                 }
             }
-        });
-        cursorCollider.OnMouseExit = (Action<GameObject>)(exitedObject =>
+        };
+        cursorCollider.OnMouseExit = exitedObject =>
         {
             if (!this.takeInput || this.Selected == null)
                 return;
             this.Selected.triggered = false;
             this.dpad = false;
-            if ((UnityEngine.Object)this.Selected.item != (UnityEngine.Object)exitedObject || !this.Enabled && !this.HasEnabledLink())
+            if (this.Selected.item != exitedObject || !this.Enabled && !this.HasEnabledLink())
                 return;
-            this.Selected = (SetMenuItem)null;
+            this.Selected = null;
             this.HighlightSelection(true);
-            float num = float.MaxValue;
+            float min = float.MaxValue;
             foreach (SetMenuItem menuItem in this.menuItems)
             {
-                if ((bool)(UnityEngine.Object)menuItem.item.GetComponent<CursorCollider>() && (bool)menuItem.item.GetComponent<CursorCollider>().HasMouseOver())
+                if (menuItem.item.GetComponent<CursorCollider>() && menuItem.item.GetComponent<CursorCollider>().HasMouseOver())
                 {
-                    if ((double)num > (double)menuItem.item.transform.localPosition.z)
+                    if (min > menuItem.item.transform.localPosition.z)
                     {
-                        num = menuItem.item.transform.localPosition.z;
+                        min = menuItem.item.transform.localPosition.z;
                         this.Selected = menuItem;
                     }
                 }
@@ -427,7 +423,7 @@ public class MaintenanceChase : SetMenu
                 if (this.rollover)
                 {
                     SetTag component = this.selected.item.GetComponent<SetTag>();
-                    if ((UnityEngine.Object)component != (UnityEngine.Object)null)
+                    if (component != null)
                         this.SetRollover(component.descriptiveName != string.Empty ? component.descriptiveName : this.Selected.item.name);
                 }
                 this.HighlightSelection(true);
@@ -438,18 +434,18 @@ public class MaintenanceChase : SetMenu
                     return;
                 this.SetRollover(string.Empty);
             }
-        });
-        cursorCollider.OnMouseClick = (Action<GameObject>)(clickedObject =>
+        };
+        cursorCollider.OnMouseClick = clickedObject =>
         {
-            if (!this.takeInput || this.Selected == null || !((UnityEngine.Object)this.Selected.item != (UnityEngine.Object)null) || !((UnityEngine.Object)clickedObject == (UnityEngine.Object)this.Selected.item) || !this.Enabled && !this.HasEnabledLink() || this.Selected.triggered && (DialogManager.getInstance().dialogTypewriter.typing || DialogManager.getInstance().dialogTypewriter.Text.Trim().Length != 0))
+            if (!this.takeInput || this.Selected == null || this.Selected.item == null || clickedObject != this.Selected.item || !this.Enabled && !this.HasEnabledLink() || this.Selected.triggered && (DialogManager.getInstance().dialogTypewriter.typing || DialogManager.getInstance().dialogTypewriter.Text.Trim().Length != 0))
                 return;
             this.TriggerSelected();
-            if ((UnityEngine.Object)DialogManager.getInstance().dialogTypewriter == (UnityEngine.Object)null)
+            if (DialogManager.getInstance().dialogTypewriter == null)
                 return;
             DialogManager.getInstance().dialogTypewriter.ignoreNextSet = false;
-        });
-        this.menuItems.Add(key);
-        return key;
+        };
+        this.menuItems.Add(item);
+        return item;
     }
 
     public void BuildNeighbors()
@@ -459,88 +455,88 @@ public class MaintenanceChase : SetMenu
             while (enumerator.MoveNext())
             {
                 SetMenuItem current = enumerator.Current;
-                Node node1 = this.nodeDict[current];
+                Node node = this.nodeDict[current];
                 if (current.item.name.StartsWith("NS"))
                 {
-                    string key1 = "EW Node [" + (object)node1.pos.x + ", " + (object)(float)((double)node1.pos.y + 1.0) + "]";
-                    string key2 = "EW Node [" + (object)node1.pos.x + ", " + (object)node1.pos.y + "]";
-                    string key3 = "EW Node [" + (object)(float)((double)node1.pos.x - 1.0) + ", " + (object)(float)((double)node1.pos.y + 1.0) + "]";
-                    string key4 = "EW Node [" + (object)node1.pos.x + ", " + (object)(float)((double)node1.pos.y + 1.0) + "]";
-                    string key5 = "NS Node [" + (object)node1.pos.x + ", " + (object)(float)((double)node1.pos.y + 1.0) + "]";
-                    string key6 = "NS Node [" + (object)node1.pos.x + ", " + (object)(float)((double)node1.pos.y - 1.0) + "]";
-                    string key7 = "NS Node [" + (object)(float)((double)node1.pos.x - 1.0) + ", " + (object)node1.pos.y + "]";
-                    string key8 = "NS Node [" + (object)(float)((double)node1.pos.x + 1.0) + ", " + (object)node1.pos.y + "]";
-                    if (this.nodeReference.ContainsKey(key1))
+                    string upEW = "EW Node [" + node.pos.x + ", " + (node.pos.y + 1f) + "]";
+                    string downEW = "EW Node [" + node.pos.x + ", " + node.pos.y + "]";
+                    string leftEW = "EW Node [" + (node.pos.x - 1f) + ", " + (node.pos.y + 1f) + "]";
+                    string rightEW = "EW Node [" + node.pos.x + ", " + (node.pos.y + 1f) + "]";
+                    string upNS = "NS Node [" + node.pos.x + ", " + (node.pos.y + 1f) + "]";
+                    string downNS = "NS Node [" + node.pos.x + ", " + (node.pos.y - 1f) + "]";
+                    string leftNS = "NS Node [" + (node.pos.x - 1f) + ", " + node.pos.y + "]";
+                    string rightNS = "NS Node [" + (node.pos.x + 1f) + ", " + node.pos.y + "]";
+                    if (this.nodeReference.ContainsKey(upEW))
                     {
-                        current.up = this.nodeReference[key1];
+                        current.up = this.nodeReference[upEW];
                         current.up.down = current;
                     }
-                    else if (this.nodeReference.ContainsKey(key5))
+                    else if (this.nodeReference.ContainsKey(upNS))
                     {
-                        current.up = this.nodeReference[key5];
+                        current.up = this.nodeReference[upNS];
                         current.up.down = current;
                     }
-                    if (this.nodeReference.ContainsKey(key2))
+                    if (this.nodeReference.ContainsKey(downEW))
                     {
-                        current.down = this.nodeReference[key2];
+                        current.down = this.nodeReference[downEW];
                         current.down.up = current;
                     }
-                    else if (this.nodeReference.ContainsKey(key6))
+                    else if (this.nodeReference.ContainsKey(downNS))
                     {
-                        current.down = this.nodeReference[key6];
+                        current.down = this.nodeReference[downNS];
                         current.down.up = current;
                     }
-                    if (this.nodeReference.ContainsKey(key4))
+                    if (this.nodeReference.ContainsKey(rightEW))
                     {
-                        current.right = this.nodeReference[key4];
+                        current.right = this.nodeReference[rightEW];
                         current.right.left = current;
                     }
-                    else if (this.nodeReference.ContainsKey(key8))
+                    else if (this.nodeReference.ContainsKey(rightNS))
                     {
-                        current.right = this.nodeReference[key8];
+                        current.right = this.nodeReference[rightNS];
                         current.right.left = current;
                     }
-                    if (this.nodeReference.ContainsKey(key3))
+                    if (this.nodeReference.ContainsKey(leftEW))
                     {
-                        current.left = this.nodeReference[key3];
+                        current.left = this.nodeReference[leftEW];
                         current.left.right = current;
                     }
-                    else if (this.nodeReference.ContainsKey(key7))
+                    else if (this.nodeReference.ContainsKey(leftNS))
                     {
-                        current.left = this.nodeReference[key7];
+                        current.left = this.nodeReference[leftNS];
                         current.left.right = current;
                     }
                 }
-                else if (current.item.name.StartsWith("EW") && (double)node1.pos.y == 0.0)
+                else if (current.item.name.StartsWith("EW") && node.pos.y == 0f)
                 {
-                    string key1 = "EW Node [" + (object)(float)((double)node1.pos.x - 1.0) + ", " + (object)node1.pos.y + "]";
-                    string key2 = "EW Node [" + (object)(float)((double)node1.pos.x + 1.0) + ", " + (object)node1.pos.y + "]";
-                    if (this.nodeReference.ContainsKey(key2))
+                    string leftEW = "EW Node [" + (node.pos.x - 1f) + ", " + node.pos.y + "]";
+                    string rightEW = "EW Node [" + (node.pos.x + 1f) + ", " + node.pos.y + "]";
+                    if (this.nodeReference.ContainsKey(rightEW))
                     {
-                        current.right = this.nodeReference[key2];
+                        current.right = this.nodeReference[rightEW];
                         current.right.left = current;
                     }
-                    if (this.nodeReference.ContainsKey(key1))
+                    if (this.nodeReference.ContainsKey(leftEW))
                     {
-                        current.left = this.nodeReference[key1];
+                        current.left = this.nodeReference[leftEW];
                         current.left.right = current;
                     }
                 }
             }
         }
-        this.menuItems.Sort((IComparer<SetMenuItem>)new SetMenuSorter());
+        this.menuItems.Sort(new SetMenuSorter());
         if (this.menuItems.Count == 0 && !this.useInteractionMenu)
             return;
         if (this.Selected != null)
         {
             GameObject currentlySelectedGameObject = this.Selected.item;
-            this.Selected = (SetMenuItem)null;
+            this.Selected = null;
             using (List<SetMenuItem>.Enumerator enumerator = this.menuItems.GetEnumerator())
             {
                 while (enumerator.MoveNext())
                 {
                     SetMenuItem current = enumerator.Current;
-                    if ((UnityEngine.Object)current.item == (UnityEngine.Object)currentlySelectedGameObject)
+                    if (current.item == currentlySelectedGameObject)
                     {
                         this.Selected = current;
                         break;
@@ -552,17 +548,16 @@ public class MaintenanceChase : SetMenu
 
     protected void DestroyChildren()
     {
-        foreach (Transform obj in this.background.transform)
-            UnityEngine.Object.Destroy((UnityEngine.Object)obj.gameObject);
+        foreach (Transform child in this.background.transform)
+            UnityEngine.Object.Destroy(child.gameObject);
     }
 
     protected void Complete()
     {
         this.DestroyChildren();
         MenuManager.PopMenuIf(this);
-        MaintenanceChase.activeMenu = (MaintenanceChase)null;
-        UnityEngine.Object.Destroy((UnityEngine.Object)this.gameObject);
-        List<string> movesThisTurn = MaintenanceChase.movesThisTurn;
+        MaintenanceChase.activeMenu = null;
+        UnityEngine.Object.Destroy(this.gameObject);
         if (movesThisTurn == null)
             return;
         movesThisTurn.Clear();
@@ -570,65 +565,65 @@ public class MaintenanceChase : SetMenu
 
     protected override void TriggerSelected()
     {
-        Node node1 = this.nodeDict[this.selected];
-        if (node1.GetState() == Node.State.destroyed)
+        Node node = this.nodeDict[this.selected];
+        if (node.GetState() == Node.State.destroyed)
         {
             AudioManager.Instance.PlaySound("Error");
         }
         else
         {
-            int result1 = -1;
-            int result2 = -1;
-            int.TryParse(Memory.GetString("$PlayerPositionX"), out result1);
-            int.TryParse(Memory.GetString("$PlayerPositionY"), out result2);
-            bool flag = Memory.GetString("$chaseStarted").Equals("true");
-            bool canGoBack = node1.stateString == "EW_" + (object)result1 + "_" + (object)result2 + "_State" || node1.stateString == "NS_" + (object)result1 + "_" + (object)result2 + "_State" || node1.stateString == "EW_" + (object)(result1 - 1) + "_" + (object)result2 + "_State" || node1.stateString == "NS_" + (object)result1 + "_" + (object)(result2 - 1) + "_State";
-            if (!canGoBack && !flag && MaintenanceChase.onPlayerCellBlocked != null)
+            int playerX = -1;
+            int playerY = -1;
+            int.TryParse(Memory.GetString("$PlayerPositionX"), out playerX);
+            int.TryParse(Memory.GetString("$PlayerPositionY"), out playerY);
+            bool chaseStarted = Memory.GetString("$chaseStarted").Equals("true");
+            bool canGoBack = node.stateString == "EW_" + playerX + "_" + playerY + "_State" || node.stateString == "NS_" + playerX + "_" + playerY + "_State" || node.stateString == "EW_" + (playerX - 1) + "_" + playerY + "_State" || node.stateString == "NS_" + playerX + "_" + (playerY - 1) + "_State";
+            if (!canGoBack && !chaseStarted && MaintenanceChase.onPlayerCellBlocked != null)
             {
                 MaintenanceChase.onPlayerCellBlocked();
             }
             else
             {
-                switch (node1.GetState())
+                switch (node.GetState())
                 {
                     case Node.State.closed:
-                        node1.SetState(Node.State.open);
+                        node.SetState(Node.State.open);
                         break;
                     case Node.State.open:
                         if (canGoBack)
                         {
-                            int result3 = -1;
-                            int.TryParse(Memory.GetString("$PlayerSpaces"), out result3);
-                            if (result3 <= 1 && MaintenanceChase.onPlayerCellBlocked != null)
+                            int playerSpaces = -1;
+                            int.TryParse(Memory.GetString("$PlayerSpaces"), out playerSpaces);
+                            if (playerSpaces <= 1 && MaintenanceChase.onPlayerCellBlocked != null)
                             {
                                 MaintenanceChase.onPlayerCellBlocked();
                                 return;
                             }
                         }
-                        node1.SetState(Node.State.closed);
+                        node.SetState(Node.State.closed);
                         break;
                 }
                 if (MaintenanceChase.movesThisTurn == null)
                     MaintenanceChase.movesThisTurn = new List<string>();
-                if (!MaintenanceChase.movesThisTurn.Contains(node1.stateString))
-                    MaintenanceChase.movesThisTurn.Add(node1.stateString);
+                if (!MaintenanceChase.movesThisTurn.Contains(node.stateString))
+                    MaintenanceChase.movesThisTurn.Add(node.stateString);
                 else
-                    MaintenanceChase.movesThisTurn.Remove(node1.stateString);
+                    MaintenanceChase.movesThisTurn.Remove(node.stateString);
                 if (MaintenanceChase.onPlayerCellAffected != null && canGoBack)
                 {
                     this.gameObject.SetActive(false);
                     DialogManager.getInstance().dialogTypewriter.onFinishCallback = () =>
                     {
-                        if (flag && MaintenanceChase.movesThisTurn.Count < MaintenanceChase.playerMoves)
+                        if (chaseStarted && MaintenanceChase.movesThisTurn.Count < MaintenanceChase.playerMoves)
                         {
                             this.gameObject.SetActive(true);
                         }
                         else
                         {
-                            if (!flag)
+                            if (!chaseStarted)
                             {
-                                Memory.SetInt("NS_" + (object)result1 + "_" + (object)result2 + "_State", 7);
-                                Memory.SetString("$NS_" + (object)result1 + "_" + (object)result2 + "_State", "blank", true);
+                                Memory.SetInt("NS_" + playerX + "_" + playerY + "_State", (int)Node.State.locked);
+                                Memory.SetString("$NS_" + playerX + "_" + playerY + "_State", "blank", true);
                             }
                             else if (MaintenanceChase.onPlayerMoves != null)
                                 MaintenanceChase.onPlayerMoves();
@@ -657,141 +652,140 @@ public class MaintenanceChase : SetMenu
     {
         int x = Memory.GetInt(MaintenanceChase.enemyString + "X");
         int y = Memory.GetInt(MaintenanceChase.enemyString + "Y");
-        int result1 = -1;
-        int result2 = -1;
-        int.TryParse(Memory.GetString("$PlayerPositionX"), out result1);
-        int.TryParse(Memory.GetString("$PlayerPositionY"), out result2);
-        int num = Mathf.Abs(x - result1) + Mathf.Abs(y - result2);
-        MaintenanceChase.dekkerPositions.Add(new Vector2((float)x, (float)y));
-        List<Vector2> vector2List1 = new List<Vector2>();
-        List<Vector2> vector2List2 = new List<Vector2>();
-        Dictionary<Vector2, Node.State> dictionary = new Dictionary<Vector2, Node.State>();
+        int playerX = -1;
+        int playerY = -1;
+        int.TryParse(Memory.GetString("$PlayerPositionX"), out playerX);
+        int.TryParse(Memory.GetString("$PlayerPositionY"), out playerY);
+        int distance = Mathf.Abs(x - playerX) + Mathf.Abs(y - playerY);
+        MaintenanceChase.dekkerPositions.Add(new Vector2(x, y));
+        List<Vector2> openWays = new List<Vector2>();
+        List<Vector2> closedWays = new List<Vector2>();
+        Dictionary<Vector2, Node.State> doorStates = new Dictionary<Vector2, Node.State>();
         if (x < MaintenanceChase.width - 1)
         {
-            MaintenanceChase.eastState = (Node.State)Memory.GetInt("EW_" + (object)x + "_" + (object)y + "_State");
-            Vector2 key = new Vector2(x + 1, (float)y);
-            dictionary.Add(key, MaintenanceChase.eastState);
-            if (!MaintenanceChase.beeline || (double)Mathf.Abs(key.x - (float)result1) + (double)Mathf.Abs(key.y - (float)result2) < (double)num)
+            MaintenanceChase.eastState = (Node.State)Memory.GetInt("EW_" + x + "_" + y + "_State");
+            Vector2 neighbor = new Vector2(x + 1, y);
+            doorStates.Add(neighbor, MaintenanceChase.eastState);
+            if (!MaintenanceChase.beeline || Mathf.Abs(neighbor.x - playerX) + Mathf.Abs(neighbor.y - playerY) < distance)
             {
                 switch (MaintenanceChase.eastState)
                 {
                     case Node.State.open:
                     case Node.State.destroyed:
-                        vector2List1.Add(key);
+                        openWays.Add(neighbor);
                         break;
                     case Node.State.closed:
-                        vector2List2.Add(key);
+                        closedWays.Add(neighbor);
                         break;
                 }
             }
         }
         if (x > 0)
         {
-            MaintenanceChase.westState = (Node.State)Memory.GetInt("EW_" + (object)(x - 1) + "_" + (object)y + "_State");
-            Vector2 key = new Vector2(x - 1, (float)y);
-            dictionary.Add(key, MaintenanceChase.westState);
-            if (!MaintenanceChase.beeline || (double)Mathf.Abs(key.x - (float)result1) + (double)Mathf.Abs(key.y - (float)result2) < (double)num)
+            MaintenanceChase.westState = (Node.State)Memory.GetInt("EW_" + (x - 1) + "_" + y + "_State");
+            Vector2 neighbor = new Vector2(x - 1, y);
+            doorStates.Add(neighbor, MaintenanceChase.westState);
+            if (!MaintenanceChase.beeline || Mathf.Abs(neighbor.x - playerX) + Mathf.Abs(neighbor.y - playerY) < distance)
             {
                 switch (MaintenanceChase.westState)
                 {
                     case Node.State.open:
                     case Node.State.destroyed:
-                        vector2List1.Add(key);
+                        openWays.Add(neighbor);
                         break;
                     case Node.State.closed:
-                        vector2List2.Add(key);
+                        closedWays.Add(neighbor);
                         break;
                 }
             }
         }
         if (y < MaintenanceChase.height - 1)
         {
-            MaintenanceChase.northState = (Node.State)Memory.GetInt("NS_" + (object)x + "_" + (object)y + "_State");
-            Vector2 key = new Vector2((float)x, (float)(y + 1));
-            dictionary.Add(key, MaintenanceChase.northState);
-            if (!MaintenanceChase.beeline || (double)Mathf.Abs(key.x - (float)result1) + (double)Mathf.Abs(key.y - (float)result2) < (double)num)
+            MaintenanceChase.northState = (Node.State)Memory.GetInt("NS_" + x + "_" + y + "_State");
+            Vector2 neighbor = new Vector2(x, y + 1);
+            doorStates.Add(neighbor, MaintenanceChase.northState);
+            if (!MaintenanceChase.beeline || Mathf.Abs(neighbor.x - playerX) + Mathf.Abs(neighbor.y - playerY) < distance)
             {
                 switch (MaintenanceChase.northState)
                 {
                     case Node.State.open:
                     case Node.State.destroyed:
-                        vector2List1.Add(key);
+                        openWays.Add(neighbor);
                         break;
                     case Node.State.closed:
-                        vector2List2.Add(key);
+                        closedWays.Add(neighbor);
                         break;
                 }
             }
         }
         if (y > 0)
         {
-            MaintenanceChase.southState = (Node.State)Memory.GetInt("NS_" + (object)x + "_" + (object)(y - 1) + "_State");
-            Vector2 key = new Vector2((float)x, (float)(y - 1));
-            dictionary.Add(key, MaintenanceChase.southState);
-            if (!MaintenanceChase.beeline || (double)Mathf.Abs(key.x - (float)result1) + (double)Mathf.Abs(key.y - (float)result2) < (double)num)
+            MaintenanceChase.southState = (Node.State)Memory.GetInt("NS_" + x + "_" + (y - 1) + "_State");
+            Vector2 neighbor = new Vector2(x, y - 1);
+            doorStates.Add(neighbor, MaintenanceChase.southState);
+            if (!MaintenanceChase.beeline || Mathf.Abs(neighbor.x - playerX) + Mathf.Abs(neighbor.y - playerY) < distance)
             {
                 switch (MaintenanceChase.southState)
                 {
                     case Node.State.open:
                     case Node.State.destroyed:
-                        vector2List1.Add(key);
+                        openWays.Add(neighbor);
                         break;
                     case Node.State.closed:
-                        vector2List2.Add(key);
+                        closedWays.Add(neighbor);
                         break;
                 }
             }
         }
-        for (int index = 0; index < vector2List1.Count; ++index)
+        for (int index = 0; index < openWays.Count; ++index)
         {
-            if (MaintenanceChase.dekkerPositions.Contains(vector2List1[index]))
+            if (MaintenanceChase.dekkerPositions.Contains(openWays[index]))
             {
-                vector2List1.RemoveAt(index);
+                openWays.RemoveAt(index);
                 --index;
             }
         }
-        if (vector2List1.Count == 0 && vector2List2.Count == 0)
+        if (openWays.Count == 0 && closedWays.Count == 0)
         {
             // Only a trail to forget or a beeline to drop opens another way; walled in, he stays.
-            List<Vector2> dekkerPositions = MaintenanceChase.dekkerPositions;
             bool retry = dekkerPositions.Count > 1 || MaintenanceChase.beeline;
-            MaintenanceChase.beeline = dekkerPositions.Count > 1 && (MaintenanceChase.beeline || (double)UnityEngine.Random.value > 0.5);
+            MaintenanceChase.beeline = dekkerPositions.Count > 1 && (MaintenanceChase.beeline || UnityEngine.Random.value > 0.5f);
             if (dekkerPositions != null)
                 dekkerPositions.Clear();
             if (retry)
                 MaintenanceChase.UpdateEnemyPosition();
         }
-        else if (vector2List1.Count > 0)
+        else if (openWays.Count > 0)
         {
-            Vector2 vector2 = vector2List1[(int)((double)UnityEngine.Random.value * 1000.0) % vector2List1.Count];
-            if (dictionary[vector2] == Node.State.destroyed)
+            Vector2 destination = openWays[(int)((double)UnityEngine.Random.value * 1000.0) % openWays.Count];
+            if (doorStates[destination] == Node.State.destroyed)
                 ++MaintenanceChase.extraMoves;
-            MaintenanceChase.UpdateEnemyPositionValues((int)vector2.x, (int)vector2.y);
+            MaintenanceChase.UpdateEnemyPositionValues((int)destination.x, (int)destination.y);
         }
         else
         {
-            MaintenanceChase.dekkerPositions.Add(new Vector2((float)x, (float)y));
-            Vector2 vector2 = vector2List2[(int)((double)UnityEngine.Random.value * 1000.0) % vector2List2.Count];
+            MaintenanceChase.dekkerPositions.Add(new Vector2(x, y));
+            Vector2 destination = closedWays[(int)((double)UnityEngine.Random.value * 1000.0) % closedWays.Count];
             MaintenanceChase.dekkerDestroyedServer = true;
-            MaintenanceChase.UpdateEnemyPositionValues((int)vector2.x, (int)vector2.y);
-            if ((double)vector2.y > (double)y)
+            MaintenanceChase.UpdateEnemyPositionValues((int)destination.x, (int)destination.y);
+            if (destination.y > y)
             {
-                Memory.SetInt("NS_" + (object)x + "_" + (object)y + "_State", 8);
+                Memory.SetInt("NS_" + x + "_" + y + "_State", (int)Node.State.destroyed);
                 ++MaintenanceChase.extraMoves;
             }
-            else if ((double)vector2.y < (double)y)
+            else if (destination.y < y)
             {
-                Memory.SetInt("NS_" + (object)x + "_" + (object)(y - 1) + "_State", 8);
+                Memory.SetInt("NS_" + x + "_" + (y - 1) + "_State", (int)Node.State.destroyed);
                 ++MaintenanceChase.extraMoves;
             }
-            else if ((double)vector2.x > (double)x)
+            else if (destination.x > x)
             {
-                Memory.SetInt("EW_" + (object)x + "_" + (object)y + "_State", 8);
+                Memory.SetInt("EW_" + x + "_" + y + "_State", (int)Node.State.destroyed);
                 ++MaintenanceChase.extraMoves;
             }
             else
             {
-                Memory.SetInt("EW_" + (object)(x - 1) + "_" + (object)y + "_State", 8);
+                Memory.SetInt("EW_" + (x - 1) + "_" + y + "_State", (int)Node.State.destroyed);
                 ++MaintenanceChase.extraMoves;
             }
         }
@@ -803,33 +797,33 @@ public class MaintenanceChase : SetMenu
         int x = Memory.GetInt(MaintenanceChase.enemyString + "X");
         int y = Memory.GetInt(MaintenanceChase.enemyString + "Y");
         if (x < MaintenanceChase.width - 1)
-            MaintenanceChase.eastState = (Node.State)Memory.GetInt("EW_" + (object)x + "_" + (object)y + "_State");
+            MaintenanceChase.eastState = (Node.State)Memory.GetInt("EW_" + x + "_" + y + "_State");
         if (x > 0)
-            MaintenanceChase.westState = (Node.State)Memory.GetInt("EW_" + (object)(x - 1) + "_" + (object)y + "_State");
+            MaintenanceChase.westState = (Node.State)Memory.GetInt("EW_" + (x - 1) + "_" + y + "_State");
         if (y < MaintenanceChase.height - 1)
-            MaintenanceChase.northState = (Node.State)Memory.GetInt("NS_" + (object)x + "_" + (object)y + "_State");
+            MaintenanceChase.northState = (Node.State)Memory.GetInt("NS_" + x + "_" + y + "_State");
         if (y > 0)
-            MaintenanceChase.southState = (Node.State)Memory.GetInt("NS_" + (object)x + "_" + (object)(y - 1) + "_State");
-        int result1 = -1;
-        int result2 = -1;
-        int.TryParse(Memory.GetString("$PlayerPositionX"), out result1);
-        int.TryParse(Memory.GetString("$PlayerPositionY"), out result2);
-        string str = Memory.GetString("$PlayerOrientation");
-        int num = Mathf.Abs(x - result1) + Mathf.Abs(y - result2);
-        if (num <= 3)
+            MaintenanceChase.southState = (Node.State)Memory.GetInt("NS_" + x + "_" + (y - 1) + "_State");
+        int playerX = -1;
+        int playerY = -1;
+        int.TryParse(Memory.GetString("$PlayerPositionX"), out playerX);
+        int.TryParse(Memory.GetString("$PlayerPositionY"), out playerY);
+        string orientation = Memory.GetString("$PlayerOrientation");
+        int distance = Mathf.Abs(x - playerX) + Mathf.Abs(y - playerY);
+        if (distance <= 3)
             AudioManager.Instance.playMusic("DekkerChase2", 0.4f, 1f, true, true, false, false, false);
         else
             AudioManager.Instance.playMusic("DekkerChase1", 0.5f, 1f, true, true, false, false, false);
-        if (result1 == x)
+        if (playerX == x)
         {
-            if (y - result2 == 1 && !MaintenanceChase.southState.ToString().Contains("blank"))
+            if (y - playerY == 1 && !MaintenanceChase.southState.ToString().Contains("blank"))
             {
                 if (MaintenanceChase.southState == Node.State.closed)
                 {
-                    Memory.SetInt("NS_" + (object)x + "_" + (object)(y - 1) + "_State", 8);
+                    Memory.SetInt("NS_" + x + "_" + (y - 1) + "_State", (int)Node.State.destroyed);
                     Memory.SetString("$dekkerDoorExplosion", "true");
                 }
-                switch (str)
+                switch (orientation)
                 {
                     case "north":
                         MaintenanceChase.dekkerToFront = true;
@@ -840,23 +834,23 @@ public class MaintenanceChase : SetMenu
                     case "east":
                         MaintenanceChase.dekkerToLeft = true;
                         if (y >= 2 && MaintenanceChase.northState == Node.State.closed)
-                            Memory.SetInt("NS_" + (object)x + "_" + (object)(y - 2) + "_State", 8);
+                            Memory.SetInt("NS_" + x + "_" + (y - 2) + "_State", (int)Node.State.destroyed);
                         return true;
                     case "west":
                         MaintenanceChase.dekkerToRight = true;
                         if (y >= 2 && MaintenanceChase.northState == Node.State.closed)
-                            Memory.SetInt("NS_" + (object)x + "_" + (object)(y - 2) + "_State", 8);
+                            Memory.SetInt("NS_" + x + "_" + (y - 2) + "_State", (int)Node.State.destroyed);
                         return true;
                 }
             }
-            else if (y - result2 == -1 && !MaintenanceChase.northState.ToString().Contains("blank"))
+            else if (y - playerY == -1 && !MaintenanceChase.northState.ToString().Contains("blank"))
             {
                 if (MaintenanceChase.northState == Node.State.closed)
                 {
-                    Memory.SetInt("NS_" + (object)x + "_" + (object)y + "_State", 8);
+                    Memory.SetInt("NS_" + x + "_" + y + "_State", (int)Node.State.destroyed);
                     Memory.SetString("$dekkerDoorExplosion", "true");
                 }
-                switch (str)
+                switch (orientation)
                 {
                     case "north":
                         MaintenanceChase.dekkerToBack = true;
@@ -867,36 +861,36 @@ public class MaintenanceChase : SetMenu
                     case "east":
                         MaintenanceChase.dekkerToRight = true;
                         if (y < MaintenanceChase.height - 2 && MaintenanceChase.southState == Node.State.closed)
-                            Memory.SetInt("NS_" + (object)x + "_" + (object)(y + 1) + "_State", 8);
+                            Memory.SetInt("NS_" + x + "_" + (y + 1) + "_State", (int)Node.State.destroyed);
                         return true;
                     case "west":
                         MaintenanceChase.dekkerToLeft = true;
                         if (y < MaintenanceChase.height - 2 && MaintenanceChase.southState == Node.State.closed)
-                            Memory.SetInt("NS_" + (object)x + "_" + (object)(y + 1) + "_State", 8);
+                            Memory.SetInt("NS_" + x + "_" + (y + 1) + "_State", (int)Node.State.destroyed);
                         return true;
                 }
             }
         }
-        else if (result2 == y)
+        else if (playerY == y)
         {
-            if (x - result1 == -1 && !MaintenanceChase.eastState.ToString().Contains("blank"))
+            if (x - playerX == -1 && !MaintenanceChase.eastState.ToString().Contains("blank"))
             {
                 if (MaintenanceChase.eastState == Node.State.closed)
                 {
-                    Memory.SetInt("EW_" + (object)x + "_" + (object)y + "_State", 8);
+                    Memory.SetInt("EW_" + x + "_" + y + "_State", (int)Node.State.destroyed);
                     Memory.SetString("$dekkerDoorExplosion", "true");
                 }
-                switch (str)
+                switch (orientation)
                 {
                     case "north":
                         MaintenanceChase.dekkerToLeft = true;
                         if (x < MaintenanceChase.width - 2 && MaintenanceChase.westState == Node.State.closed)
-                            Memory.SetInt("EW_" + (object)(x + 1) + "_" + (object)y + "_State", 8);
+                            Memory.SetInt("EW_" + (x + 1) + "_" + y + "_State", (int)Node.State.destroyed);
                         return true;
                     case "south":
                         MaintenanceChase.dekkerToRight = true;
                         if (x < MaintenanceChase.width - 2 && MaintenanceChase.westState == Node.State.closed)
-                            Memory.SetInt("EW_" + (object)(x + 1) + "_" + (object)y + "_State", 8);
+                            Memory.SetInt("EW_" + (x + 1) + "_" + y + "_State", (int)Node.State.destroyed);
                         return true;
                     case "east":
                         MaintenanceChase.dekkerToBack = true;
@@ -906,24 +900,24 @@ public class MaintenanceChase : SetMenu
                         return true;
                 }
             }
-            else if (x - result1 == 1 && !MaintenanceChase.westState.ToString().Contains("blank"))
+            else if (x - playerX == 1 && !MaintenanceChase.westState.ToString().Contains("blank"))
             {
                 if (MaintenanceChase.westState == Node.State.closed)
                 {
-                    Memory.SetInt("EW_" + (object)(x - 1) + "_" + (object)y + "_State", 8);
+                    Memory.SetInt("EW_" + (x - 1) + "_" + y + "_State", (int)Node.State.destroyed);
                     Memory.SetString("$dekkerDoorExplosion", "true");
                 }
-                switch (str)
+                switch (orientation)
                 {
                     case "north":
                         MaintenanceChase.dekkerToRight = true;
                         if (x >= 2 && MaintenanceChase.eastState == Node.State.closed)
-                            Memory.SetInt("EW_" + (object)(x - 2) + "_" + (object)y + "_State", 8);
+                            Memory.SetInt("EW_" + (x - 2) + "_" + y + "_State", (int)Node.State.destroyed);
                         return true;
                     case "south":
                         MaintenanceChase.dekkerToLeft = true;
                         if (x >= 2 && MaintenanceChase.eastState == Node.State.closed)
-                            Memory.SetInt("EW_" + (object)(x - 2) + "_" + (object)y + "_State", 8);
+                            Memory.SetInt("EW_" + (x - 2) + "_" + y + "_State", (int)Node.State.destroyed);
                         return true;
                     case "east":
                         MaintenanceChase.dekkerToFront = true;
@@ -951,58 +945,58 @@ public class MaintenanceChase : SetMenu
     {
         Memory.SetInt(MaintenanceChase.enemyString + "X", 0);
         Memory.SetInt(MaintenanceChase.enemyString + "Y", 0);
-        int result1 = -1;
-        int result2 = -1;
-        int.TryParse(Memory.GetString("$PlayerPositionX"), out result1);
-        int.TryParse(Memory.GetString("$PlayerPositionY"), out result2);
-        for (int index1 = -1; index1 < MaintenanceChase.height; ++index1)
+        int playerX = -1;
+        int playerY = -1;
+        int.TryParse(Memory.GetString("$PlayerPositionX"), out playerX);
+        int.TryParse(Memory.GetString("$PlayerPositionY"), out playerY);
+        for (int y = -1; y < MaintenanceChase.height; ++y)
         {
-            for (int index2 = -1; index2 < MaintenanceChase.width; ++index2)
+            for (int x = -1; x < MaintenanceChase.width; ++x)
             {
-                if (index2 >= 0 && index2 < MaintenanceChase.width)
+                if (x >= 0 && x < MaintenanceChase.width)
                 {
-                    if (index1 == -1)
-                        Memory.SetInt("NS_" + (object)index2 + "_" + (object)index1 + "_State", 1);
-                    else if (index1 == MaintenanceChase.height - 1)
-                        Memory.SetInt("NS_" + (object)index2 + "_" + (object)index1 + "_State", 2);
+                    if (y == -1)
+                        Memory.SetInt("NS_" + x + "_" + y + "_State", (int)Node.State.blank_n);
+                    else if (y == MaintenanceChase.height - 1)
+                        Memory.SetInt("NS_" + x + "_" + y + "_State", (int)Node.State.blank_s);
                     else
                     {
                         float emptyChance = UnityEngine.Random.value;
                         if (emptyChance < 0.2f && MaintenanceChase.allowEmptyInterior)
-                            Memory.SetInt("NS_" + (object)index2 + "_" + (object)index1 + "_State", 0);
+                            Memory.SetInt("NS_" + x + "_" + y + "_State", (int)Node.State.blank);
                         else
-                            Memory.SetInt("NS_" + (object)index2 + "_" + (object)index1 + "_State", (UnityEngine.Random.value > 0.2f || index1 == result2 && index2 == result1 || index1 == 0 && index2 == 0) && !MaintenanceChase.allClosed ? 5 : 6);
+                            Memory.SetInt("NS_" + x + "_" + y + "_State", (UnityEngine.Random.value > 0.2f || y == playerY && x == playerX || y == 0 && x == 0) && !MaintenanceChase.allClosed ? (int)Node.State.open : (int)Node.State.closed);
                     }
-                    int num = Memory.GetInt("NS_" + (object)index2 + "_" + (object)index1 + "_State");
-                    Memory.SetString("$NS_" + (object)index2 + "_" + (object)index1 + "_State", num < 5 ? "blank" : ((Node.State)num).ToString());
+                    int state = Memory.GetInt("NS_" + x + "_" + y + "_State");
+                    Memory.SetString("$NS_" + x + "_" + y + "_State", state < (int)Node.State.open ? "blank" : ((Node.State)state).ToString());
                 }
-                if (index1 >= 0 && index1 < MaintenanceChase.height)
+                if (y >= 0 && y < MaintenanceChase.height)
                 {
-                    if (index2 == -1)
-                        Memory.SetInt("EW_" + (object)index2 + "_" + (object)index1 + "_State", 4);
-                    else if (index2 == MaintenanceChase.width - 1)
-                        Memory.SetInt("EW_" + (object)index2 + "_" + (object)index1 + "_State", 3);
+                    if (x == -1)
+                        Memory.SetInt("EW_" + x + "_" + y + "_State", (int)Node.State.blank_e);
+                    else if (x == MaintenanceChase.width - 1)
+                        Memory.SetInt("EW_" + x + "_" + y + "_State", (int)Node.State.blank_w);
                     else
                     {
                         float emptyChance = UnityEngine.Random.value;
                         if (emptyChance < 0.2f && MaintenanceChase.allowEmptyInterior)
-                            Memory.SetInt("EW_" + (object)index2 + "_" + (object)index1 + "_State", 0);
+                            Memory.SetInt("EW_" + x + "_" + y + "_State", (int)Node.State.blank);
                         else
-                            Memory.SetInt("EW_" + (object)index2 + "_" + (object)index1 + "_State", UnityEngine.Random.value > 0.2f && (index2 != 0 || index1 != 0) && !MaintenanceChase.allClosed ? 5 : 6);
+                            Memory.SetInt("EW_" + x + "_" + y + "_State", UnityEngine.Random.value > 0.2f && (x != 0 || y != 0) && !MaintenanceChase.allClosed ? (int)Node.State.open : (int)Node.State.closed);
                     }
-                    int num = Memory.GetInt("EW_" + (object)index2 + "_" + (object)index1 + "_State");
-                    Memory.SetString("$EW_" + (object)index2 + "_" + (object)index1 + "_State", num < 5 ? "blank" : ((Node.State)num).ToString());
+                    int state = Memory.GetInt("EW_" + x + "_" + y + "_State");
+                    Memory.SetString("$EW_" + x + "_" + y + "_State", state < (int)Node.State.open ? "blank" : ((Node.State)state).ToString());
                 }
             }
         }
-        Memory.SetInt("EW_" + (object)(result1 - 1) + "_" + (object)result2 + "_State", 4);
-        Memory.SetString("$EW_" + (object)(result1 - 1) + "_" + (object)result2 + "_State", "blank");
-        Memory.SetInt("EW_" + (object)result1 + "_" + (object)result2 + "_State", 3);
-        Memory.SetString("$EW_" + (object)result1 + "_" + (object)result2 + "_State", "blank");
-        Memory.SetInt("NS_" + (object)result1 + "_" + (object)(result2 - 1) + "_State", 2);
-        Memory.SetString("$NS_" + (object)result1 + "_" + (object)(result2 - 1) + "_State", "blank");
-        Memory.SetInt("NS_" + (object)result1 + "_" + (object)result2 + "_State", 6);
-        Memory.SetString("$NS_" + (object)result1 + "_" + (object)result2 + "_State", Node.State.closed.ToString());
+        Memory.SetInt("EW_" + (playerX - 1) + "_" + playerY + "_State", (int)Node.State.blank_e);
+        Memory.SetString("$EW_" + (playerX - 1) + "_" + playerY + "_State", "blank");
+        Memory.SetInt("EW_" + playerX + "_" + playerY + "_State", (int)Node.State.blank_w);
+        Memory.SetString("$EW_" + playerX + "_" + playerY + "_State", "blank");
+        Memory.SetInt("NS_" + playerX + "_" + (playerY - 1) + "_State", (int)Node.State.blank_s);
+        Memory.SetString("$NS_" + playerX + "_" + (playerY - 1) + "_State", "blank");
+        Memory.SetInt("NS_" + playerX + "_" + playerY + "_State", (int)Node.State.closed);
+        Memory.SetString("$NS_" + playerX + "_" + playerY + "_State", Node.State.closed.ToString());
     }
 
     [Serializable]
@@ -1025,10 +1019,10 @@ public class MaintenanceChase : SetMenu
         {
             this.state = newState;
             this.sprite.PlayNamedAnimation(this.state.ToString());
-            if (!(this.stateString != string.Empty))
+            if (this.stateString == string.Empty)
                 return;
             Memory.SetInt(this.stateString, (int)newState);
-            Memory.SetString("$" + this.stateString, (int)newState < 5 ? "blank" : newState.ToString());
+            Memory.SetString("$" + this.stateString, newState < State.open ? "blank" : newState.ToString());
         }
 
         public void SetStateString(string _stateString)
@@ -1037,7 +1031,7 @@ public class MaintenanceChase : SetMenu
             this.SetState((State)Memory.GetInt(this.stateString));
         }
 
-        public MaintenanceChase.Node.State GetState() => this.state;
+        public State GetState() => this.state;
 
         public void Highlight()
         {

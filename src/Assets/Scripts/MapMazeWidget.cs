@@ -31,7 +31,7 @@ public class MapMazeWidget : Menu {
 	}
 
 	protected override int InputFlags() {
-		return 4227137;
+		return (int)(InputFlag.SELECT | InputFlag.TAP | InputFlag.BACK | InputFlag.BACK_NO_KB);
 	}
 
 	public override void HandleInput(InputEvent inputEvent) {

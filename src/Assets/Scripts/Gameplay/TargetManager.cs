@@ -33,9 +33,9 @@ public class TargetManager : Manager {
 
     protected override void Init() {
         targets = new List<Target>();
-        Object targetPrefab = (Object)Resources.Load("Menus/ZapGrid");
-        GameObject newTarget = GameObject.Instantiate(targetPrefab) as GameObject;
-        ZapWidget zw = newTarget.GetComponent<ZapWidget>();
+        Object zapGridPrefab = Resources.Load("Menus/ZapGrid");
+        GameObject zapGrid = GameObject.Instantiate(zapGridPrefab) as GameObject;
+        ZapWidget zw = zapGrid.GetComponent<ZapWidget>();
         zw.transform.parent = SceneManager.Instance.rootObject.transform;
         zw.transform.localPosition = new Vector3(0, 0, -25);
         zw.transform.localPosition = Utils.SnapToInt(zw.transform.localPosition);

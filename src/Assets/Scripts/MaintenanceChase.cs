@@ -88,7 +88,7 @@ public class MaintenanceChase : SetMenu
             if (MaintenanceChase.dekkerDestroyedServer)
             {
                 MaintenanceChase.dekkerDestroyedServer = false;
-                AudioManager.Instance.PlaySound("SingleServerClose", 0.6f, false, 0.0f, 0.0f, false, 0.0f, 0.0f, string.Empty, 0.0f, -1f);
+                AudioManager.Instance.PlaySound("SingleServerClose", 0.6f);
             }
             yield return new WaitForSeconds(extraMoves == 0 ? 1f : 1f / extraMoves);
             this.DestroyChildren();

@@ -2,17 +2,13 @@ using UnityEngine;
 
 public class CameraResize : MonoBehaviour
 {
-	public CameraResize()
-	{
-	}
-
 	private void Start()
 	{
-		float single = (float)Screen.width / (float)Screen.height;
-		float single1 = 2f;
-		if (single < single1)
+		float aspect = (float)Screen.width / Screen.height;
+		float targetAspect = 2f;
+		if (aspect < targetAspect)
 		{
-			Camera.main.orthographicSize = 80f * single1 / single;
+			Camera.main.orthographicSize = 80f * targetAspect / aspect;
 		}
 	}
 }

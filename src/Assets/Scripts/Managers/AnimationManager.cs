@@ -22,10 +22,6 @@ public class AnimationManager : Manager
 		}
 	}
 
-	public AnimationManager()
-	{
-	}
-
 	protected override void OnDestroy()
 	{
 		base.OnDestroy();
@@ -79,7 +75,7 @@ public class AnimationManager : Manager
 		List<RagePixelSprite> ragePixelSprites = new List<RagePixelSprite>();
 		foreach (RagePixelSprite ragePixelSprite in this.sprites)
 		{
-			if (!(ragePixelSprite != null) || !ragePixelSprite.gameObject.name.Equals(name))
+			if (ragePixelSprite == null || !ragePixelSprite.gameObject.name.Equals(name))
 			{
 				continue;
 			}
@@ -271,7 +267,7 @@ public class AnimationManager : Manager
 		int steps = 0;
 		while (elapsed < duration)
 		{
-			float progress = (steps > 0 ? (float)((int)(elapsed / duration * (float)steps)) / (float)steps : elapsed / duration);
+			float progress = (steps > 0 ? (int)(elapsed / duration * steps) / (float)steps : elapsed / duration);
 			for (int j = 0; j < ragePixelSprites.Length; j++)
 			{
 				if (ragePixelSprites[j] != null)

@@ -88,10 +88,6 @@ public class AudioManager : Manager
 		}
 	}
 
-	public AudioManager()
-	{
-	}
-
 	public void SetObjects(Dictionary<string, List<GameObject>> incomingObjects)
 	{
 		this.objectList = incomingObjects;
@@ -100,15 +96,15 @@ public class AudioManager : Manager
 	public int createAudioSource()
 	{
 		this.lastChannel = this.lastChannel + 1;
-		GameObject gameObject = UnityEngine.Object.Instantiate(Resources.Load("Audio/falloffPrefab")) as GameObject;
-		gameObject.name = string.Concat("Audio Channel ", this.lastChannel);
-		gameObject.transform.parent = base.transform;
-		gameObject.transform.localPosition = Vector3.zero;
-		AudioSource component = gameObject.GetComponent<AudioSource>();
-		component.playOnAwake = false;
+		GameObject channelObject = UnityEngine.Object.Instantiate(Resources.Load("Audio/falloffPrefab")) as GameObject;
+		channelObject.name = string.Concat("Audio Channel ", this.lastChannel);
+		channelObject.transform.parent = base.transform;
+		channelObject.transform.localPosition = Vector3.zero;
+		AudioSource source = channelObject.GetComponent<AudioSource>();
+		source.playOnAwake = false;
 		AudioManager.ClipObject clipObject = new AudioManager.ClipObject()
 		{
-			audio = component
+			audio = source
 		};
 		this.audioChannels[this.lastChannel] = clipObject;
 		return this.lastChannel;
@@ -128,9 +124,9 @@ public class AudioManager : Manager
 			this.audioChannels[chan].audio.transform.parent = base.transform;
 		}
 		this.audioChannels[chan].audio.transform.localPosition = Vector3.zero;
-		Vector3 vector3 = this.audioChannels[chan].audio.transform.position;
-		vector3.z = Camera.main.transform.position.z + 50f;
-		this.audioChannels[chan].audio.transform.position = vector3;
+		Vector3 position = this.audioChannels[chan].audio.transform.position;
+		position.z = Camera.main.transform.position.z + 50f;
+		this.audioChannels[chan].audio.transform.position = position;
 		this.audioChannels[chan].volume = volume;
 		this.audioChannels[chan].audio.volume = volume * this.sfxVolume;
 		this.audioChannels[chan].audio.loop = looping;
@@ -222,8 +218,8 @@ public class AudioManager : Manager
 
 	protected override void Init()
 	{
-		this.audioChannels = new AudioManager.ClipObject[50];
-		for (int i = 0; i < (int)this.audioChannels.Length; i++)
+		this.audioChannels = new AudioManager.ClipObject[MAX_CHANNELS];
+		for (int i = 0; i < this.audioChannels.Length; i++)
 		{
 			this.audioChannels[i] = null;
 		}
@@ -253,27 +249,27 @@ public class AudioManager : Manager
 			base.StopAllCoroutines();
 			this.inFade = false;
 		}
-		if (!(audioClip == null))
+		if (audioClip != null)
 		{
 			Memory.SetInt(string.Concat("music_", name), 1);
-			if (!(Memory.GetString(string.Concat("$achPersist_music_", name)) == "true"))
+			if (Memory.GetString(string.Concat("$achPersist_music_", name)) != "true")
 			{
 				Memory.SetString(string.Concat("$achPersist_music_", name), "true", false);
-				float single = 0f;
-				string str = Memory.GetString("$ach_audiophile");
-				if (str != string.Empty)
+				float tracksHeard = 0f;
+				string stored = Memory.GetString("$ach_audiophile");
+				if (stored != string.Empty)
 				{
-					float.TryParse(str, out single);
+					float.TryParse(stored, out tracksHeard);
 				}
-				single += 1f;
-				Memory.SetString("$ach_audiophile", single.ToString(), false);
+				tracksHeard += 1f;
+				Memory.SetString("$ach_audiophile", tracksHeard.ToString(), false);
 			}
 		}
 		if (this.musicChannel != -1)
 		{
 			base.StartCoroutine(this.FadeAndPlayMusic(audioClip, volume, speed, crossFade, sync, fullVolume));
 		}
-		else if (!(audioClip == null))
+		else if (audioClip != null)
 		{
 			this.musicChannel = this.playClipOnOpenChannel(audioClip, true, volume, true, string.Empty, 0f, -1f, false);
 			this.audioChannels[this.musicChannel].reserved = true;
@@ -283,7 +279,7 @@ public class AudioManager : Manager
 	public void UpdateVariables()
 	{
 		this.playMusic(this.lastTrack, this.lastVolume, 10f, false, false, false, false, false);
-		for (int i = 0; i < (int)this.audioChannels.Length; i++)
+		for (int i = 0; i < this.audioChannels.Length; i++)
 		{
 			if (i != this.musicChannel && i != this.crossFadeChannel && this.audioChannels[i] != null)
 			{
@@ -362,7 +358,7 @@ public class AudioManager : Manager
 			yield return new WaitForEndOfFrame();
 		}
 		this.inFade = true;
-		if ((int)this.audioChannels.Length < this.musicChannel || this.musicChannel == -1)
+		if (this.audioChannels.Length < this.musicChannel || this.musicChannel == -1)
 		{
 			this.inFade = false;
 			yield break;
@@ -472,18 +468,18 @@ public class AudioManager : Manager
 			Debug.LogWarning("No open clips available; no memory available to allocate additional AudioSources!");
 			return -1;
 		}
-		int num = this.createAudioSource();
-		this.playClipOnChannel(theClip, num, looping, volume, target3d, doppler, duckVolume);
+		int channel = this.createAudioSource();
+		this.playClipOnChannel(theClip, channel, looping, volume, target3d, doppler, duckVolume);
 		if (persist && !looping)
 		{
-			this.PersistList.Add(num);
+			this.PersistList.Add(channel);
 		}
-		return num;
+		return channel;
 	}
 
 	public bool clipIsPlaying(int clipIndex)
 	{
-		if ((int)this.audioChannels.Length <= clipIndex || clipIndex < 0)
+		if (this.audioChannels.Length <= clipIndex || clipIndex < 0)
 		{
 			return false;
 		}
@@ -517,7 +513,7 @@ public class AudioManager : Manager
 		this.talk = true;
 		while (this.talk)
 		{
-			AudioClip talkClip = this.talkClips[(int)(UnityEngine.Random.value * 1000f) % (int)this.talkClips.Length];
+			AudioClip talkClip = this.talkClips[(int)(UnityEngine.Random.value * 1000f) % this.talkClips.Length];
 			if (this.talkChannel == -1)
 			{
 				this.talkChannel = this.playClipOnOpenChannel(talkClip, false, 1f, true, string.Empty, 0f, -1f, false);
@@ -542,7 +538,7 @@ public class AudioManager : Manager
 		this.inFade = false;
 		this.stopFades = false;
 		this.talk = false;
-		for (int i = 0; i < (int)this.audioChannels.Length; i++)
+		for (int i = 0; i < this.audioChannels.Length; i++)
 		{
 			if (i != this.musicChannel && !this.PersistList.Contains(i))
 			{
@@ -553,7 +549,7 @@ public class AudioManager : Manager
 
 	public void stopClipOnChannel(int chan)
 	{
-		if (chan < 0 || chan >= (int)this.audioChannels.Length)
+		if (chan < 0 || chan >= this.audioChannels.Length)
 		{
 			return;
 		}
@@ -569,7 +565,7 @@ public class AudioManager : Manager
 
 	public int FindClipForSound(string clipName, bool onlyIfPlaying = false)
 	{
-		for (int i = 0; i < (int)this.audioChannels.Length; i++)
+		for (int i = 0; i < this.audioChannels.Length; i++)
 		{
 			if (this.audioChannels[i] != null && this.audioChannels[i].audio != null && this.audioChannels[i].audio.clip != null && this.audioChannels[i].audio.clip.name == clipName)
 			{
@@ -589,16 +585,16 @@ public class AudioManager : Manager
 	public void SetClipVolume(string clipName, float volume, float time)
 	{
 		volume *= this.sfxVolume;
-		int num = this.FindClipForSound(clipName, false);
-		if (num != -1)
+		int channel = this.FindClipForSound(clipName, false);
+		if (channel != -1)
 		{
-			base.StartCoroutine(this.SetClipVolumeRoutine(num, volume, time));
+			base.StartCoroutine(this.SetClipVolumeRoutine(channel, volume, time));
 		}
 	}
 
 	public void FadeOutAllAudio(float time)
 	{
-		for (int i = 0; i < (int)this.audioChannels.Length; i++)
+		for (int i = 0; i < this.audioChannels.Length; i++)
 		{
 			if (this.audioChannels[i] != null && this.audioChannels[i].audio != null)
 			{
@@ -671,9 +667,5 @@ public class AudioManager : Manager
 		public float volume;
 
 		public bool reserved;
-
-		public ClipObject()
-		{
-		}
 	}
 }

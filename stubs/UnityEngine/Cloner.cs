@@ -101,7 +101,7 @@ namespace UnityEngine
 
 		internal static bool IsSerializedField(FieldInfo f)
 		{
-			if (f.IsStatic || f.IsInitOnly || f.IsLiteral || (f.Attributes & (FieldAttributes)0x80) != 0 /* [NonSerialized] */) return false;
+			if (f.IsStatic || f.IsInitOnly || f.IsLiteral || (f.Attributes & FieldAttributes.NotSerialized) != 0) return false;
 			if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), true)) return false;
 			return IsSerializableType(f.FieldType);
 		}
@@ -132,7 +132,7 @@ namespace UnityEngine
 		internal static bool IsCustomSerializable(Type t)
 		{
 			if (t.IsAbstract || t.IsInterface || t.IsGenericTypeDefinition || t.IsPointer) return false;
-			if ((t.Attributes & (TypeAttributes)0x2000) == 0 /* [Serializable] */) return false;
+			if ((t.Attributes & TypeAttributes.Serializable) == 0) return false;
 			if (typeof(Delegate).IsAssignableFrom(t)) return false;
 			string ns = t.Namespace ?? "";
 			if (ns == "System" || ns.StartsWith("System.") || ns.StartsWith("Microsoft.")) return false;

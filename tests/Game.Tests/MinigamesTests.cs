@@ -47,11 +47,13 @@ public class MinigamesTests
 		Assert.Equal("Cell12", zap.reticle.transform.parent.name);
 		GameHarness.Press("LEFT");
 		Assert.Equal("center", zap.selected.item.name);
+		while (Drone("Drone1").CurrentHitType() == TargetBehavior.HitType.none || MenuManager.ActiveMenu() != zap)
+			PlayerLoop.Step();
 		GameHarness.Press("SELECT", 0.2f);
 		GameHarness.Press("SELECT", 2);
 		Assert.Equal("2", Memory.GetString("$zap_charge"));
 
-		// Each shot once the drone is in reach again (not entering, leaving or hit).
+		// Each further shot once the drone is in reach again (not entering, leaving or hit).
 		for (int shot = 0; shot < 8 && Memory.GetString("$hasWave") == "true"; shot++) {
 			while (Drone("Drone1").CurrentHitType() == TargetBehavior.HitType.none)
 				PlayerLoop.Step();
